@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Holds no data or behaviour of its own.
+/// </summary>
+public class GuiPrioSelectTag : MonoBehaviour
+{
+
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Shares IBaseUpdateable with IUpdatable, ILateUpdatable and IPauseListener.
+/// </summary>
+public interface IFixedUpdatable : IBaseUpdateable {
+	void FixedUpdateObject();
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Use this tag to mark a Tile object with no tile data.
+/// </summary>
+public class NoTileDataTag : MonoBehaviour {
+}

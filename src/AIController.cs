@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 [AddComponentMenu("Ittle 2/NPC/AI Controller")]
-public class AIController : ControllerBase, IBaseUpdateable {
+public class AIController : ControllerBase, IUpdatable {
     /// <summary>
     /// Per-entity record of the running state instance and accumulated data. It listens for death
     /// until Died is first called.

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [AddComponentMenu("Ittle 2/Room/Event observers/Animation observer")]
-public class AnimationEventObserver : RoomEventObserver, IBaseUpdateable
+public class AnimationEventObserver : RoomEventObserver, IUpdatable
 {
 // Member Fields
 

@@ -21,7 +21,7 @@ public class CameraVisibility : MonoBehaviour {
             this.owner = owner;
         }
 
-        public void Update(Plane[] planes) {
+        public void Update(UnityEngine.Plane[] planes) {
             if(func != null && owner != null) {
                 bool isInside = SphereInside(P, radius, planes);
                 if(isInside != wasVisible) {
@@ -46,7 +46,7 @@ public class CameraVisibility : MonoBehaviour {
 
 	bool getCam;
     Camera savedCam;
-    Plane[] savedPlanes;
+    UnityEngine.Plane[] savedPlanes;
     static Dictionary<string, CameraVisibility> savedlookup = new Dictionary<string, CameraVisibility>();
 
     List<Tag> currentTags = new List<Tag>();
@@ -77,7 +77,7 @@ public class CameraVisibility : MonoBehaviour {
     /// <summary>
     /// A sphere counts as visible unless it lies wholly behind at least one plane.
     /// </summary>
-    static bool SphereInside(Vector3 P, float r, Plane[] planes) {
+    static bool SphereInside(Vector3 P, float r, UnityEngine.Plane[] planes) {
         for(int i = planes.Length - 1; i >= 0; i--) {
             var p = planes[i];
             float distance = p.GetDistanceToPoint(P);
@@ -102,20 +102,20 @@ public class CameraVisibility : MonoBehaviour {
     /// Dividing by the normal's length makes GetDistanceToPoint return world-space distances, which
     /// can then be compared with the radius.
     /// </summary>
-    static Plane PlaneNorm(Vector4 p) {
+    static UnityEngine.Plane PlaneNorm(Vector4 p) {
         var v3 = new Vector3(p.x, p.y, p.z);
         var m = v3.magnitude;
         var p3 = v3 / m;
-        return new Plane(p3, p.w / m);
+        return new UnityEngine.Plane(p3, p.w / m);
     }
 
     /// <summary>
     /// Derives the six frustum planes from the view-projection rows in the order left, right,
     /// bottom, top, near, far. An array of at least six is reused.
     /// </summary>
-    public static Plane[] CalcPlanes(Camera cam, Plane[] planes) {
+    public static UnityEngine.Plane[] CalcPlanes(Camera cam, UnityEngine.Plane[] planes) {
         if(planes == null || planes.Length < 6) {
-            planes = new Plane[6];
+            planes = new UnityEngine.Plane[6];
         }
 
         var m = cam.projectionMatrix * cam.worldToCameraMatrix;

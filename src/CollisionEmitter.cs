@@ -1,5 +1,5 @@
 using System;
-using AdvancedParticles;
+using static AdvancedParticles;
 using UnityEngine;
 
 [Serializable]

@@ -65,7 +65,7 @@ public class DataFileReader
 		{
 			// String value quoted
 			string ret = String.Empty;
-			bool str = true;
+			bool str = false;
 			
 			c = input.Read();
 			while( ( c > 0 && ( str || c != ';' ) ) )

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [AddComponentMenu("Ittle 2/Effects/Quick/Delayed effect")]
-public class DelayedEffect : BaseQuickEffect, IBaseUpdateable {
+public class DelayedEffect : BaseQuickEffect, IUpdatable {
 
 	[SerializeField]
 	private BaseQuickEffect[] _realEffects;

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Fires events after a delay, taking in account dilated time.
 /// </summary>
 [AddComponentMenu("Ittle 2/Room/Event observers/Delay observer")]
-public class DelayedEventObserver : RoomEventObserver, IBaseUpdateable
+public class DelayedEventObserver : RoomEventObserver, IUpdatable
 {
 // Structures
 

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 
 [AddComponentMenu("Ittle 2/Entity/Graphics")]
-public class EntityGraphics : EntityComponent, IObjectGraphics, IBaseUpdateable {
+public class EntityGraphics : EntityComponent, IObjectGraphics, IUpdatable {
   /// <summary>
   /// One material override. The copy of mat and its affector are made on first GetAffector call,
   /// and Cleanup destroys that copy.

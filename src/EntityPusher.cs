@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 [AddComponentMenu("Ittle 2/Entity/Pusher")]
-public class EntityPusher : EntityComponent, IBaseUpdateable {
+public class EntityPusher : EntityComponent, IUpdatable {
   [SerializeField] private float _pushDist = 1;
   [SerializeField] private float _pushAngle = 0;
   [SerializeField] private float _pushTime = 0.5f;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using SerializeUtils;
 
-public class EntityStatsCounter : EntityComponent, IBaseUpdateable
+public class EntityStatsCounter : EntityComponent, IUpdatable
 {
 	[SerializeField]
 	private UpdatableLayer _pauseLayer;

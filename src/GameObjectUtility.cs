@@ -25,14 +25,14 @@ public static class GameObjectUtility
 	/// <summary>
 	/// Includes inactive children too. Returns null when none match.
 	/// </summary>
-	public static T GetComponentInChildrenAll<T>( GameObject go ) where T : UnityEngine.Component
+	public static T GetComponentInChildrenAll<T>( this GameObject go ) where T : UnityEngine.Component
 	{
 		var components = go.GetComponentsInChildren<T>(true);
 		if ( components.Length > 0 ) return components[0];
 		else return null;
 	}
 
-	public static T GetOrAddComponent<T>( GameObject go ) where T : UnityEngine.Component
+	public static T GetOrAddComponent<T>( this GameObject go ) where T : UnityEngine.Component
 	{
 		var com = go.GetComponent<T>();
 		if ( com == null )

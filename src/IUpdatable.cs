@@ -3,6 +3,9 @@ public interface IBaseUpdateable
     UpdatableLayer Layer { get; }
 }
 
+/// <summary>
+/// The per-frame counterpart of IFixedUpdatable and ILateUpdatable.
+/// </summary>
 public interface IUpdatable : IBaseUpdateable
 {
     void UpdateObject();
@@ -18,7 +21,7 @@ public interface IFixedUpdatable : IBaseUpdateable
     void FixedUpdateObject();
 }
 
-public interface IPauseListener
+public interface IPauseListener : IBaseUpdateable
 {
     void PauseChanged(bool pause);
 }

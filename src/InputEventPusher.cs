@@ -471,7 +471,9 @@ public class InputEventPusher : MonoBehaviour {
 			return listener.tag;
 		}
 		public InputTag MakeGeneralTag() {
-			return MakeTag(null);
+			var tag = MakeTag(null);
+			generalTags.Add(tag);
+			return tag;
 		}
 		public void FreeGeneralTag(InputTag tag) { generalTags.Remove(tag); }
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [AddComponentMenu("Ittle 2/Level/Environment/Level real time updater")]
-public class LevelRealTimeUpdater : UpdateBehaviour, IBaseUpdateable {
+public class LevelRealTimeUpdater : UpdateBehaviour, IUpdatable {
     [SerializeField]
     private LevelTime _time;
     [SerializeField]

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [AddComponentMenu("Ittle 2/Level/Environment/Level time updater")]
-public class LevelTimeUpdater : UpdateBehaviour, IBaseUpdateable {
+public class LevelTimeUpdater : UpdateBehaviour, IUpdatable {
     [SerializeField]
     private LevelTime _time;
     [SerializeField]

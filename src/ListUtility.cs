@@ -15,7 +15,7 @@ public static class ListUtility
 	/// Each index i swaps with a random index from 0 to i; the integer Range excludes the upper
 	/// bound, so every order is equally likely.
 	/// </summary>
-	public static void Shuffle<T>(T[] list)
+	public static void Shuffle<T>(this T[] list)
 	{
 		int n = list.Length;
 		for ( int i = n-1; i > 0; i-- )
@@ -24,7 +24,7 @@ public static class ListUtility
 		}
 	}
 
-	public static void Shuffle<T>(List<T> list)
+	public static void Shuffle<T>(this List<T> list)
 	{
 		int n = list.Count;
 		for ( int i = n-1; i > 0; i-- )

@@ -126,8 +126,8 @@ public class MappedInput : ScriptableObject, IMappedInput
 
     public bool IsDown(InputButton button)
     {
-        KeyCode curr;
-        if (button.Data.IsDown(this, out curr))
+        KeyCode curr = KeyCode.None;
+        if (button.Data.IsDown(this, ref curr))
         {
             // Only joystick button codes 0 to 19 count as a joypad press, so keyboard keys never
             // change the overlay.

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Drives animated shader time values on one or more material targets, stepped or continuous.
 /// </summary>
-public class MaterialTimeUpdater : UpdateBehaviour, IBaseUpdateable {
+public class MaterialTimeUpdater : UpdateBehaviour, IUpdatable {
 	[System.Serializable]
 	public class Updater {
 		float timer = 0;

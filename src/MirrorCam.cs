@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 public class MirrorCam : MonoBehaviour
 {
-    public delegate void CullListFunc(MirrorCam cam, Plane plane, List<Renderer> outlist);
+    public delegate void CullListFunc(MirrorCam cam, UnityEngine.Plane plane, List<Renderer> outlist);
 
     public static event CullListFunc OnSetupCullList;
 
@@ -12,7 +12,7 @@ public class MirrorCam : MonoBehaviour
     [SerializeField]
     Vector4 _plane = new Vector4(0f, 1f, 0f, 0f);
 
-    Plane plane;
+    UnityEngine.Plane plane;
 
     /// <summary>
     /// Returns true if the currently rendering camera is this camera
@@ -25,7 +25,7 @@ public class MirrorCam : MonoBehaviour
         }
     }
 
-    public Plane Plane
+    public UnityEngine.Plane Plane
     {
         get
         {
@@ -43,7 +43,7 @@ public class MirrorCam : MonoBehaviour
     /// </summary>
     void Awake()
     {
-        plane = new Plane(new Vector3(_plane.x, _plane.y, _plane.z), _plane.w);
+        plane = new UnityEngine.Plane(new Vector3(_plane.x, _plane.y, _plane.z), _plane.w);
         cam = GetComponent<Camera>();
         var q = QualitySettings.GetQualityLevel();
         if (!SystemInfo.supportsRenderTextures || q < this._minQualitySetting)

@@ -24,7 +24,7 @@ public class MirrorIgnoreObject : MonoBehaviour
 	/// Culls the renderer from the mirror when the offset point is on the plane's negative side and
 	/// the renderer is enabled.
 	/// </summary>
-	private void TestPlane(MirrorCam cam, Plane plane, List<Renderer> outlist)
+	private void TestPlane(MirrorCam cam, UnityEngine.Plane plane, List<Renderer> outlist)
 	{
 		Vector3 p = myTrans.position + _pointOffset;
 		bool side = plane.GetSide(p);

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Plays movement, constant and continuous effects; pushed entries override the environment base,
 /// which overrides the own base.
 /// </summary>
-public class MoveEffectObject : UpdateBehaviour, IBaseUpdateable {
+public class MoveEffectObject : UpdateBehaviour, IUpdatable {
 	struct EffectState {
 		public object tag;
 		public BaseQuickEffect effect;

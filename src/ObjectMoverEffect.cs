@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 
-public class ObjectMoverEffect : BaseQuickEffect, IBaseUpdateable {
+public class ObjectMoverEffect : BaseQuickEffect, IUpdatable {
 
 	/// <summary>
 	/// One random sideways offset: the axis is spun around the travel direction by a random angle,

@@ -29,7 +29,7 @@ public class OnScreenCanceller : AIStateCanceller
 		float minTime;
 		float timer;
 
-		Plane[] savedPlanes;
+		UnityEngine.Plane[] savedPlanes;
 
 		public Canceller(OnScreenCanceller state, Entity entity)
 			: base(state, entity)
@@ -60,14 +60,14 @@ public class OnScreenCanceller : AIStateCanceller
 				boundsOff = Vector3.zero;
 			}
 
-			savedPlanes = new Plane[6];
+			savedPlanes = new UnityEngine.Plane[6];
 		}
 
 		private bool IsTrue()
 		{
 			bounds.center = toTrack.WorldPosition + boundsOff;
 
-			Plane[] planes = CameraVisibility.CalcPlanes(camera, savedPlanes);
+			UnityEngine.Plane[] planes = CameraVisibility.CalcPlanes(camera, savedPlanes);
 
 			bool isOnscreen = GeometryUtility.TestPlanesAABB(planes, bounds);
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [AddComponentMenu("Ittle 2/Effects/Quick/Overlay flash effect")]
-public class OverlayFlashEffect : BaseQuickEffect, IBaseUpdateable {
+public class OverlayFlashEffect : BaseQuickEffect, IUpdatable {
 
 	[SerializeField]
 	private string _faderTag = "effectFader";

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [AddComponentMenu("Ittle 2/Effects/Quick/Quick material color effect")]
-public class QuickMaterialColorEffect : BaseQuickEffect, IBaseUpdateable {
+public class QuickMaterialColorEffect : BaseQuickEffect, IUpdatable {
 
 	[SerializeField]
 	private GraphicsMaterialType _matType = GraphicsMaterialType.Outlines;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 [AddComponentMenu("Ittle 2/Room/Room item spawner")]
-public class RoomItemSpawner : RoomObjectComponent, IBaseUpdateable
+public class RoomItemSpawner : RoomObjectComponent, IUpdatable
 {
     [SerializeField]
     private Range _spawnRadius;

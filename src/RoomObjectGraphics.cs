@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class RoomObjectGraphics : RoomObjectComponent, IObjectGraphics, IBaseUpdateable
+public class RoomObjectGraphics : RoomObjectComponent, IObjectGraphics, IUpdatable
 {
     [SerializeField]
     private Renderer _renderer;

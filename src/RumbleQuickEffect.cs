@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [AddComponentMenu("Ittle 2/Effects/Quick/Rumble quick effect")]
-public class RumbleQuickEffect : BaseQuickEffect, IBaseUpdateable {
+public class RumbleQuickEffect : BaseQuickEffect, IUpdatable {
 
 	[SerializeField]
 	private float _time;

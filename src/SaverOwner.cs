@@ -284,8 +284,8 @@ public class SaverOwner : ScriptableObject
 			}
 			else
 			{
-				LocalStorage.SignalWrite();
-				GlobalStorage.SignalWrite();
+				LocalStorage.SignalWrite( null );
+				GlobalStorage.SignalWrite( null );
 			}
 			// The thumbnail is saved right after signalling, not after the writes complete.
 			if( _localStorage != null )

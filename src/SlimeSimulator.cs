@@ -13,7 +13,7 @@ public class SlimeSimulator : MonoBehaviour {
 
     [SerializeField]
     private Vector4 _plane = Vector3.up;
-    private new Plane plane;
+    private new UnityEngine.Plane plane;
     [SerializeField]
     private Vector3 _size = Vector3.one;
     [SerializeField]
@@ -44,7 +44,7 @@ public class SlimeSimulator : MonoBehaviour {
     private void Setup() {
         // xyz of _plane is the normal and w the distance. The normal is normalized so the signed
         // distances below are in world units.
-        plane = new Plane(new Vector3(_plane.x,_plane.y,_plane.z).normalized, _plane.w);
+        plane = new UnityEngine.Plane(new Vector3(_plane.x,_plane.y,_plane.z).normalized, _plane.w);
         parts = new Part[_parts];
 
         //Setup parts

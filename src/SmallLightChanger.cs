@@ -4,7 +4,7 @@ using UnityEngine;
 /// Fades the light toward the newest enabled SmallLightTag with a matching tag, or back to its base
 /// color when none is left.
 /// </summary>
-public class SmallLightChanger : UpdateBehaviour, IBaseUpdateable {
+public class SmallLightChanger : UpdateBehaviour, IUpdatable {
     [SerializeField]
     private string _changerTag = "main";
     [SerializeField]

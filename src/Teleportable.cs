@@ -1,14 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public interface ITeleportable
-{
- bool Teleport(Teleporting.Data data);
- void GetTeleportVector(out Vector3 dir, out Vector3 pos);
- BaseQuickEffect OverrideInEffect { get; }
- BaseQuickEffect OverrideOutEffect { get; }
-}
-
 public class Teleportable : MonoBehaviour, ITeleportable
 {
  public delegate bool OnTeleportFunc(Teleporting.Data data);

@@ -101,7 +101,7 @@ public class TileMeshReference : MonoBehaviour
 		for (int i = 0; i < refs.Length; i++) {
 			refs[i]._bounds.center += refs[i].transform.position;
 		}
-		Plane[] planes = GeometryUtility.CalculateFrustumPlanes (cam);
+		UnityEngine.Plane[] planes = GeometryUtility.CalculateFrustumPlanes (cam);
 
 		prioRefs = new List<TileMeshReference> ();
 		secRefs = new List<TileMeshReference> ();

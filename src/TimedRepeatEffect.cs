@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [AddComponentMenu("Ittle 2/Effects/Quick/Timed repeat effect")]
-public class TimedRepeatEffect : BaseQuickEffect, IBaseUpdateable {
+public class TimedRepeatEffect : BaseQuickEffect, IUpdatable {
 
 	[SerializeField]
 	private Range _repeatInterval;

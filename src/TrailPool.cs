@@ -49,7 +49,7 @@ public class TrailRef {
 /// <summary>
 /// Keeps one pool per trail template and ticks all pools each frame to recycle expired trails.
 /// </summary>
-public class TrailPool : UpdateBehaviour, IBaseUpdateable {
+public class TrailPool : UpdateBehaviour, IUpdatable {
     private static TrailPool instance = null;
 
     private List<PrefabedPool> allPools = new List<PrefabedPool>();

@@ -8,7 +8,7 @@ public static class TransformUtility
     /// <summary>
     /// Checks root itself first, then each ancestor; null when none has T.
     /// </summary>
-    public static T FindInParents<T>(Transform root) where T : UnityEngine.Component
+    public static T FindInParents<T>(this Transform root) where T : UnityEngine.Component
     {
         while (root != null)
         {

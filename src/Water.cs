@@ -4,7 +4,7 @@ using UnityEngine;
 /// Animates water either by bobbing this object or by driving an advanced material. Its material
 /// clones are swapped into every renderer in the scene.
 /// </summary>
-public class Water : UpdateBehaviour, IBaseUpdateable {
+public class Water : UpdateBehaviour, IUpdatable {
     [SerializeField]
     private float _height = 0.3f;
     [SerializeField]

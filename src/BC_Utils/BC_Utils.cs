@@ -34,7 +34,7 @@ namespace BC_Utils
 			return new Vector3(Min(A.x,B.x,C.x),Min(A.y,B.y,C.y),Min(A.z,B.z,C.z) );
 		}
 
-		static public Vector3 CompMul(Vector3 A,Vector3 B)
+		static public Vector3 CompMul(this Vector3 A,Vector3 B)
 		{
 			return new Vector3(A.x*B.x,A.y*B.y,A.z*B.z);
 		}

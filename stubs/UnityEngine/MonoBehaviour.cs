@@ -1,0 +1,87 @@
+// Part of the engine stand-in: script components, their coroutines and delayed invokes.
+using System;
+using System.Collections;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool awoken, started, enableCalled;
+
+        public bool useGUILayout = true;
+
+        public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
+
+        public Coroutine StartCoroutine(string methodName, object value = null)
+        {
+            object result = Engine.Call(this, methodName, value);
+            return result is IEnumerator e ? Engine.StartCoroutine(this, e, methodName) : null;
+        }
+
+        public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, c => c == routine); }
+
+        public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, c => c.routine == routine); }
+
+        public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, c => c.methodName == methodName); }
+
+        public void StopAllCoroutines() { Engine.StopCoroutines(this, c => true); }
+
+        public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
+
+        public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
+
+        public void CancelInvoke() { Engine.CancelInvokes(this, null); }
+
+        public void CancelInvoke(string methodName) { Engine.CancelInvokes(this, methodName); }
+
+        public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
+
+        public bool IsInvoking() { return Engine.IsInvoking(this, null); }
+
+        public static void print(object message) { Debug.Log(message); }
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+            so.objectName = "";
+            Engine.Call(so, "Awake", null);
+            Engine.Call(so, "OnEnable", null);
+            return so;
+        }
+
+        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
+    }
+
+    public class YieldInstruction { }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal MonoBehaviour owner;
+        internal IEnumerator routine;
+        internal string methodName;
+        internal object waitingOn;
+        internal float resumeTime;
+        internal bool done;
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone { get; internal set; } = true;
+        public float progress { get { return isDone ? 1f : 0f; } }
+        public int priority { get; set; }
+        public bool allowSceneActivation { get; set; } = true;
+    }
+}

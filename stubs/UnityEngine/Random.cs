@@ -1,0 +1,41 @@
+// Part of the engine stand-in: the seedable random source.
+namespace UnityEngine
+{
+    public static class Random
+    {
+        static System.Random source = new System.Random(0);
+
+        public static void InitState(int seed) { source = new System.Random(seed); }
+
+        public static int seed { set { InitState(value); } }
+
+        public static float value { get { return (float)source.NextDouble(); } }
+
+        public static float Range(float min, float max) { return min + (max - min) * value; }
+
+        public static int Range(int min, int max) { return max <= min ? min : source.Next(min, max); }
+
+        public static Vector3 onUnitSphere
+        {
+            get
+            {
+                Vector3 v;
+                do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f || v.sqrMagnitude < 1e-6f);
+                return v.normalized;
+            }
+        }
+
+        public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
+
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                float a = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(value);
+                return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
+            }
+        }
+
+        public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
+    }
+}

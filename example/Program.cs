@@ -1,0 +1,67 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// The host: does the engine's part. It loads the title scene, then turns plain commands from
+/// standard input into key presses and frames, printing the log and a state line after each.
+/// </summary>
+public static class Host
+{
+    public static void Main()
+    {
+        Engine.SceneLoader = Scenes.Load;
+        Application.LoadLevel(Scenes.Title);
+        Engine.Step();
+        PrintState();
+        string line;
+        while (!Application.Quitting && (line = Console.ReadLine()) != null)
+        {
+            string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) continue;
+            int count = words.Length > 2 ? int.Parse(words[2]) : 0;
+            switch (words[0])
+            {
+                case "press": Hold(words[1], 1); break;
+                case "hold": Hold(words[1], count > 0 ? count : 30); break;
+                case "run": Run(words.Length > 1 ? int.Parse(words[1]) : 1); break;
+                case "state": break;
+                case "quit": return;
+                default: Console.WriteLine("commands: press KEY | hold KEY [FRAMES] | run [FRAMES] | state | quit"); continue;
+            }
+            PrintState();
+        }
+    }
+
+    static void Hold(string keyName, int frames)
+    {
+        KeyCode key;
+        if (!Enum.TryParse(keyName, true, out key))
+        {
+            Console.WriteLine("unknown key: " + keyName);
+            return;
+        }
+        Input.SetKey(key, true);
+        Run(frames);
+        Input.SetKey(key, false);
+        Run(1);
+    }
+
+    static void Run(int frames)
+    {
+        for (int i = 0; i < frames; i++) Engine.Step();
+    }
+
+    static void PrintState()
+    {
+        Console.WriteLine("[scene " + Application.loadedLevelName + " | frame " + Time.frameCount + " | time " + Time.time.ToString("0.00") + "s | " + Describe() + "]");
+    }
+
+    static string Describe()
+    {
+        GuiWindow window = UnityEngine.Object.FindObjectOfType<GuiWindow>();
+        if (window != null) return "window " + window.name + " shown";
+        LevelRoot level = UnityEngine.Object.FindObjectOfType<LevelRoot>();
+        if (level != null) return "level with " + level.AllRooms().Count + " room(s)";
+        return "nothing shown";
+    }
+}

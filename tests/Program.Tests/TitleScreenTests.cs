@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class TitleScreenTests
+{
+    static void StartTitle()
+    {
+        Engine.Reset();
+        Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+        Engine.SceneLoader = Scenes.Load;
+        Application.LoadLevel(Scenes.Title);
+        Engine.Step();
+        Engine.Step();
+    }
+
+    static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Engine.Step();
+        Input.SetKey(key, false);
+        Engine.Step();
+    }
+
+    [Fact]
+    public void ConfirmOnTheTitleLoadsTheMainScene()
+    {
+        StartTitle();
+        GuiWindow window = Object.FindObjectOfType<GuiWindow>();
+        Assert.NotNull(window);
+        Assert.Equal("Press Start", window.transform.Find("btnStart").GetComponent<TextMesh>().text);
+
+        Press(KeyCode.Return);
+
+        Assert.Equal(Scenes.Main, Application.loadedLevelName);
+        Assert.NotNull(Object.FindObjectOfType<LevelRoot>());
+        Assert.Single(Object.FindObjectOfType<LevelRoot>().AllRooms());
+        Assert.True(window == null);
+    }
+
+    /// <summary>An IO backend that is not ready until the test says so.</summary>
+    class SlowIO : DataIOBase
+    {
+        public bool ready;
+        public SlowIO() : base(null) { }
+        public override bool IsReady { get { return ready; } }
+        public override bool Threadable { get { return false; } }
+        public override bool CanCreateFiles { get { return false; } }
+        public override string GetSaverDirectory() { return ""; }
+        public override string FinalizePath(string path) { return path; }
+        public override List<SaveFileData> GetAvailableSavers(string pattern) { return new List<SaveFileData>(); }
+        public override string GetFreeSaverPath(string pattern) { return pattern; }
+        protected override void DoWriteFile(string path, byte[] data) { }
+        protected override byte[] DoReadData(string path) { return null; }
+        protected override void DoCopyFile(string from, string to) { }
+        protected override void DoDeleteFile(string path) { }
+        protected override bool DoFileExists(string path) { return false; }
+    }
+
+    [Fact]
+    public void ConfirmWhileSavesLoadShowsLoadingAndProceedsWhenReady()
+    {
+        FieldInfo current = typeof(DataFileIO).GetField("current", BindingFlags.NonPublic | BindingFlags.Static);
+        SlowIO io = new SlowIO();
+        current.SetValue(null, io);
+        try
+        {
+            StartTitle();
+            Transform label = Object.FindObjectOfType<GuiWindow>().transform.Find("loading/label");
+            Assert.False(label.gameObject.activeSelf);
+
+            Press(KeyCode.Return);
+
+            Assert.Equal(Scenes.Title, Application.loadedLevelName);
+            Assert.True(label.gameObject.activeSelf);
+            Assert.Equal("Loading...", label.GetComponent<TextMesh>().text);
+
+            io.ready = true;
+            Engine.Step();
+            Engine.Step();
+            Assert.Equal(Scenes.Main, Application.loadedLevelName);
+        }
+        finally
+        {
+            current.SetValue(null, null);
+        }
+    }
+}

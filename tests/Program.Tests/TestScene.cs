@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Engine state is static, so every test class touching it joins this collection.</summary>
+[CollectionDefinition("engine", DisableParallelization = true)]
+public class EngineCollection { }
+
+/// <summary>Fresh engine state and temporary folders for the tests, and serialized fields set by name.</summary>
+public static class TestScene
+{
+	static readonly string root = Path.Combine(Path.GetTempPath(), "program-tests-" + Environment.ProcessId);
+	static int folders;
+
+	static TestScene()
+	{
+		// Folders stay until the run ends: DataFileIO keeps the save folder it was first made with.
+		AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(root, true); } catch (IOException) { } };
+	}
+
+	/// <summary>Resets the engine and points persistentDataPath at a new empty folder, which it returns.</summary>
+	public static string Fresh()
+	{
+		Engine.Reset();
+		string dir = Path.Combine(root, (++folders).ToString());
+		Directory.CreateDirectory(dir);
+		Application.persistentDataPath = dir;
+		return dir;
+	}
+
+	/// <summary>Sets a serialized field by name, as a scene file does.</summary>
+	public static void Set(object target, string field, object value)
+	{
+		Serialized.Set(target, field, value);
+	}
+
+	/// <summary>A ScriptableObject asset with the given name and serialized fields (name, value pairs).</summary>
+	public static T Asset<T>(string name, params object[] fields) where T : ScriptableObject
+	{
+		T asset = ScriptableObject.CreateInstance<T>();
+		asset.name = name;
+		for (int i = 0; i + 1 < fields.Length; i += 2) Set(asset, (string)fields[i], fields[i + 1]);
+		return asset;
+	}
+}

@@ -14,7 +14,7 @@ public static class Host
         Engine.Step();
         PrintState();
         string line;
-        while (!Application.Quitting && (line = Console.ReadLine()) != null)
+        while ((line = Console.ReadLine()) != null)
         {
             string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) continue;

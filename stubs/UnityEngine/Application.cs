@@ -16,11 +16,9 @@ namespace UnityEngine
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
-        public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
 
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static int targetFrameRate { get; set; } = -1;
@@ -41,21 +39,14 @@ namespace UnityEngine
 
         public static void LoadLevel(string name) { Engine.RequestLevel(name); }
 
-        public static void Quit() { Quitting = true; }
-
-        /// <summary>Stand-in only: set once the game asked to quit.</summary>
-        public static bool Quitting { get; private set; }
-
         internal static void Log(string condition, string stackTrace, LogType type)
         {
-            logMessageReceived?.Invoke(condition, stackTrace, type);
             logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
         }
 
         internal static void Reset()
         {
             loadedLevelName = "";
-            Quitting = false;
         }
     }
 }

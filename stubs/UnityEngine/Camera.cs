@@ -28,7 +28,7 @@ namespace UnityEngine
         {
             get
             {
-                foreach (Camera c in FindObjectsOfType<Camera>()) if (c.CompareTag("MainCamera")) return c;
+                foreach (Camera c in FindObjectsOfType<Camera>()) if (c.tag == "MainCamera") return c;
                 return null;
             }
         }

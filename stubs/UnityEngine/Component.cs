@@ -18,8 +18,6 @@ namespace UnityEngine
 
         public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
 
-        public bool CompareTag(string t) { return _gameObject.tag == t; }
-
         public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
 
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
@@ -46,7 +44,6 @@ namespace UnityEngine
 
         public void SendMessage(string methodName, SendMessageOptions options) { _gameObject.SendMessage(methodName, options); }
 
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _gameObject.BroadcastMessage(methodName, value, options); }
     }
 
     public class Behaviour : Component

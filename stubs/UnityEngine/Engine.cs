@@ -39,7 +39,6 @@ namespace UnityEngine
                 fixedAccumulator -= Time.fixedDeltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
                 CallAll("FixedUpdate");
-                RunCoroutines(c => c.waitingOn is WaitForFixedUpdate);
             }
             Time.deltaTime = frameDelta;
             CallAll("Update");

@@ -57,17 +57,11 @@ namespace UnityEngine
 
         public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
 
-        public static bool anyKey { get { return heldLastFrame.Count > 0; } }
-
-        public static bool anyKeyDown { get { return down.Count > 0; } }
-
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-
-        public static float GetAxis(string axis) { return GetAxisRaw(axis); }
 
         public static float GetAxisRaw(string axis) { return axes.TryGetValue(axis, out float v) ? v : 0f; }
 

@@ -5,16 +5,12 @@ using System.Threading;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         static int nextId;
         int instanceId = Interlocked.Increment(ref nextId);
         internal bool destroyed;
         internal string objectName = "";
-        public HideFlags hideFlags;
 
         public virtual string name { get { return objectName; } set { objectName = value; } }
 

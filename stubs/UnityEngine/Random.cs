@@ -5,10 +5,6 @@ namespace UnityEngine
     {
         static System.Random source = new System.Random(0);
 
-        public static void InitState(int seed) { source = new System.Random(seed); }
-
-        public static int seed { set { InitState(value); } }
-
         public static float value { get { return (float)source.NextDouble(); } }
 
         public static float Range(float min, float max) { return min + (max - min) * value; }
@@ -27,15 +23,5 @@ namespace UnityEngine
 
         public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float a = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(value);
-                return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
-            }
-        }
-
-        public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
     }
 }

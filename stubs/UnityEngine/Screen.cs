@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1280;
         public static int height { get; set; } = 720;
-        public static bool fullScreen { get; set; }
     }
 
     public static class SystemInfo

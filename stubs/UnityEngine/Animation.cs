@@ -11,7 +11,6 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length;
-        public float frameRate = 60f;
         public WrapMode wrapMode;
     }
 
@@ -159,22 +158,6 @@ namespace UnityEngine
         {
             foreach (AnimationState s in States()) s.Sync();
         }
-
-        /// <summary>Adds a clip as a state of the given name (a renamed copy of the clip when the names differ).</summary>
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            States();
-            if (clip.name != newName)
-            {
-                clip = (AnimationClip)clip.ShallowCopy();
-                clip.name = newName;
-            }
-            System.Array.Resize(ref _animations, _animations.Length + 1);
-            _animations[_animations.Length - 1] = clip;
-            AddState(clip);
-        }
-
-        public int GetClipCount() { return States().Count; }
 
         public IEnumerator GetEnumerator() { return States().ToArray().GetEnumerator(); }
     }

@@ -122,10 +122,6 @@ namespace UnityEngine
             return new Vector3(position.x * r.width + r.x, position.y * r.height + r.y, position.z);
         }
 
-        public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
-
         /// <summary>A ray from the near plane through the given viewport position.</summary>
         public Ray ViewportPointToRay(Vector3 position)
         {

@@ -73,8 +73,6 @@ namespace UnityEngine
             };
         }
 
-        /// <summary>Stand-in only: tells text users that the glyph texture was rebuilt.</summary>
-        public static void RaiseTextureRebuilt(Font font) { textureRebuilt?.Invoke(font); }
     }
 
     public class TextMesh : Component

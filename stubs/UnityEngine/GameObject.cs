@@ -13,7 +13,6 @@ namespace UnityEngine
         bool _activeSelf = true;
         public int layer;
         public string tag = "Untagged";
-        public bool isStatic;
         internal bool inScene;
 
         public GameObject() : this("New Game Object") { }

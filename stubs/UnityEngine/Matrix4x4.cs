@@ -91,8 +91,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isIdentity { get { return this == identity; } }
-
         public Vector4 GetColumn(int index)
         {
             return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
@@ -101,14 +99,6 @@ namespace UnityEngine
         public Vector4 GetRow(int index)
         {
             return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-        }
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x;
-            this[1, index] = column.y;
-            this[2, index] = column.z;
-            this[3, index] = column.w;
         }
 
         public void SetRow(int index, Vector4 row)
@@ -176,11 +166,6 @@ namespace UnityEngine
                 new Vector4(az.x, az.y, az.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
         }
 
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            this = TRS(pos, q, s);
-        }
-
         public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
         {
             float f = 1f / Mathf.Tan(fov * Mathf.Deg2Rad * 0.5f);
@@ -204,8 +189,6 @@ namespace UnityEngine
             m.m23 = -(zFar + zNear) / (zFar - zNear);
             return m;
         }
-
-        public Matrix4x4 transpose { get { return Transpose(this); } }
 
         public static Matrix4x4 Transpose(Matrix4x4 m)
         {

@@ -21,7 +21,6 @@ namespace UnityEngine
             public float lifetime;
             public Color32 color;
 
-            public float remainingLifetime { get { return lifetime; } set { lifetime = value; } }
         }
 
         public bool playOnAwake = true;

@@ -58,12 +58,6 @@ namespace UnityEngine
             return v < 0 ? v + size : v;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            if (_width <= 0 || _height <= 0) return new Color(0f, 0f, 0f, 0f);
-            return Pixels()[Wrap(y, _height) * _width + Wrap(x, _width)];
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= _width || y >= _height) return;

@@ -28,22 +28,6 @@ namespace UnityEngine
 
         public Plane flipped { get { return new Plane(-normal, -distance); } }
 
-        public void Flip()
-        {
-            normal = -normal;
-            distance = -distance;
-        }
-
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint)
-        {
-            this = new Plane(inNormal, inPoint);
-        }
-
-        public void Set3Points(Vector3 a, Vector3 b, Vector3 c)
-        {
-            this = new Plane(a, b, c);
-        }
-
         public float GetDistanceToPoint(Vector3 point)
         {
             return Vector3.Dot(normal, point) + distance;
@@ -52,16 +36,6 @@ namespace UnityEngine
         public bool GetSide(Vector3 point)
         {
             return GetDistanceToPoint(point) > 0f;
-        }
-
-        public bool SameSide(Vector3 a, Vector3 b)
-        {
-            return GetSide(a) == GetSide(b);
-        }
-
-        public Vector3 ClosestPointOnPlane(Vector3 point)
-        {
-            return point - normal * GetDistanceToPoint(point);
         }
 
         // enter is the distance along the ray; false when parallel or the plane is behind the origin.

@@ -1,0 +1,38 @@
+/// <summary>
+/// The events of one entity: its death, the hits it takes and its state variables being set.
+/// </summary>
+public class EntityEventsOwner {
+    public delegate void OnDeathFunc(Entity ent);
+    public delegate void OnDetailedDeathFunc(Entity ent, Killable.DetailedDeathData data);
+    public delegate void OnDamageFunc(Entity ent, HitData data);
+    public delegate void OnVarSetFunc(Entity ent, string name, int value);
+
+    public event OnDeathFunc DeathListener;
+    public event OnDetailedDeathFunc DetailedDeathListener;
+    public event OnDamageFunc DamageListener;
+    public event OnVarSetFunc VarSetListener;
+
+    public void SendDeath(Entity ent) {
+        if (DeathListener != null) {
+            DeathListener(ent);
+        }
+    }
+
+    public void SendDetailedDeath(Entity ent, Killable.DetailedDeathData data) {
+        if (DetailedDeathListener != null) {
+            DetailedDeathListener(ent, data);
+        }
+    }
+
+    public void SendDamaged(Entity ent, HitData data) {
+        if (DamageListener != null) {
+            DamageListener(ent, data);
+        }
+    }
+
+    public void SendVarSet(Entity ent, string name, int value) {
+        if (VarSetListener != null) {
+            VarSetListener(ent, name, value);
+        }
+    }
+}

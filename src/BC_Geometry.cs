@@ -291,6 +291,59 @@ public static class BC_Intersections
 		return false;
 	}
 
+    // line segment -> aabb: the first point where the segment from P0 to P1 enters the box, with t
+    // the fraction along the segment and the normal of the face it enters through. A segment that
+    // starts inside the box hits at P0 with t = 0 and a zero normal.
+    public static bool Line_AABB(Vector3 P0, Vector3 P1, BC_AABB box, out BC_TraceHitData hit)
+    {
+        Vector3 D = P1 - P0;
+        Vector3 boxMin = box.P - box.extents;
+        Vector3 boxMax = box.P + box.extents;
+        float tenter = 0.0f;
+        float texit = 1.0f;
+        Vector3 N = Vector3.zero;
+
+        for (int i = 0; i < 3; ++i)
+        {
+            if (Mathf.Abs(D[i]) < 1e-7f)
+            {
+                // parallel to this slab: misses unless it runs inside it
+                if (P0[i] < boxMin[i] || P0[i] > boxMax[i])
+                {
+                    hit = new BC_TraceHitData();
+                    return false;
+                }
+                continue;
+            }
+
+            float t0 = (boxMin[i] - P0[i]) / D[i];
+            float t1 = (boxMax[i] - P0[i]) / D[i];
+            // entering through the min face means the face looks along -axis
+            float side = -1.0f;
+            if (t0 > t1)
+            {
+                Swap(ref t0, ref t1);
+                side = 1.0f;
+            }
+
+            if (t0 > tenter)
+            {
+                tenter = t0;
+                N = Axes[i] * side;
+            }
+            texit = Mathf.Min(texit, t1);
+
+            if (tenter > texit)
+            {
+                hit = new BC_TraceHitData();
+                return false;
+            }
+        }
+
+        hit = new BC_TraceHitData(P0 + D * tenter, N, tenter);
+        return true;
+    }
+
     public static bool Sphere_Sphere(BC_Sphere A, BC_Sphere B)
     {
         Vector3 diff = B.P - A.P;

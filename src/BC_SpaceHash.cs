@@ -317,6 +317,15 @@ public partial class BC_SpaceHash {
 
 
     /// <summary>
+    /// The keys of the cells holding the two corners of bounds; every cell a collider with these
+    /// bounds touches lies between them, both inclusive.
+    /// </summary>
+    public static void GetKeyBounds(Bounds bounds, out HashKey min, out HashKey max) {
+        min = new HashKey(bounds.min);
+        max = new HashKey(bounds.max);
+    }
+
+    /// <summary>
     /// Only cells that already exist are returned, and savedList is cleared and reused so each
     /// query needs no new list. Both corners are inclusive. Bounds from (0,2,0) to (4,6,4) cover
     /// keys (0,0,0) through (1,1,1), which is 8 cells, because a max lying exactly on a cell edge

@@ -196,6 +196,120 @@ public static partial class BC_Sweeps {
   }
   #endregion SAT
 
+  #region generic sweep
+
+  /// <summary>
+  /// Sweeps B along V, its motion relative to A, against A and finds the first contact with t in
+  /// [0, tmax]. Shapes that already overlap report t = 0, overlap set and the push-out MTD, which
+  /// points from A toward B. N is the unit contact normal, also pointing from A toward B. Spheres
+  /// and edgeless shapes (points) take the sphere sweeps; the rest test the separating axes of
+  /// both shapes' faces, their edge pairs and each edge crossed with V.
+  /// </summary>
+  public static bool GenericSATSweep<T,U>(T A, U B, Vector3 V, float tmax, out SweepHit hit)
+    where T:BC_Shape where U:BC_Shape {
+    hit = new SweepHit();
+    float tfirst = -InvalidFloat;
+    float tlast = InvalidFloat;
+    Vector3 Nfirst = Vector3.zero;
+    Vector3 Nlast = Vector3.zero;
+    bool useMTD = true;
+    Vector3 MTD = new Vector3(1e10f, 1e10f, 1e10f);
+    Vector3 MTDAxis = Vector3.zero;
+
+    int aDirs = A.NumEdgeDirs;
+    int bDirs = B.NumEdgeDirs;
+    BC_Sphere aSph = aDirs == 0 ? ((object)A as BC_Sphere) : null;
+    BC_Sphere bSph = bDirs == 0 ? ((object)B as BC_Sphere) : null;
+
+    if (aSph != null || bSph != null) {
+      if ((aSph != null && bDirs == 0) || (bSph != null && aDirs == 0)) {
+        // sphere against sphere or point: a point is a sphere of radius 0
+        Vector3 P0 = (aSph != null) ? aSph.P : A.Center;
+        Vector3 P1 = (bSph != null) ? bSph.P : B.Center;
+        float R0 = (aSph != null) ? aSph.R : 0f;
+        float R1 = (bSph != null) ? bSph.R : 0f;
+        if (!SphereSweep(P0, P1, R0, R1, V, ref tfirst, ref tlast, ref Nfirst, ref Nlast, ref useMTD, ref MTD)) {
+          return false;
+        }
+        // on overlap SphereSweep's normal already points from A toward B
+        MTDAxis = Nfirst;
+      } else if (aSph != null) {
+        if (!GenericSATSphereSweep<U>(aSph, B, V, ref tfirst, ref tlast, ref Nfirst, ref Nlast,
+                                      ref useMTD, ref MTD, ref MTDAxis)) {
+          return false;
+        }
+      } else {
+        // B is the sphere: sweep A along -V against it and turn the results back to A's side
+        if (!GenericSATSphereSweep<T>(bSph, A, -V, ref tfirst, ref tlast, ref Nfirst, ref Nlast,
+                                      ref useMTD, ref MTD, ref MTDAxis)) {
+          return false;
+        }
+        Nfirst = -Nfirst;
+        MTD = -MTD;
+        MTDAxis = -MTDAxis;
+      }
+    } else {
+      // two points never meet
+      if (aDirs == 0 && bDirs == 0) {
+        return false;
+      }
+      for (int i = A.NumFaceDirs-1; i >= 0; --i) {
+        if (!SweepAxis(A.GetFaceDir(i), A, B, V, ref tfirst, ref tlast, ref Nfirst, ref Nlast, ref useMTD, ref MTD, ref MTDAxis)) {
+          return false;
+        }
+      }
+      for (int i = B.NumFaceDirs-1; i >= 0; --i) {
+        if (!SweepAxis(B.GetFaceDir(i), A, B, V, ref tfirst, ref tlast, ref Nfirst, ref Nlast, ref useMTD, ref MTD, ref MTDAxis)) {
+          return false;
+        }
+      }
+      for (int i = aDirs-1; i >= 0; --i) {
+        Vector3 Ea = A.GetEdgeDir(i);
+        for (int j = bDirs-1; j >= 0; --j) {
+          if (!SweepAxis(Vector3.Cross(Ea, B.GetEdgeDir(j)), A, B, V, ref tfirst, ref tlast, ref Nfirst, ref Nlast, ref useMTD, ref MTD, ref MTDAxis)) {
+            return false;
+          }
+        }
+        if (!SweepAxis(Vector3.Cross(Ea, V), A, B, V, ref tfirst, ref tlast, ref Nfirst, ref Nlast, ref useMTD, ref MTD, ref MTDAxis)) {
+          return false;
+        }
+      }
+      for (int j = bDirs-1; j >= 0; --j) {
+        if (!SweepAxis(Vector3.Cross(B.GetEdgeDir(j), V), A, B, V, ref tfirst, ref tlast, ref Nfirst, ref Nlast, ref useMTD, ref MTD, ref MTDAxis)) {
+          return false;
+        }
+      }
+    }
+
+    if (useMTD) {
+      hit = new SweepHit(MTDAxis.normalized, MTD, 0f, true);
+      return true;
+    }
+    // The contact interval must be open, not already over, and begin within tmax.
+    if (tfirst > tlast || tlast < 0f || tfirst > tmax) {
+      return false;
+    }
+    // CollideThruAxis gives the entry normal from B toward A.
+    hit = new SweepHit(-Nfirst.normalized, Vector3.zero, Mathf.Max(tfirst, 0f), false);
+    return true;
+  }
+
+  /// <summary>
+  /// CollideThruAxis on the unit axis along X. A near-zero X is no axis and passes.
+  /// </summary>
+  private static bool SweepAxis<T,U>(Vector3 X, T A, U B, Vector3 V,
+                                     ref float tfirst, ref float tlast,
+                                     ref Vector3 Nfirst, ref Vector3 Nlast,
+                                     ref bool useMTD, ref Vector3 MTD, ref Vector3 MTDAxis)
+    where T:BC_Shape where U:BC_Shape {
+    if (X.sqrMagnitude < 1e-6f) {
+      return true;
+    }
+    return CollideThruAxis<T,U>(X.normalized, 1f, A, B, V, ref tfirst, ref tlast,
+                                ref Nfirst, ref Nlast, ref useMTD, ref MTD, ref MTDAxis);
+  }
+  #endregion generic sweep
+
   #region OBB-OBB
   //http://gamedev.stackexchange.com/questions/22070/separating-axis-theorem-sweeps
   public static bool OBB_OBB(BC_OBB A, BC_OBB B, Vector3 V, float tmax, out SweepHit hit) {

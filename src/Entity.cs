@@ -47,6 +47,9 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
     private float _floorDepth = 2f;
 
     [SerializeField]
+    private float _knockbackDrag = 20f;
+
+    [SerializeField]
     private SaverOwner _saver;
     [SerializeField]
     private string _savePath;
@@ -59,6 +62,7 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
     private List<EntityComponent> components = new List<EntityComponent>();
     private EntityAnimator animator;
     private ObjectComponentMap componentMap;
+    private BC_Body body;
 
     private Quaternion baseRotation = Quaternion.identity;
     private float currentRotation;
@@ -69,6 +73,7 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
     private bool turnToMove;
     private bool playingMoveAnim;
     private Vector3 moveVelocity;
+    private Vector3 knockback;
 
     #region Lifecycle
     private void Awake() {
@@ -97,6 +102,7 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
             animator.RealEntity = this;
         }
         componentMap = GetComponent<ObjectComponentMap>();
+        body = GetComponent<BC_Body>();
 
         currentRotation = state.targetRotation = YawOf(transform.rotation * Quaternion.Inverse(baseRotation) * Vector3.forward);
 
@@ -142,6 +148,7 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
         state.moverStack.Clear();
         moving = false;
         moveVelocity = Vector3.zero;
+        knockback = Vector3.zero;
 
         LoadState();
         if (_saver != null) {
@@ -287,6 +294,14 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
     }
 
     /// <summary>
+    /// Pushes the entity with the given velocity, which dies down at the knockback drag.
+    /// </summary>
+    public void Knockback(Vector3 velocity) {
+        velocity.y = 0;
+        knockback = velocity;
+    }
+
+    /// <summary>
     /// Puts the entity at pos at once.
     /// </summary>
     public void MovePosition(Vector3 pos) {
@@ -304,6 +319,14 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
 
     public bool IsOnFloor {
         get { return state.floorReleasers.Count == 0; }
+    }
+
+    /// <summary>
+    /// The floor under pos, traced down through the collision world on the floor layers. On a miss
+    /// point is pos.
+    /// </summary>
+    public bool GetFloorPointForPos(Vector3 pos, out Vector3 point) {
+        return PhysicsUtility.GetFloorPoint(pos, _floorTraceOffset, _floorDepth, _floorLayer, out point);
     }
     #endregion
 
@@ -626,6 +649,9 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
     #region Update
     void IUpdatable.UpdateObject() {
         if (InactiveOrDead) {
+            if (body != null) {
+                body.Velocity = Vector3.zero;
+            }
             return;
         }
         float dt = Time.deltaTime;
@@ -656,13 +682,30 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
             ApplyRotation();
         }
 
+        if (knockback != Vector3.zero) {
+            Move(knockback);
+            knockback = Vector3.MoveTowards(knockback, Vector3.zero, _knockbackDrag * dt);
+        }
+
         ApplyMove(dt);
     }
 
+    /// <summary>
+    /// A body is given the velocity, so the collision world moves it and stops it at walls;
+    /// without one the entity moves itself. While on the floor it then stands on the floor point.
+    /// </summary>
     private void ApplyMove(float dt) {
         Vector3 vel = moveVelocity;
         moveVelocity = Vector3.zero;
-        transform.position += vel * dt;
+        if (body != null) {
+            body.Velocity = vel;
+        } else {
+            transform.position += vel * dt;
+        }
+        Vector3 floor;
+        if (IsOnFloor && GetFloorPointForPos(transform.position, out floor)) {
+            transform.position = floor;
+        }
     }
     #endregion
 }

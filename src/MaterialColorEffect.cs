@@ -30,7 +30,7 @@ public class MaterialColorEffect : BaseEffect {
 		}
 		var affecter = data.graphics.GetAffector(_matType);
 		if (affecter != null) {
-			colorer = affecter.AffectColor(_color, _colorPrio);
+			colorer = affecter.AffectColor(_color, _colorPrio, 0f);
 			// A fade time of zero or less applies the full colour at once and keeps timeScale from
 			// dividing by zero.
 			if (_fadeTime <= 0f) {

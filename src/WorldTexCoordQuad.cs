@@ -110,8 +110,8 @@ public class WorldTexCoordQuad : MonoBehaviour, IMeshCreator
 		// (-0.5,0,0.5), (0.5,0,0.5) and (0.5,0,-0.5).
 		Verts[0] = -(H + V);
 		Verts[1] = -(H - V);
-		Verts[2] = +(H + V);
-		Verts[3] = +(H - V);
+		Verts[2] = (H + V);
+		Verts[3] = (H - V);
 		for(int i=0;i<4;++i)
 		{
 			Vector3 P = transform.TransformPoint(Verts[i]);

@@ -56,7 +56,7 @@ public class DamageTracer : UpdateBehaviour, IBaseUpdateable, IUpdatable
             // One HitData at the trace centre, facing forward, is shared by every hit.
             var data = new HitData(P, forward, owner, damage);
             
-            AttackUtility.HandleHits(attacks, owner, data);
+            AttackUtility.HandleHits(attacks, owner, data, null);
         }
     }
 }

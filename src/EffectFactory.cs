@@ -102,7 +102,7 @@ public class EffectFactory : MonoBehaviour
         return new PoolReference<T>(newH);
     }
 
-    public void PlayQuickEffect(BaseQuickEffect effect, Vector3 pos, object sndCtx)
+    public void PlayQuickEffect(BaseQuickEffect effect, Vector3 pos, object sndCtx = null)
     {
         if (effect == null)
             return;
@@ -114,7 +114,7 @@ public class EffectFactory : MonoBehaviour
         PlayQuickEffect(effect, data);
     }
 
-    public void PlayQuickEffect(BaseQuickEffect effect, Vector3 pos, Vector3 dir, object sndCtx)
+    public void PlayQuickEffect(BaseQuickEffect effect, Vector3 pos, Vector3 dir, object sndCtx = null)
     {
         if (effect == null)
             return;

@@ -23,7 +23,7 @@ public class EntityEnvirodeathable : EntityComponent, IEnvirodeathable
 
 		var d = _data.GetDataForMode(data.mode);
 
-		if(deathable == null)
+		if(d == null)
 		{
 			return false;
 		}

@@ -296,13 +296,13 @@ public class BC_World : UpdateBehaviour, IUpdatable
 			List<BC_ColliderHolder.StaticCol> trigs = h.GetTriggersWeak();
 			if (trigs != null)
 			{
-				CollideStaticTriggers(b0, s0, c0, c0bounds, V0, l0c, l0, trigs, hit.t);
+				CollideStaticTriggers(b0, s0, c0, c0bounds, -V0, l0c, l0, trigs, hit.t);
 			}
 
 			List<BC_Collider> dynTrigs = h.GetDynTriggersWeak();
 			if (dynTrigs != null)
 			{
-				CollideDynTriggers(b0, s0, c0, c0bounds, V0, l0c, l0, dynTrigs, hit.t);
+				CollideDynTriggers(b0, s0, c0, c0bounds, -V0, l0c, l0, dynTrigs, hit.t);
 			}
 		}
 	}
@@ -394,13 +394,13 @@ public class BC_World : UpdateBehaviour, IUpdatable
 				List<BC_ColliderHolder.StaticCol> trigs = h.GetTriggersWeak();
 				if (trigs != null)
 				{
-					CollideStaticTriggers(b0, s0, c0, c0bounds, V0, l0c, l0, trigs, hit.t);
+					CollideStaticTriggers(b0, s0, c0, c0bounds, -V0, l0c, l0, trigs, hit.t);
 				}
 
 				List<BC_Collider> dynTrigs = h.GetDynTriggersWeak();
 				if (dynTrigs != null)
 				{
-					CollideDynTriggers(b0, s0, c0, c0bounds, V0, l0c, l0, dynTrigs, hit.t);
+					CollideDynTriggers(b0, s0, c0, c0bounds, -V0, l0c, l0, dynTrigs, hit.t);
 				}
 			}
 		}

@@ -52,13 +52,17 @@ public static class BCScene
 		return body;
 	}
 
-	/// <summary>Runs frames while collecting what the game logs.</summary>
-	public static List<string> Logged(int frames)
+	/// <summary>Does what is asked, then runs frames, collecting what the game logs meanwhile.</summary>
+	public static List<string> Logged(int frames, Action first = null)
 	{
 		List<string> lines = new List<string>();
 		Action<LogType, string> old = Debug.Output;
 		Debug.Output = (type, text) => lines.Add(text);
-		try { for (int i = 0; i < frames; i++) Engine.Step(); }
+		try
+		{
+			if (first != null) first();
+			for (int i = 0; i < frames; i++) Engine.Step();
+		}
 		finally { Debug.Output = old; }
 		return lines;
 	}

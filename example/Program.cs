@@ -61,7 +61,18 @@ public static class Host
         GuiWindow window = UnityEngine.Object.FindObjectOfType<GuiWindow>();
         if (window != null) return "window " + window.name + " shown";
         LevelRoot level = UnityEngine.Object.FindObjectOfType<LevelRoot>();
-        if (level != null) return "level with " + level.AllRooms().Count + " room(s)";
+        if (level != null) return "level with " + level.AllRooms().Count + " room(s)" + DescribePlayer();
         return "nothing shown";
+    }
+
+    static string DescribePlayer()
+    {
+        PlayerSpawner spawner = UnityEngine.Object.FindObjectOfType<PlayerSpawner>();
+        Entity player = spawner != null ? spawner.Player : null;
+        if (player == null) return "";
+        Vector3 p = player.WorldPosition, f = player.ForwardVector;
+        EntityAction action = player.CurrentAction;
+        return " | player at (" + p.x.ToString("0.00") + ", " + p.y.ToString("0.00") + ", " + p.z.ToString("0.00") + ") facing ("
+            + f.x.ToString("0.0") + ", " + f.z.ToString("0.0") + ")" + (action != null ? ", in action " + action.ActionName : "");
     }
 }

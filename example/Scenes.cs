@@ -34,15 +34,43 @@ public static class Scenes
         return menu;
     }
 
-    /// <summary>The level: a LevelRoot with its LevelData and one room.</summary>
+    /// <summary>
+    /// The level: a LevelRoot with its LevelData and one room, the collision world with the room's
+    /// floor, and the spawner that puts the player in.
+    /// </summary>
     public static LevelRoot BuildMain()
     {
         GameObject level = new GameObject("Level");
         level.AddComponent<LevelData>();
         LevelRoot root = level.AddComponent<LevelRoot>();
         GameObject room = new GameObject("Room1");
+        room.SetActive(false);
         room.transform.SetParent(level.transform, false);
-        room.AddComponent<LevelRoom>();
+        LevelRoom levelRoom = room.AddComponent<LevelRoom>();
+        Serialized.Set(levelRoom, "_bounds", new Bounds(new Vector3(0, 2, 0), new Vector3(20, 6, 20)));
+        room.SetActive(true);
+
+        new GameObject("World").AddComponent<BC_World>();
+        GameObject floor = new GameObject("Floor");
+        floor.SetActive(false);
+        floor.layer = FloorLayer;
+        floor.transform.SetParent(room.transform, false);
+        floor.transform.position = new Vector3(0, -0.5f, 0);
+        BC_ColliderAABB floorBox = floor.AddComponent<BC_ColliderAABB>();
+        Serialized.Set(floorBox, "_extents", new Vector3(10, 0.5f, 10));
+        Serialized.Set(floorBox, "_isStatic", true);
+        floor.SetActive(true);
+
+        GameObject spawnerObj = new GameObject("PlayerSpawner");
+        spawnerObj.SetActive(false);
+        PlayerSpawner spawner = spawnerObj.AddComponent<PlayerSpawner>();
+        Serialized.Set(spawner, "_playerPrefab", Resources.Load<Entity>("Player/Player"));
+        Serialized.Set(spawner, "_cameraPrefab", Resources.Load<GameObject>("Player/Camera"));
+        Serialized.Set(spawner, "_controllerPrefab", Resources.Load<PlayerController>("Player/Controller"));
+        spawnerObj.SetActive(true);
         return root;
     }
+
+    /// <summary>The layer of the level's floors, which entities stand on.</summary>
+    public const int FloorLayer = 8;
 }

@@ -209,10 +209,9 @@ public class Killable : EntityHitListener, IUpdatable {
             owner.PlayAnimation(data.DeathAnim);
         }
         transformer = data.DeathTransformer != null ? data.DeathTransformer.MakeUpdater(owner.RealTransform) : null;
+        // The death finishes in the next update at the earliest, so the other hit listeners of
+        // this hit can still push die events.
         deathTimer = data.DeathTime;
-        if (deathTimer <= 0 && transformer == null) {
-            FinishDeath();
-        }
     }
 
     private void FinishDeath() {

@@ -28,6 +28,7 @@ public class DeltaVelEffectObject : UpdateBehaviour, IBaseUpdateable, IFixedUpda
             pos0 = pos1;
             pos1 = pos;
             samples++;
+            return;
         }
 
         timer -= Time.deltaTime;

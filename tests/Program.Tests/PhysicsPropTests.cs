@@ -118,6 +118,35 @@ public class PhysicsPropTests
 	}
 
 	[Fact]
+	public void ASuddenChangeOfSpeedPlaysItsEffectOncePerCooldown()
+	{
+		TestScene.Fresh();
+		GameObject go = new GameObject("Crash");
+		go.SetActive(false);
+		DeltaVelEffectObject crash = go.AddComponent<DeltaVelEffectObject>();
+		// Slowing down by more than 50 units a second each second.
+		TestScene.Set(crash, "_range", new Range(-1000, -50));
+		TestScene.Set(crash, "_effect", UpdateLoopTests.SlowMotion(0.5f, 10f, 0));
+		go.SetActive(true);
+
+		for (int i = 0; i < 10; i++)
+		{
+			go.transform.position += new Vector3(0.1f, 0, 0);
+			Engine.Step(0.02f);
+		}
+		Assert.Equal(1f, Time.timeScale);
+		Engine.Step(0.02f);
+		Assert.Equal(0.5f, Time.timeScale, 2);
+
+		// Speeding up again is out of range, and a second stop within the cooldown plays nothing.
+		TimeScaler.Instance.StartScale(1f, 0.01f, 1);
+		go.transform.position += new Vector3(0.1f, 0, 0);
+		Engine.Step(0.02f);
+		Engine.Step(0.02f);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
 	public void AColliderReferenceBecomesACollider()
 	{
 		TestScene.Fresh();

@@ -146,11 +146,24 @@ public class UpdateLoopTests
 		Assert.Equal(2, log.FindAll(l => l.Contains("broken")).Count);
 	}
 
+	/// <summary>A slow-motion effect prefab as the effect data holds it, with no curve of its own.</summary>
+	internal static TimeScaleEffect SlowMotion(float scale, float time, int prio)
+	{
+		GameObject go = new GameObject("SlowMotion");
+		go.SetActive(false);
+		TimeScaleEffect effect = go.AddComponent<TimeScaleEffect>();
+		TestScene.Set(effect, "_scaleCurve", new AnimationCurve());
+		TestScene.Set(effect, "_timeScale", scale);
+		TestScene.Set(effect, "_scaleTime", time);
+		TestScene.Set(effect, "_scalePrio", prio);
+		return effect;
+	}
+
 	[Fact]
 	public void SlowMotionDropsTimeScaleAndEasesBackUnlessAHigherPriorityRuns()
 	{
 		TestScene.Fresh();
-		TimeScaler.Instance.StartScale(0.2f, 1f, 1);
+		EffectFactory.Instance.PlayQuickEffect(SlowMotion(0.2f, 1f, 1), Vector3.zero, null);
 		Assert.Equal(0.2f, Time.timeScale);
 		Engine.Run(0.5f);
 		// Half way through: the ease 1 - (1 - 0.5)^2 = 0.75 of the drop is left.

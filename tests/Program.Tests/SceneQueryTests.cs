@@ -31,6 +31,9 @@ public class SceneQueryTests
 		Assert.Equal("Floor,Wall", Names(PhysicsUtility.OverlapSphere(new Vector3(2.2f, 0.2f, 0), 0.5f)));
 		Assert.Equal("Wall", Names(PhysicsUtility.OverlapSphere(new Vector3(2.2f, 0.2f, 0), 0.5f, 1 << WallLayer)));
 		Assert.Equal("Ball", Names(PhysicsUtility.OverlapSphere(new Vector3(0, 1, 3), 0.2f)));
+		// A box is given by its full size.
+		Assert.Equal("Wall", Names(PhysicsUtility.OverlapBox(new Vector3(2.2f, 1, 0), Vector3.one, 1 << WallLayer)));
+		Assert.Empty(PhysicsUtility.OverlapBox(new Vector3(1.8f, 1, 0), Vector3.one));
 		Assert.False(PhysicsUtility.CheckSphere(new Vector3(0, 5, 0), 1));
 
 		BC_TraceHit hit;

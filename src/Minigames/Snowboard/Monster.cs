@@ -17,6 +17,7 @@ namespace Minigames.Snowboard {
 			
 			if (first) {
 				timer = _countdown.max;
+				first = false;
 			} else {
 				timer = _countdown.randomValue;
 			}
@@ -226,7 +227,7 @@ namespace Minigames.Snowboard {
 		private FollowCamera _camera;
 		
 		
-		private bool first;
+		private bool first = true;
 		private int state;
 		private float timer;
 		private Vector3 vel;

@@ -7,10 +7,10 @@ using UnityEngine;
 /// </summary>
 public static class Host
 {
-    public static void Main()
+    public static void Main(string[] args)
     {
         Engine.SceneLoader = Scenes.Load;
-        Application.LoadLevel(Scenes.Title);
+        Application.LoadLevel(args.Length > 0 ? args[0] : Scenes.Title);
         Engine.Step();
         PrintState();
         string line;
@@ -58,6 +58,11 @@ public static class Host
 
     static string Describe()
     {
+        Minigames.Snowboard.Player rider = UnityEngine.Object.FindObjectOfType<Minigames.Snowboard.Player>();
+        if (rider != null) return "rider at " + rider.transform.position + (rider.IsOnGround() ? " riding" : " in the air or down");
+        if (UnityEngine.Object.FindObjectOfType<Minigames.Snowboard.ScreenTitle>() != null) return "snowboard title";
+        SmashPawn[] pawns = UnityEngine.Object.FindObjectsOfType<SmashPawn>();
+        if (pawns.Length > 0) return string.Join(", ", Array.ConvertAll(pawns, p => p.name + " at " + p.transform.position + " " + p.damage + "%"));
         GuiWindow window = UnityEngine.Object.FindObjectOfType<GuiWindow>();
         if (window != null) return "window " + window.name + " shown";
         LevelRoot level = UnityEngine.Object.FindObjectOfType<LevelRoot>();

@@ -1,12 +1,17 @@
+using Minigames.Snowboard;
 using UnityEngine;
 
 /// <summary>
-/// What the game's scene files hold, built in code: the title scene and the main level scene.
+/// What the game's scene files hold, built in code: the title scene, the main level scene and the
+/// snowboard minigame's title and slope, and the brawler prototype's arena.
 /// </summary>
 public static class Scenes
 {
     public const string Title = "Title";
     public const string Main = "Main";
+    public const string SnowboardTitle = "SnowboardTitle";
+    public const string Snowboard = "Snowboard";
+    public const string Smash = "Smash";
 
     public static void Load(string name)
     {
@@ -14,6 +19,9 @@ public static class Scenes
         {
             case Title: BuildTitle(); break;
             case Main: BuildMain(); break;
+            case SnowboardTitle: BuildSnowboardTitle(); break;
+            case Snowboard: BuildSnowboard(); break;
+            case Smash: BuildSmash(); break;
             default: Debug.LogWarning("No such scene: " + name); break;
         }
     }
@@ -44,5 +52,160 @@ public static class Scenes
         room.transform.SetParent(level.transform, false);
         room.AddComponent<LevelRoom>();
         return root;
+    }
+
+    /// <summary>The minigame's title: confirm starts the slope, cancel ends the minigame.</summary>
+    public static ScreenTitle BuildSnowboardTitle()
+    {
+        GameObject go = new GameObject("SnowboardTitle");
+        go.SetActive(false);
+        ScreenTitle title = go.AddComponent<ScreenTitle>();
+        Serialized.Set(title, "_input", Resources.Load<MappedInput>("Input/Main"));
+        Serialized.Set(title, "_startBtns", new[] { Resources.Load<InputButton>("Input/Confirm") });
+        Serialized.Set(title, "_quitBtns", new[] { Resources.Load<InputButton>("Input/Cancel") });
+        Serialized.Set(title, "_levelScene", Snowboard);
+        go.SetActive(true);
+        return title;
+    }
+
+    /// <summary>
+    /// The slope (the x-y plane, downhill along -y, heights along -z): the rider steered by the
+    /// move keys, trees and jumps scattered around it, the background, the following camera and the
+    /// monster, which sends the rider back to the title.
+    /// </summary>
+    public static Player BuildSnowboard()
+    {
+        GameObject cam = new GameObject("Main Camera");
+        cam.SetActive(false);
+        cam.transform.position = new Vector3(0f, 0f, -10f);
+        cam.AddComponent<Camera>();
+        FollowCamera follow = cam.AddComponent<FollowCamera>();
+        Serialized.Set(follow, "_fuzz", new Vector2(4f, 4f));
+
+        GameObject rider = new GameObject("Rider");
+        rider.SetActive(false);
+        Transform gfx = Child(rider.transform, "Gfx");
+        Transform body = Child(gfx, "Char");
+        Transform board = Child(gfx, "Board");
+        Animation anim = body.gameObject.AddComponent<Animation>();
+        anim.clip = Resources.Load<AnimationClip>("Snowboard/Ride");
+        ParticleSystem trick = Child(board, "TrickSparks").gameObject.AddComponent<ParticleSystem>();
+        trick.enableEmission = false;
+        Serialized.Set(follow, "_target", rider.transform);
+
+        TouchController controller = rider.AddComponent<TouchController>();
+        Serialized.Set(controller, "_camera", cam.GetComponent<Camera>());
+        Serialized.Set(controller, "_track", rider.transform);
+        Serialized.Set(controller, "_input", Resources.Load<MappedInput>("Input/Main"));
+        Serialized.Set(controller, "_trickBtn", Resources.Load<InputButton>("Input/Confirm"));
+        Serialized.Set(controller, "_quitBtn", Resources.Load<InputButton>("Input/Cancel"));
+
+        GameObject monster = new GameObject("Monster");
+        monster.SetActive(false);
+        monster.transform.position = new Vector3(0f, 20f, 0f);
+        Child(monster.transform, "Gfx");
+
+        GameObject scenery = new GameObject("Scenery");
+        scenery.SetActive(false);
+        ObjectPositioner positioner = scenery.AddComponent<ObjectPositioner>();
+        Serialized.Set(positioner, "_objectsPerType", 4);
+        Serialized.Set(positioner, "_trackTrans", rider.transform);
+        Serialized.Set(positioner, "_objects", new[] { Resources.Load<GameObject>("Snowboard/Tree"), Resources.Load<GameObject>("Snowboard/Jump") });
+        Serialized.Set(positioner, "_size", new Vector2(10f, 10f));
+        Serialized.Set(positioner, "_listeners", new[] { monster });
+
+        Player player = rider.AddComponent<Player>();
+        Serialized.Set(player, "_controller", controller);
+        Serialized.Set(player, "_char", rider.AddComponent<CharacterController>());
+        Serialized.Set(player, "_gfxRoot", gfx);
+        Serialized.Set(player, "_charRoot", body);
+        Serialized.Set(player, "_boardRoot", board);
+        Serialized.Set(player, "_anim", anim);
+        Serialized.Set(player, "_partR", Child(board, "SprayR").gameObject.AddComponent<ParticleSystem>());
+        Serialized.Set(player, "_partL", Child(board, "SprayL").gameObject.AddComponent<ParticleSystem>());
+        Serialized.Set(player, "_trickParts", trick);
+        Serialized.Set(player, "_positioner", positioner);
+        Serialized.Set(player, "_quackTime", new Range(2f, 5f));
+        Serialized.Set(player, "_killAngle", 90f);
+        Serialized.Set(player, "_killOffset", new Vector3(0f, -1f, 0f));
+
+        Monster chaser = monster.AddComponent<Monster>();
+        Serialized.Set(chaser, "_countdown", new Range(3f, 10f));
+        Serialized.Set(chaser, "_target", player);
+        Serialized.Set(chaser, "_gfx", monster.transform.Find("Gfx"));
+        Serialized.Set(chaser, "_controller", monster.AddComponent<CharacterController>());
+        Serialized.Set(chaser, "_killTime", 2f);
+        Serialized.Set(chaser, "_returnScene", SnowboardTitle);
+        Serialized.Set(chaser, "_camera", follow);
+
+        GameObject back = new GameObject("Background");
+        GameObject snow = new GameObject("Snow");
+        snow.transform.SetParent(back.transform, false);
+        snow.transform.position = new Vector3(0f, 0f, 1f);
+        back.SetActive(false);
+        ScrollBack scroll = back.AddComponent<ScrollBack>();
+        Serialized.Set(scroll, "_backObj", snow);
+        Serialized.Set(scroll, "_camTrans", cam.transform);
+        Serialized.Set(scroll, "_size", new Vector2(20f, 20f));
+
+        rider.SetActive(true);
+        scenery.SetActive(true);
+        monster.SetActive(true);
+        back.SetActive(true);
+        cam.SetActive(true);
+        return player;
+    }
+
+    /// <summary>
+    /// The brawler's arena: a floor between two walls and two players, the first on the arrow keys
+    /// and keypad 1, the second on W, A, S, D and G.
+    /// </summary>
+    public static SmashUpdate BuildSmash()
+    {
+        GameObject cam = new GameObject("Camera");
+        Camera camera = cam.AddComponent<Camera>();
+        camera.orthographic = true;
+
+        GameObject walls = new GameObject("Walls");
+        Wall(walls.transform, "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(12f, 1f, 1f));
+        Wall(walls.transform, "WallLeft", new Vector3(-6.5f, 2f, 0f), new Vector3(1f, 6f, 1f));
+        Wall(walls.transform, "WallRight", new Vector3(6.5f, 2f, 0f), new Vector3(1f, 6f, 1f));
+
+        GameObject pawns = new GameObject("Pawns");
+        GameObject pawn = Resources.Load<GameObject>("Smash/Pawn");
+        for (int i = 0; i < 2; i++)
+        {
+            SmashPawn p = Object.Instantiate(pawn, pawns.transform).GetComponent<SmashPawn>();
+            p.name = "Player" + (i + 1);
+            p.transform.position = new Vector3(i == 0 ? -2f : 2f, 0f, 0f);
+            p.player = i;
+            p.team = i;
+        }
+
+        GameObject arena = new GameObject("Smash");
+        arena.SetActive(false);
+        SmashUpdate smash = arena.AddComponent<SmashUpdate>();
+        smash.Cam = camera;
+        smash.pawns = pawns;
+        smash.walls = walls;
+        smash.movestep = 0.05f;
+        ParticleSystem puff = Resources.Load<ParticleSystem>("Smash/Puff");
+        smash.fx = new[] { puff, puff, puff, puff, puff };
+        arena.SetActive(true);
+        return smash;
+    }
+
+    static void Wall(Transform parent, string name, Vector3 position, Vector3 size)
+    {
+        Transform wall = Child(parent, name);
+        wall.position = position;
+        wall.gameObject.AddComponent<BoxCollider>().size = size;
+    }
+
+    static Transform Child(Transform parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go.transform;
     }
 }

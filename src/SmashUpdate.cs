@@ -322,6 +322,7 @@ public class SmashUpdate : MonoBehaviour {
 						py = pawn.boundBox.transform.position.y + pawn.boundBox.center.y;
 						pw = pawn.boundBox.size.x * pawn.transform.localScale.x;
 						ph = pawn.boundBox.size.y * pawn.transform.localScale.y;
+						if (pw < 0) pw *= -1;
 						foreach (BoxCollider boundcheck in colliders) {
 							bx = boundcheck.transform.position.x + boundcheck.center.x;
 							by = boundcheck.transform.position.y + boundcheck.center.y;

@@ -63,6 +63,7 @@ namespace UnityEngine
             fixedAccumulator = 0f; pendingLevel = null; SceneLoader = null;
             Time.Reset();
             Input.Reset();
+            Random.Reset();
             Application.Reset();
         }
 

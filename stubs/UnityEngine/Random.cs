@@ -23,5 +23,8 @@ namespace UnityEngine
 
         public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
 
+        /// <summary>Starts the sequence again from its seed, so each fresh start draws the same numbers.</summary>
+        internal static void Reset() { source = new System.Random(0); }
+
     }
 }

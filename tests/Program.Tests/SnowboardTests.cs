@@ -104,6 +104,21 @@ public class SnowboardTests
 	}
 
 	[Fact]
+	public void ATrickStillSpinningAtTheLandingThrowsTheRider()
+	{
+		Player rider = StartSlope();
+		Transform board = rider.transform.Find("Gfx/Board");
+		Engine.Run(4f);
+		Place("Snowboard/Jump", rider.transform.position + new Vector3(0f, -1.5f, 0f));
+		Assert.True(RunUntil(() => !rider.IsOnGround(), 1f));
+
+		// The jump lasts about a quarter second; the shortest trick takes 0.4.
+		Press(KeyCode.Return);
+		Assert.True(RunUntil(() => board.parent == null, 0.5f));
+		Assert.False(rider.IsOnGround());
+	}
+
+	[Fact]
 	public void AnObstacleKnocksTheRiderDownAndTheRiderGetsUp()
 	{
 		Player rider = StartSlope();

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The state behind one sound: its clip, context, volume and pitch, and the source the player lent
-/// it while it plays. The source goes back to the player when the sound stops or is freed.
+/// What a playing sound holds: its clip, its context, and the source SoundPlayer lent it. The sound
+/// keeps the source until it is stopped or gives it back through FreeSource.
 /// </summary>
 public class BasicSoundData
 {
@@ -13,6 +13,7 @@ public class BasicSoundData
 	private float volume;
 	private float pitch;
 	private bool paused;
+	private SoundPlayer player;
 
 	public BasicSoundData(float volume, float pitch)
 	{
@@ -21,60 +22,58 @@ public class BasicSoundData
 	}
 
 	/// <summary>
-	/// Takes a source from the owner and starts the clip, or goes on after a pause. Queued after
-	/// another sound, it starts when that one's clip ends.
+	/// Takes a source from the owner (keeping one it already has) and plays the clip on it. With a
+	/// sound to queue after, the clip starts when that one is done.
 	/// </summary>
 	public void Play(ISound self, SoundPlayer owner, ISound queueAfter)
 	{
-		if (clip == null || clip.Clip == null)
+		if (clip == null)
 			return;
-		if (source != null && paused)
-		{
-			paused = false;
-			source.Play();
-			return;
-		}
+
+		player = owner;
 		if (source == null)
-			source = owner.GetFreeSource(self);
+			source = owner.GetSource(self);
 		if (source == null)
 			return;
+
 		paused = false;
-		source.clip = clip.Clip;
-		Apply(owner);
+		source.clip = clip.PickClip();
+		source.loop = clip.Loop;
+		ApplyVolume();
+		source.pitch = pitch * clip.Pitch;
+
 		if (queueAfter != null && queueAfter.IsPlaying)
-			source.PlayDelayed(queueAfter.ClipLength - queueAfter.CurrentTime);
+			source.PlayDelayed(Mathf.Max(0f, queueAfter.ClipLength - queueAfter.CurrentTime));
 		else
 			source.Play();
 	}
 
 	public void Pause()
 	{
-		if (source != null)
+		if (source != null && source.isPlaying)
 		{
-			paused = true;
 			source.Pause();
+			paused = true;
 		}
 	}
 
 	public void Stop(SoundPlayer owner)
 	{
-		if (source != null)
-		{
-			AudioSource src = source;
-			source = null;
-			paused = false;
-			src.Stop();
-			owner.ReleaseSource(src);
-		}
+		if (source == null)
+			return;
+		source.Stop();
+		owner.ReturnSource(source);
+		source = null;
+		paused = false;
 	}
 
 	/// <summary>
-	/// Gives up the source when forced or when it no longer plays; a paused sound keeps it.
+	/// Gives the source back when asked to, or when the sound is over (not playing and not paused).
 	/// </summary>
 	public bool FreeSource(AudioSource src, bool forced)
 	{
 		if (src != source)
-			return true;
+			return false;
 		if (!forced && (paused || source.isPlaying))
 			return false;
 		source.Stop();
@@ -89,10 +88,10 @@ public class BasicSoundData
 			source.transform.position = pos;
 	}
 
-	private void Apply(SoundPlayer owner)
+	private void ApplyVolume()
 	{
-		source.volume = volume * clip.Volume * owner.SoundVolume;
-		source.pitch = pitch * clip.Pitch;
+		if (source != null && clip != null)
+			source.volume = volume * clip.Volume * player.SoundVolume;
 	}
 
 	public float Volume
@@ -101,8 +100,7 @@ public class BasicSoundData
 		set
 		{
 			volume = value;
-			if (source != null)
-				source.volume = volume * clip.Volume * SoundPlayer.Instance.SoundVolume;
+			ApplyVolume();
 		}
 	}
 
@@ -112,7 +110,7 @@ public class BasicSoundData
 		set
 		{
 			pitch = value;
-			if (source != null)
+			if (source != null && clip != null)
 				source.pitch = pitch * clip.Pitch;
 		}
 	}
@@ -124,7 +122,7 @@ public class BasicSoundData
 
 	public float ClipLength
 	{
-		get { return clip != null && clip.Clip != null ? clip.Clip.length : 0f; }
+		get { return source != null && source.clip != null ? source.clip.length : 0f; }
 	}
 
 	public bool IsPlaying

@@ -1,5 +1,5 @@
-using UnityEngine;
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// Plays the game's sound effects. One instance lives on the system root, kept across scene loads,
@@ -21,7 +21,112 @@ public class SoundPlayer : MonoBehaviour
 		}
 	}
 
+	[SerializeField]
+	private int _sourceCount = 24;
+	[SerializeField]
+	private int _transformSoundCount = 8;
+
 	private float soundVolume = 1f;
+
+	/// <summary>
+	/// Each source sits on its own child object, so a positioned sound can move it. A lent source
+	/// maps to the sound that holds it; the order of lending is kept so the oldest goes first when
+	/// every source is busy.
+	/// </summary>
+	private List<AudioSource> sources = new List<AudioSource>();
+	private Dictionary<AudioSource, ISound> lent = new Dictionary<AudioSource, ISound>();
+	private List<AudioSource> lendOrder = new List<AudioSource>();
+	private List<TransformSound> transformSounds = new List<TransformSound>();
+
+	private void Awake()
+	{
+		for (int i = 0; i < _sourceCount; i++)
+		{
+			GameObject obj = new GameObject("Source" + i);
+			obj.transform.parent = transform;
+			AudioSource src = obj.AddComponent<AudioSource>();
+			src.playOnAwake = false;
+			sources.Add(src);
+		}
+		for (int i = 0; i < _transformSoundCount; i++)
+		{
+			TransformSound follower = gameObject.AddComponent<TransformSound>();
+			follower.Free();
+			transformSounds.Add(follower);
+		}
+	}
+
+	/// <summary>
+	/// Lends a source to a sound: a free one, else one whose sound is over, else the one lent
+	/// longest ago, taken from its sound by force.
+	/// </summary>
+	public AudioSource GetSource(ISound sound)
+	{
+		AudioSource src = null;
+		for (int i = 0; i < sources.Count && src == null; i++)
+		{
+			if (!lent.ContainsKey(sources[i]))
+				src = sources[i];
+		}
+		for (int i = 0; i < lendOrder.Count && src == null; i++)
+		{
+			if (lent[lendOrder[i]].FreeSource(lendOrder[i], false))
+				src = lendOrder[i];
+		}
+		if (src == null && lendOrder.Count > 0)
+		{
+			src = lendOrder[0];
+			lent[src].FreeSource(src, true);
+		}
+		if (src == null)
+			return null;
+
+		lendOrder.Remove(src);
+		lendOrder.Add(src);
+		lent[src] = sound;
+		src.transform.localPosition = Vector3.zero;
+		return src;
+	}
+
+	public void ReturnSource(AudioSource src)
+	{
+		lent.Remove(src);
+		lendOrder.Remove(src);
+	}
+
+	public TransformSound GetFreeTransformSound()
+	{
+		for (int i = 0; i < transformSounds.Count; i++)
+		{
+			if (transformSounds[i].IsFree)
+				return transformSounds[i];
+		}
+		return null;
+	}
+
+	public ISound CreateSound(SoundClip clip, bool play = true, object ctx = null)
+	{
+		ISound sound = new Sound.BasicSound(this, clip, ctx);
+		if (play)
+			sound.Play();
+		return sound;
+	}
+
+	public ISound PlayPositionedSound(SoundClip clip, Vector3 pos, object ctx = null)
+	{
+		ISound sound = new Sound.BasicSound(this, clip, ctx);
+		sound.Play();
+		sound.SetPosition(pos);
+		return sound;
+	}
+
+	public ISound CreateTransformSound(SoundClip clip, Transform target, bool play, object ctx)
+	{
+		ISound sound = new Sound.TransformingSound(this, clip, target, ctx);
+		if (play)
+			sound.Play();
+		return sound;
+	}
 
 	public float SoundVolume
 	{
@@ -37,94 +142,5 @@ public class SoundPlayer : MonoBehaviour
 	{
 		if (saver.HasData("soundVol"))
 			SoundVolume = saver.LoadFloat("soundVol");
-	}
-
-	/// <summary>
-	/// Sources lent to the sounds playing on them. Sources are made under this object as needed
-	/// and kept for reuse.
-	/// </summary>
-	private Dictionary<AudioSource, ISound> usedSources = new Dictionary<AudioSource, ISound>();
-	private List<AudioSource> freeSources = new List<AudioSource>();
-	private List<TransformSound> transformSounds = new List<TransformSound>();
-
-	public ISound CreateSound(SoundClip clip, bool play, object ctx)
-	{
-		ISound snd = new Sound.BasicSound(this, clip, ctx);
-		if (play)
-			snd.Play();
-		return snd;
-	}
-
-	public void PlayPositionedSound(SoundClip clip, Vector3 pos, object ctx)
-	{
-		ISound snd = new Sound.BasicSound(this, clip, ctx);
-		snd.Play();
-		snd.SetPosition(pos);
-	}
-
-	public ISound CreateTransformSound(SoundClip clip, Transform target, bool play, object ctx)
-	{
-		ISound snd = new Sound.TransformingSound(this, clip, target, ctx);
-		if (play)
-			snd.Play();
-		return snd;
-	}
-
-	public AudioSource GetFreeSource(ISound user)
-	{
-		AudioSource src;
-		if (freeSources.Count > 0)
-		{
-			src = freeSources[freeSources.Count - 1];
-			freeSources.RemoveAt(freeSources.Count - 1);
-		}
-		else
-		{
-			GameObject ob = new GameObject("SoundSource");
-			ob.transform.parent = transform;
-			src = ob.AddComponent<AudioSource>();
-			src.playOnAwake = false;
-		}
-		usedSources[src] = user;
-		return src;
-	}
-
-	public void ReleaseSource(AudioSource src)
-	{
-		if (usedSources.Remove(src))
-			freeSources.Add(src);
-	}
-
-	public TransformSound GetFreeTransformSound()
-	{
-		for (int i = 0; i < transformSounds.Count; i++)
-		{
-			if (transformSounds[i].IsFree)
-				return transformSounds[i];
-		}
-		TransformSound follower = gameObject.AddComponent<TransformSound>();
-		follower.Free();
-		transformSounds.Add(follower);
-		return follower;
-	}
-
-	/// <summary>
-	/// Takes back the sources whose sounds have finished.
-	/// </summary>
-	void LateUpdate()
-	{
-		List<AudioSource> done = null;
-		foreach (KeyValuePair<AudioSource, ISound> used in usedSources)
-		{
-			if (!used.Key.isPlaying && used.Value.FreeSource(used.Key, false))
-			{
-				if (done == null)
-					done = new List<AudioSource>();
-				done.Add(used.Key);
-			}
-		}
-		if (done != null)
-			for (int i = 0; i < done.Count; i++)
-				ReleaseSource(done[i]);
 	}
 }

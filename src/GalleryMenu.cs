@@ -74,7 +74,7 @@ public class GalleryMenu : MonoBehaviour
   void ShowPicture(Texture2D pic)
   {
     // Returning on the same texture keeps it from being unloaded while it is shown.
-    if( pic == oldTex )
+    if( pic == this.oldTex )
       return;
 
     GuiContentData data = new GuiContentData();

@@ -91,6 +91,7 @@ public class GuiAnimator : MonoBehaviour {
 	/// </summary>
 	private static void PlayAnim(ref AnimState state, bool reverse, OnDoneFunc onDone) {
 		state.isPlaying = true;
+		state.isReverse = reverse;
 		state.timer = 0.0f;
 		state.onDone = onDone;
 		if (!reverse) {

@@ -16,7 +16,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> methodCache = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
-        static readonly HashSet<string> lifecycle = new HashSet<string> { "Awake", "OnEnable", "Start", "FixedUpdate", "Update", "LateUpdate", "OnDisable", "OnDestroy" };
+        static readonly HashSet<string> lifecycle = new HashSet<string> { "Awake", "OnEnable", "Start", "FixedUpdate", "Update", "LateUpdate", "OnGUI", "OnDisable", "OnDestroy" };
         static float fixedAccumulator;
         static string pendingLevel;
         internal static int suspendLifecycle;
@@ -45,6 +45,7 @@ namespace UnityEngine
             RunInvokes();
             RunCoroutines(c => c.waitingOn == null || (c.waitingOn is WaitForSeconds && Time.time >= c.resumeTime) || (c.waitingOn is Coroutine w && w.done) || (c.waitingOn is AsyncOperation op && op.isDone));
             CallAll("LateUpdate");
+            RunGUI();
             RunCoroutines(c => c.waitingOn is WaitForEndOfFrame);
             EndOfFrame();
         }
@@ -202,6 +203,20 @@ namespace UnityEngine
                     if (Call(mb, "Start", null) is IEnumerator e) StartCoroutine(mb, e, "Start");
                 }
             }
+        }
+
+        /// <summary>Hands OnGUI a KeyDown event for each key that went down this frame, then a Repaint.</summary>
+        static void RunGUI()
+        {
+            List<Event> events = new List<Event>();
+            foreach (KeyCode key in Input.KeysDown()) events.Add(new Event { type = EventType.KeyDown, keyCode = key });
+            events.Add(new Event { type = EventType.Repaint });
+            foreach (Event e in events)
+            {
+                Event.current = e;
+                CallAll("OnGUI");
+            }
+            Event.current = null;
         }
 
         static void CallAll(string method)

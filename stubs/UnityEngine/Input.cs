@@ -51,6 +51,8 @@ namespace UnityEngine
             mousePosition = Vector3.zero;
         }
 
+        internal static IEnumerable<KeyCode> KeysDown() { return new List<KeyCode>(down); }
+
         public static bool GetKey(KeyCode key) { return heldLastFrame.Contains(key); }
 
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }

@@ -114,7 +114,7 @@ namespace UnityEngine
             }
             if (type.IsValueType && type.Namespace == "UnityEngine") return value;
             if (!type.IsValueType && !type.IsSerializable) return value;
-            object result = type.IsValueType ? value : Activator.CreateInstance(type, true);
+            object result = type.IsValueType ? value : Serialized.NewInstance(type);
             foreach (FieldInfo f in SerializedFields(type, null)) f.SetValue(result, CopyValue(f.GetValue(value), map));
             return result;
         }

@@ -19,10 +19,12 @@ public static class TestScene
 		AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(root, true); } catch (IOException) { } };
 	}
 
-	/// <summary>Resets the engine and points persistentDataPath at a new empty folder, which it returns.</summary>
+	/// <summary>Resets the engine, forgets loaded assets (they keep state, such as loaded saves) and points
+	/// persistentDataPath at a new empty folder, which it returns.</summary>
 	public static string Fresh()
 	{
 		Engine.Reset();
+		Resources.ClearCache();
 		string dir = Path.Combine(root, (++folders).ToString());
 		Directory.CreateDirectory(dir);
 		Application.persistentDataPath = dir;

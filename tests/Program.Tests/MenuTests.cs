@@ -66,4 +66,48 @@ public class MenuTests
 		for (int i = 0; i < 3; i++) Press(KeyCode.RightArrow);
 		Assert.Equal("Secret1", Picture(gallery));
 	}
+
+	static string SongTitle(SoundTestMenu menu)
+	{
+		return menu.transform.Find("Layout/title").GetComponent<TextMesh>().text;
+	}
+
+	[Fact]
+	public void SoundTestBrowsesSongsAndPlaysAndStopsTheChosenOneOnItsLayer()
+	{
+		TestScene.Fresh();
+		SoundTestMenu menu = Place<SoundTestMenu>("Menus/SoundTest");
+		MusicLayer layer = Resources.Load<MusicLayer>("Music/MenuLayer");
+		GameObject playing = menu.transform.Find("Layout/playing/icon").gameObject;
+		bool done = false;
+
+		menu.Show(() => done = true);
+		Engine.Step();
+		Assert.Equal("Title Theme", SongTitle(menu));
+		Press(KeyCode.LeftArrow); // from play to prev
+		Press(KeyCode.Return);
+		Assert.Equal("Cave", SongTitle(menu)); // wraps to the last, the song loaded from Resources
+		Press(KeyCode.RightArrow);
+		Press(KeyCode.RightArrow);
+		Press(KeyCode.RightArrow); // next
+		Press(KeyCode.Return);
+		Press(KeyCode.Return);
+		Assert.Equal("Field", SongTitle(menu));
+
+		Press(KeyCode.LeftArrow);
+		Press(KeyCode.LeftArrow); // play
+		Press(KeyCode.Return);
+		Assert.Equal("Field", MusicSelector.Instance.CurrentSong(layer).SongName);
+		Assert.Same(MusicSelector.Instance.CurrentSong(layer), MusicPlayer.Instance.CurrentSong);
+		Assert.True(playing.activeSelf);
+
+		Press(KeyCode.RightArrow); // stop
+		Press(KeyCode.Return);
+		Assert.Null(MusicSelector.Instance.CurrentSong(layer));
+		Assert.False(playing.activeSelf);
+
+		Press(KeyCode.Escape);
+		Assert.True(done);
+		Assert.False(menu.transform.Find("Layout").gameObject.activeSelf);
+	}
 }

@@ -4,8 +4,10 @@ using UnityEngine;
 /// <summary>
 /// Moves the selection among the active GuiSelectionObjects below it with the move direction,
 /// clicks the selected object with confirm, the active GuiCancelObjectTag with cancel, and the
-/// matching GuiHotkeyTag with a hotkey. A direction goes first to the selected object's
-/// GuiDirConsumerBase or GuiSlidable; only an unused direction moves the selection.
+/// matching GuiHotkeyTag with a hotkey; a click comes when the button is released, so a press that
+/// a menu takes as a key (key configuration) does not click as well. A direction goes first to the
+/// selected object's GuiDirConsumerBase, GuiSliderPusherObject or GuiSlidable; only an unused
+/// direction moves the selection.
 /// </summary>
 public class GuiSelectionHandler : MonoBehaviour
 {
@@ -25,11 +27,11 @@ public class GuiSelectionHandler : MonoBehaviour
 		MappedInput input = _data.Input;
 		listeners.Add(input.RegisterMoveDir(GotMoveDir, _inputPrio));
 		if (_data.GetConfirmBtns() != null)
-			listeners.Add(input.RegisterButtonDown(_data.GetConfirmBtns(), GotConfirm, _inputPrio));
+			listeners.Add(input.RegisterButtonUp(_data.GetConfirmBtns(), GotConfirm, _inputPrio));
 		if (_data.GetCancelButtons() != null)
-			listeners.Add(input.RegisterButtonDown(_data.GetCancelButtons(), GotCancel, _inputPrio));
+			listeners.Add(input.RegisterButtonUp(_data.GetCancelButtons(), GotCancel, _inputPrio));
 		if (_data.GetHotkeyButtons() != null)
-			listeners.Add(input.RegisterButtonDown(_data.GetHotkeyButtons(), GotHotkey, _inputPrio));
+			listeners.Add(input.RegisterButtonUp(_data.GetHotkeyButtons(), GotHotkey, _inputPrio));
 	}
 
 	void OnDisable()
@@ -104,6 +106,9 @@ public class GuiSelectionHandler : MonoBehaviour
 			if (consumer.ConsumeDir(dir))
 				return;
 		}
+		GuiSliderPusherObject pusher = current.GetComponent<GuiSliderPusherObject>();
+		if (pusher != null && pusher.UpdateValue(dir))
+			return;
 		GuiSlidable slidable = current.GetComponent<GuiSlidable>();
 		if (slidable != null && slidable.UpdateValue(dir))
 			return;

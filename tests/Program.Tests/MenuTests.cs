@@ -110,4 +110,83 @@ public class MenuTests
 		Assert.True(done);
 		Assert.False(menu.transform.Find("Layout").gameObject.activeSelf);
 	}
+
+	/// <summary>The keys a key configuration row shows, in order.</summary>
+	static string RowKeys(KeyConfigMenu menu, int row)
+	{
+		Transform list = menu.transform.Find("Layout/buttonList");
+		List<string> keys = new List<string>();
+		foreach (Transform key in list.GetChild(row).Find("keys"))
+			if (key.gameObject.activeSelf) keys.Add(key.Find("text").GetComponent<TextMesh>().text);
+		return string.Join(",", keys);
+	}
+
+	static void Times(int count, KeyCode key)
+	{
+		for (int i = 0; i < count; i++) Press(key);
+	}
+
+	[Fact]
+	public void KeyConfigSetsTheCapturedKeyOnConfirmSavesItAndDefaultRestores()
+	{
+		TestScene.Fresh();
+		KeyConfigMenu menu = Place<KeyConfigMenu>("Menus/KeyConfig");
+		InputButton up = Resources.Load<InputButton>("Input/Up");
+		SaverOwner saver = Resources.Load<SaverOwner>("Saves/Main");
+		bool done = false;
+
+		menu.Show(null, ctx => done = true);
+		Engine.Step();
+		Assert.Equal("UpArrow,W", RowKeys(menu, 0));
+		Press(KeyCode.Return); // the first row, Up: waits for a key
+		Assert.Equal("", RowKeys(menu, 0));
+		Press(KeyCode.I);
+		Assert.Equal("I", RowKeys(menu, 0));
+		Assert.Equal(new[] { KeyCode.UpArrow, KeyCode.W }, up.Data.buttons); // nothing set before confirm
+
+		Times(6, KeyCode.DownArrow); // below the rows: default
+		Press(KeyCode.LeftArrow); // confirm
+		Press(KeyCode.Return);
+		Assert.Equal(new[] { KeyCode.I }, up.Data.buttons);
+		Assert.True(done);
+		Assert.Equal("I", saver.GlobalStorage.GetLocalSaver("buttonMap").GetLocalSaver("Up").LoadData("keys"));
+
+		menu.Show(null, null);
+		Engine.Step();
+		Press(KeyCode.RightArrow); // default
+		Press(KeyCode.Return);
+		Assert.Equal("UpArrow,W", RowKeys(menu, 0));
+		Press(KeyCode.LeftArrow);
+		Press(KeyCode.Return);
+		Assert.Equal(new[] { KeyCode.UpArrow, KeyCode.W }, up.Data.buttons);
+	}
+
+	[Fact]
+	public void AKeyUsedByTwoButtonsBlocksConfirmAndShowsTheInvalidSetup()
+	{
+		TestScene.Fresh();
+		KeyConfigMenu menu = Place<KeyConfigMenu>("Menus/KeyConfig");
+		InputButton down = Resources.Load<InputButton>("Input/Down");
+		GameObject invalid = menu.transform.Find("Layout/invalid/label").gameObject;
+		menu.Show(null, null);
+		Engine.Step();
+
+		Press(KeyCode.DownArrow); // the Down row
+		Press(KeyCode.Return);
+		Press(KeyCode.Return); // Confirm's key: captured, and its release does not restart the capture
+		Assert.Equal("Return", RowKeys(menu, 1));
+		Assert.True(invalid.activeSelf);
+		Assert.Equal("A key is used twice", invalid.GetComponent<TextMesh>().text);
+
+		Times(5, KeyCode.DownArrow);
+		Press(KeyCode.LeftArrow); // confirm
+		Press(KeyCode.Return);
+		Assert.True(menu.transform.Find("Layout").gameObject.activeSelf);
+		Assert.Equal(new[] { KeyCode.DownArrow, KeyCode.S }, down.Data.buttons);
+
+		Press(KeyCode.RightArrow); // default
+		Press(KeyCode.Return);
+		Assert.False(invalid.activeSelf);
+		Assert.Equal("DownArrow,S", RowKeys(menu, 1));
+	}
 }

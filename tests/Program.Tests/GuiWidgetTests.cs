@@ -6,11 +6,17 @@ using Xunit;
 [Collection("engine")]
 public class GuiWidgetTests
 {
+	/// <summary>A prefab as its file holds it.</summary>
+	public static GameObject Prefab(string json)
+	{
+		using (JsonDocument doc = JsonDocument.Parse(json))
+			return (GameObject)Resources.Build(doc.RootElement, "Layout");
+	}
+
 	/// <summary>A layout as a prefab file holds it, placed in the scene.</summary>
 	public static GameObject Spawn(string json)
 	{
-		using (JsonDocument doc = JsonDocument.Parse(json))
-			return (GameObject)Object.Instantiate(Resources.Build(doc.RootElement, "Layout"));
+		return (GameObject)Object.Instantiate(Prefab(json));
 	}
 
 	static void Press(KeyCode key)

@@ -189,4 +189,70 @@ public class MenuTests
 		Assert.False(invalid.activeSelf);
 		Assert.Equal("DownArrow,S", RowKeys(menu, 1));
 	}
+
+	static SuperPauseMenu OpenPause()
+	{
+		PopupOverlay.ShowOverlay("Menus/SuperPause");
+		Engine.Step();
+		return Object.FindObjectOfType<SuperPauseMenu>();
+	}
+
+	[Fact]
+	public void ThePauseMenuPausesTheGameUntilBackAndQuitFadesToTheQuitScene()
+	{
+		TestScene.Fresh();
+		var loaded = new List<string>();
+		Engine.SceneLoader = name => loaded.Add(name);
+		Object.Instantiate(Resources.Load<GameObject>("Overlays/ScreenFader")).name = "ScreenFader";
+
+		SuperPauseMenu pause = OpenPause();
+		Assert.True(ObjectUpdater.Instance.IsPaused());
+		Assert.Equal("Back to the game", pause.transform.Find("Layout/back").GetComponent<TextMesh>().text);
+		Press(KeyCode.Return); // back
+		Assert.False(pause.gameObject.activeSelf);
+		Assert.False(ObjectUpdater.Instance.IsPaused());
+
+		Assert.Same(pause, OpenPause()); // the pooled window opens again
+		Assert.True(ObjectUpdater.Instance.IsPaused());
+		Press(KeyCode.DownArrow);
+		Press(KeyCode.Return); // quit: the screen fades first
+		Assert.False(pause.transform.Find("Layout").gameObject.activeSelf);
+		Assert.Empty(loaded);
+		Engine.Run(0.6f);
+		Assert.Equal(new[] { "Title" }, loaded);
+		Assert.False(ObjectUpdater.Instance.IsPaused());
+	}
+
+	[Fact]
+	public void APauseMenuDestroyedWhileOpenReopensOnceAPlayerSpawnsInTheNextLevel()
+	{
+		TestScene.Fresh();
+		GameObject playerPrefab = GuiWidgetTests.Prefab("""{"type": "GameObject", "name": "Player", "components": [{"type": "Entity"}]}""");
+		PlayerSpawner spawner = null;
+		Engine.SceneLoader = name =>
+		{
+			GameObject go = new GameObject("Spawner");
+			go.SetActive(false);
+			spawner = go.AddComponent<PlayerSpawner>();
+			TestScene.Set(spawner, "_playerPrefab", playerPrefab.GetComponent<Entity>());
+			go.SetActive(true);
+		};
+		OpenPause();
+
+		Application.LoadLevel("Main");
+		Engine.Step(); // the level loads: the open menu goes with the old scene
+		Assert.Null(Object.FindObjectOfType<SuperPauseMenu>());
+		Engine.Step(); // the player spawns
+		Assert.NotNull(spawner.Player);
+		SuperPauseMenu reopened = Object.FindObjectOfType<SuperPauseMenu>();
+		Assert.NotNull(reopened);
+		Assert.True(reopened.transform.Find("Layout").gameObject.activeSelf);
+		Assert.True(ObjectUpdater.Instance.IsPaused());
+
+		reopened.Hide();
+		Application.LoadLevel("Main"); // closed cleanly: it stays closed
+		Engine.Step();
+		Engine.Step();
+		Assert.Null(Object.FindObjectOfType<SuperPauseMenu>());
+	}
 }

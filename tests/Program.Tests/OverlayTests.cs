@@ -65,12 +65,7 @@ public class OverlayTests
 	public void AFadeRunsToItsColourAndCallsBack()
 	{
 		TestScene.Fresh();
-		GameObject fader = GuiWidgetTests.Spawn("""
-		{"type": "GameObject", "name": "ScreenFader",
-		 "components": [{"type": "OverlayFader", "fields": {"_tweener": {"ref": "screen"}}}],
-		 "children": [{"name": "screen", "components": [{"type": "MeshRenderer", "fields": {"_sharedMaterials": [{"type": "Material"}]}},
-		   {"type": "FadeTweener", "fields": {"_renderer": {"ref": "screen"}}}]}]}
-		""");
+		GameObject fader = (GameObject)Object.Instantiate(Resources.Load<GameObject>("Overlays/ScreenFader"));
 		fader.name = "ScreenFader";
 		Engine.Step();
 		FadeEffectData data = TestScene.Asset<FadeEffectData>("Fade", "_faderName", "ScreenFader",

@@ -13,6 +13,15 @@ public class GuiPartsTests
 		Engine.Step();
 	}
 
+	static string[] Playing()
+	{
+		var names = new System.Collections.Generic.List<string>();
+		foreach (AudioSource src in SoundPlayer.Instance.GetComponentsInChildren<AudioSource>())
+			if (src.isPlaying) names.Add(src.clip.name);
+		names.Sort();
+		return names.ToArray();
+	}
+
 	[Fact]
 	public void SelectingPlaysEachSelectEffectAndDeselectingUndoesIt()
 	{
@@ -29,7 +38,10 @@ public class GuiPartsTests
 		    {"type": "SE_SendClick"},
 		    {"type": "GuiAnimator", "fields": {"_time": 1, "_loopMode": "Loop", "_nodes": [{"ref": "b", "component": "GuiAnimScale"}]}},
 		    {"type": "GuiAnimScale", "fields": {"_startScale": [1, 1, 1], "_endScale": [2, 2, 2]}},
-		    {"type": "SE_Animate"}],
+		    {"type": "SE_Animate"},
+		    {"type": "SE_Sound", "fields": {"_onSound": {"type": "SoundClip", "fields": {"_clips": [{"type": "AudioClip", "name": "select"}]}}}},
+		    {"type": "GuiChangeEffect_ClickSound", "fields": {"_value": {"ref": "b"},
+		      "_sound": {"type": "SoundClip", "fields": {"_clips": [{"type": "AudioClip", "name": "click"}]}}}}],
 		   "children": [{"name": "arrow"}]}
 		 ]}
 		""");
@@ -45,6 +57,7 @@ public class GuiPartsTests
 		Assert.Equal("lit", b.GetComponent<Renderer>().sharedMaterial.name);
 		Assert.Equal(1, clicks);
 		Assert.True(b.GetComponent<GuiAnimator>().IsPlaying);
+		Assert.Equal(new[] { "click", "select" }, Playing());
 
 		Press(KeyCode.LeftArrow);
 		Assert.False(b.Find("arrow").gameObject.activeSelf);

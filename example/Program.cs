@@ -25,11 +25,12 @@ public static class Host
                 case "hold": Hold(words[1], count > 0 ? count : 30); break;
                 case "run": Run(words.Length > 1 ? int.Parse(words[1]) : 1); break;
                 case "state": break;
-                case "quit": return;
+                case "quit": Engine.Quit(); return;
                 default: Console.WriteLine("commands: press KEY | hold KEY [FRAMES] | run [FRAMES] | state | quit"); continue;
             }
             PrintState();
         }
+        Engine.Quit();
     }
 
     static void Hold(string keyName, int frames)

@@ -453,6 +453,8 @@ public static class ExpressionParser
             {
                int numArgs = parenStack.Pop();
                output.Add(new Operation(operators.Pop(), numArgs));
+               if (parenStack.Count > 0 && parenStack.Peek() == 0)
+                  parenStack.Push(parenStack.Pop() + 1);
             }
          }
       }

@@ -39,6 +39,7 @@ public class NetLogger : MonoBehaviour
     private class Sink
     {
         private Queue<String> backlog = new Queue<String>();
+        private bool sending;
 
         private TcpClient client;
 
@@ -63,6 +64,7 @@ public class NetLogger : MonoBehaviour
             {
                 if (backlog.Count > 0)
                     return DoSend(backlog.Dequeue());
+                sending = false;
             }
 
             return null;
@@ -72,13 +74,14 @@ public class NetLogger : MonoBehaviour
         {
             lock(backlog)
             {
-                if (backlog.Count > 0)
+                if (sending)
                 {
 
                     backlog.Enqueue(data);
                     return;
                 }
 
+                sending = true;
                 DoSend(data);
             }
         }

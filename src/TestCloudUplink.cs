@@ -60,6 +60,6 @@ public class TestCloudUplink : Clouder.IUplink {
     #endregion
 
     public static Clouder.IUplink Create() {
-        return null;
+        return new TestCloudUplink();
     }
 }

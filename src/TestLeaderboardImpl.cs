@@ -69,7 +69,7 @@ public class TestLeaderboardImpl : LeaderboardListener.ILeaderboardImpl
 
 		ObjectUpdater updater = ObjectUpdater.Instance;
 		// Succeeds after about 10 seconds of game time.
-		updater.AddUpdatable(new Result(updater, 10f, true, result, onDone));
+		new Result(updater, 10f, true, result, onDone);
 	}
 
 	void LeaderboardListener.ILeaderboardImpl.SendRecord(LeaderboardId board, LeaderboardListener.Record record)

@@ -8,7 +8,8 @@ namespace Stats
 	/// </summary>
 	public class CalderenUplink : StatsSystem.IUplink
 	{
-		private static readonly string ObvaDex = "http://stats.example/api/stats";
+		// The service address comes from the STATS_URL setting, defaulting to the one named here.
+		private static string ObvaDex { get { return System.Environment.GetEnvironmentVariable("STATS_URL") ?? "http://stats.example/api/stats"; } }
 		private static readonly string GameTag = "dew2";
 
 		private CalderenLink link;

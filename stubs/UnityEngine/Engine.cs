@@ -66,6 +66,12 @@ namespace UnityEngine
             Application.Reset();
         }
 
+        /// <summary>The host quits: every live behaviour gets OnApplicationQuit, as the engine sends before it closes.</summary>
+        public static void Quit()
+        {
+            foreach (MonoBehaviour mb in behaviours.ToArray()) if (!mb.destroyed && mb.awoken) Call(mb, "OnApplicationQuit", null);
+        }
+
         internal static void RequestLevel(string name) { pendingLevel = name; }
 
         internal static IEnumerable<GameObject> SceneObjects() { return sceneObjects.ToArray(); }

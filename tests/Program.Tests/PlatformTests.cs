@@ -1,0 +1,200 @@
+using System;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class PlatformTests
+{
+	static void StepUntil(Func<bool> done)
+	{
+		var watch = System.Diagnostics.Stopwatch.StartNew();
+		while (!done() && watch.ElapsedMilliseconds < 5000)
+		{
+			Engine.Step();
+			Thread.Sleep(2);
+		}
+	}
+
+	[Fact]
+	public void AnAchievementUnlocksOnceThroughThePlatformSink()
+	{
+		TestScene.Fresh();
+		Statics.Clear(typeof(AchievementListener), "instance");
+		var boss = TestScene.Asset<AchievementId>("Boss");
+		var chest = TestScene.Asset<AchievementId>("Chest");
+		using (var log = new LogCapture())
+		{
+			IAchievementListener listener = AchievementListener.Instance;
+			Assert.True(listener.IsActive);
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<AchievementListener>());
+
+			listener.UnlockAchievement(boss);
+			listener.UnlockAchievement(boss);
+			listener.UnlockAchievement(chest);
+
+			Assert.Single(log.Lines.FindAll(l => l == "Log: Hello we unlocked Boss"));
+			Assert.True(log.Has("Hello we unlocked Chest"));
+		}
+	}
+
+	[Fact]
+	public void AGameStatIsStoredWhenItBeatsTheStoredOneOrAddsUp()
+	{
+		TestScene.Fresh();
+		Statics.Clear(typeof(GameStatListener), "instance");
+		string run = Guid.NewGuid().ToString("N");
+		var best = TestScene.Asset<GameStatId>("Best" + run, "_mode", GameStatId.TypeMode.Int);
+		var share = TestScene.Asset<GameStatId>("Share" + run, "_mode", GameStatId.TypeMode.Percent);
+		var kills = TestScene.Asset<GameStatId>("Kills" + run, "_mode", GameStatId.TypeMode.IncInt, "_isGlobal", false);
+		using (var log = new LogCapture())
+		{
+			IGameStatListener listener = GameStatListener.Instance;
+			Assert.True(listener.IsActive);
+			listener.PushStat(best, new GameStatListener.StatData(5));
+			listener.PushStat(best, new GameStatListener.StatData(3));
+			listener.PushStat(best, new GameStatListener.StatData(8));
+			listener.PushStat(share, new GameStatListener.StatData(1, 4));
+			listener.PushStat(share, new GameStatListener.StatData(1, 2));
+			listener.PushStat(share, new GameStatListener.StatData(1, 3));
+			listener.PushStat(kills, new GameStatListener.StatData(2));
+			listener.PushStat(kills, new GameStatListener.StatData(3));
+
+			var saves = Resources.Load<SaverOwner>("Saves/Main");
+			Assert.Equal(8, saves.GetSaver("/global/gamestats").LoadInt("Best" + run));
+			Assert.Equal(0.5f, saves.GetSaver("/global/gamestats").LoadFloat("Share" + run));
+			Assert.Equal(5, saves.GetSaver("/local/gamestats").LoadInt("Kills" + run));
+			Assert.Equal(new[] { "5", "8" }, Pushed(log, "Best" + run));
+			Assert.Equal(new[] { "25", "50" }, Pushed(log, "Share" + run));
+			Assert.Equal(new[] { "2", "3" }, Pushed(log, "Kills" + run));
+		}
+	}
+
+	static string[] Pushed(LogCapture log, string stat)
+	{
+		string prefix = "Log: Pushing " + stat + " (GameStatId), ";
+		return log.Lines.FindAll(l => l.StartsWith(prefix)).ConvertAll(l => l.Substring(prefix.Length)).ToArray();
+	}
+
+	[Fact]
+	public void LeaderboardRecordsAreSetAndRecordsAnswerLater()
+	{
+		TestScene.Fresh();
+		Statics.Clear(typeof(LeaderboardListener), "instance");
+		var board = TestScene.Asset<LeaderboardId>("Weekly");
+		using (var log = new LogCapture())
+		{
+			ILeaderboardListener listener = LeaderboardListener.Instance;
+			Assert.True(listener.IsActive);
+			listener.SendRecord(board, new LeaderboardListener.Record { data = 42 });
+			Assert.True(log.Has("Set leaderboard record Weekly (LeaderboardId) => 42"));
+		}
+
+		int answers = 0;
+		LeaderboardListener.RecordsResult got = null;
+		LeaderboardListener.Instance.GetRecords(board, 0, 5, (success, result) => { answers++; Assert.True(success); got = result; });
+		var all = new LeaderboardListener.RecordsResult[1];
+		LeaderboardListener.Instance.GetRecords(board, 0, 50, (success, result) => all[0] = result);
+		bool cancelledCalled = false;
+		LeaderboardListener.Instance.GetRecords(board, 0, 5, (success, result) => cancelledCalled = true).Cancel();
+
+		Engine.Run(9f);
+		Assert.Equal(0, answers);
+		Engine.Run(1.5f);
+		Engine.Run(1f);
+
+		Assert.Equal(1, answers);
+		Assert.Equal(5, got.data.Length);
+		Assert.Equal(5, got.totalAvailable);
+		Assert.All(got.data, r => Assert.InRange(r.data, 1, 9999));
+		Assert.Equal(10, all[0].data.Length);
+		Assert.Equal(50, all[0].totalAvailable);
+		Assert.False(cancelledCalled);
+	}
+
+	[Fact]
+	public void SaveWritesCopiesAndDeletesAreMirroredToTheCloudUplink()
+	{
+		string dir = TestScene.Fresh();
+		Statics.Clear(typeof(Clouder), "IsInited", "CurrentUplink", "savedInstance");
+		Statics.Clear(typeof(PlatformInfo), "instance");
+		PlatformInfo.Current.Initialize();
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<Clouder>());
+		Assert.True(Clouder.IsReady);
+
+		string from = Path.Combine(dir, "file_1.id"), to = Path.Combine(dir, "file_2.id");
+		DataIOBase io = DataFileIO.GetCurrentIO();
+		using (var log = new LogCapture())
+		{
+			io.WriteRawFile(from, new byte[] { 1, 2, 3 });
+			io.WriteRawFile(Path.ChangeExtension(from, ".png"), new byte[] { 4 });
+			io.CopySaver(from, to);
+			io.DeleteFile(from);
+			Assert.False(Clouder.IsReady);
+
+			StepUntil(() => Clouder.IsReady);
+
+			Assert.True(Clouder.IsReady);
+			Assert.True(log.Has("pushed 3 to " + from));
+			Assert.True(log.Has("pushed 1 to " + Path.ChangeExtension(from, ".png")));
+			Assert.True(log.Has("copied " + from + " to " + to));
+			Assert.True(log.Has("copied " + Path.ChangeExtension(from, ".png") + " to " + Path.ChangeExtension(to, ".png")));
+			Assert.True(log.Has("deleted " + from));
+			Assert.False(log.Has("Error in Clouder job"));
+		}
+		Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(to));
+		Assert.False(File.Exists(from));
+	}
+
+	const string ModuleData = "{\"type\": \"ModuleRuntimeData\", \"fields\": {\"_inits\": [\"TextUpdating.TextHelper\"]}}";
+	const string ModuleAsset = "{\"type\": \"ModuleDefinition\", \"fields\": {\"_moduleName\": \"TextUpdating\"}}";
+	const string HelperPrefab = "{\"type\": \"GameObject\", \"components\": [{\"type\": \"TextUpdating.TextHelper\", \"fields\": {}}]}";
+
+	[Fact]
+	public void PlatformInitializeRunsModuleAndInitFunctionsOnce()
+	{
+		TestScene.Fresh();
+		Statics.Clear(typeof(Clouder), "IsInited", "CurrentUplink", "savedInstance");
+		using (new TestPlatform("{\"clouderClassName\": \"TestCloudUplink\", \"initFuncs\": [\"Clouder\"], \"modules\": [{\"asset\": \"Modules/Definition\"}]}",
+			("Modules/Definition.json", ModuleAsset), ("Modules/TextUpdating/TextUpdating_data.json", ModuleData), ("Modules/TextUpdating/TextHelper.json", HelperPrefab)))
+		using (var log = new LogCapture())
+		{
+			PlatformInfo platform = PlatformInfo.Current;
+			Assert.Equal("TestCloudUplink", platform.ClouderClassName);
+			platform.Initialize();
+			platform.Initialize();
+
+			Assert.Single(log.Lines.FindAll(l => l == "Log: TextHelper object active, reload with F5"));
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<TextUpdating.TextHelper>());
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<Clouder>());
+		}
+	}
+
+	[Fact]
+	public void PlatformClassNamesThatDoNotResolveCreateNothing()
+	{
+		TestScene.Fresh();
+		using (var log = new LogCapture())
+		{
+			Assert.Null(Utility.CallCreateMethod<AchievementListener.IAchievementSink>("NoSuchSink"));
+			Assert.True(log.Has("Warning: Create error: No class NoSuchSink found"));
+			Assert.Null(Utility.CallCreateMethod<AchievementListener.IAchievementSink>("TestLeaderboardImpl"));
+			Assert.Null(Utility.CallCreateMethod<AchievementListener.IAchievementSink>("TestAchievementSink", "Make"));
+			Assert.True(log.Has("Warning: Create error: No public static method Make found in TestAchievementSink"));
+			Utility.CallInitMethod("StatsSystem");
+			Assert.True(log.Has("Warning: Init error: No public static method Init found in StatsSystem"));
+		}
+		Statics.Clear(typeof(AchievementListener), "instance");
+		using (new TestPlatform("{\"achievementSinkName\": \"NoSuchSink\"}"))
+			Assert.False(AchievementListener.Instance.IsActive);
+		Statics.Clear(typeof(AchievementListener), "instance");
+	}
+
+	[Fact]
+	public void TheVersionFormatsWithPaddedMinorAndRevision()
+	{
+		var version = TestScene.Asset<GameVersion>("Version", "_data", new GameVersion.Data { major = 2, minor = 7, rev = 31 });
+		Assert.Equal("2.07.0031", version.GetVersion());
+	}
+}

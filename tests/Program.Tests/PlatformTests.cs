@@ -171,6 +171,69 @@ public class PlatformTests
 		}
 	}
 
+	const string ModuleConfig = @"
+meta: {
+  name: TextUpdating;
+  dir: { srcdir: src; datadir: data; };
+};
+import: {
+  exec: [
+    ""copy [meta.dir.datadir]/TextHelper.json [resdir]/TextHelper.json"",
+    ""copysrc [meta.dir.srcdir] [tgtdir]/src"",
+    ""addinit TextUpdating.TextHelper"",
+    { mode: if; check: ""$meta.name == TextUpdating""; then: [ ""copy [meta.dir.datadir]/notes.txt [tgtdir]/notes.txt"" ]; else: [ ""copy [meta.dir.datadir]/notes.txt [tgtdir]/other.txt"" ]; },
+    ""unpack everything"",
+  ];
+};
+";
+
+	[Fact]
+	public void AModuleLoadsByCopyingItsFilesAndUnloadUndoesThem()
+	{
+		string dir = TestScene.Fresh();
+		string module = Path.Combine(dir, "Modules", "TextUpdating");
+		Directory.CreateDirectory(Path.Combine(module, "src", "sub"));
+		Directory.CreateDirectory(Path.Combine(module, "data"));
+		File.WriteAllText(Path.Combine(module, "TextUpdating.txt"), ModuleConfig);
+		File.WriteAllText(Path.Combine(module, "src", "Helper.cs"), "// helper");
+		File.WriteAllText(Path.Combine(module, "src", "sub", "Util.cs"), "// util");
+		File.WriteAllText(Path.Combine(module, "data", "TextHelper.json"), HelperPrefab);
+		File.WriteAllText(Path.Combine(module, "data", "notes.txt"), "notes");
+		var definition = TestScene.Asset<ModuleDefinition>("TextUpdating");
+		string[] copies = { "Assets/Resources/Modules/TextUpdating/TextHelper.json", "Assets/Modules/TextUpdating/src/Helper.cs",
+			"Assets/Modules/TextUpdating/src/sub/Util.cs", "Assets/Modules/TextUpdating/notes.txt" };
+
+		string cwd = Directory.GetCurrentDirectory();
+		Directory.SetCurrentDirectory(dir);
+		try
+		{
+			using (var log = new LogCapture())
+			{
+				Assert.False(definition.IsLoaded);
+				definition.Load();
+
+				Assert.True(definition.IsLoaded);
+				Assert.All(copies, f => Assert.True(File.Exists(f), f));
+				Assert.Equal("// util", File.ReadAllText("Assets/Modules/TextUpdating/src/sub/Util.cs"));
+				Assert.False(File.Exists("Assets/Modules/TextUpdating/other.txt"));
+				Assert.True(log.Has("Error: TextUpdating Invalid action: unpack everything"));
+				Assert.True(log.Has("Log: TextUpdating $meta.name == TextUpdating is true"));
+			}
+
+			definition.ClearCache();
+			definition.Unload();
+
+			Assert.False(definition.IsLoaded);
+			Assert.All(copies, f => Assert.False(File.Exists(f), f));
+			Assert.False(Directory.Exists("Assets/Modules/TextUpdating/src"));
+			Assert.True(File.Exists(Path.Combine(module, "src", "sub", "Util.cs")));
+		}
+		finally
+		{
+			Directory.SetCurrentDirectory(cwd);
+		}
+	}
+
 	[Fact]
 	public void PlatformClassNamesThatDoNotResolveCreateNothing()
 	{

@@ -1,0 +1,141 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using StatsService;
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class NetworkTests
+{
+	/// <summary>Runs the stats uplink of a platform that names it, posting to a stats service on loopback.</summary>
+	static void WithStatsService(Action<StatsServer> test)
+	{
+		TestScene.Fresh();
+		Statics.Clear(typeof(StatsSystem), "savedUplink");
+		using (var server = new StatsServer())
+		using (new TestPlatform("{\"statsUplinkName\": \"Stats.CalderenUplink\"}"))
+		{
+			Environment.SetEnvironmentVariable("STATS_URL", server.Url);
+			try
+			{
+				test(server);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("STATS_URL", null);
+				Statics.Clear(typeof(StatsSystem), "savedUplink");
+			}
+		}
+	}
+
+	[Fact]
+	public void PushedStatsAreBatchedAndPostedToTheStatsService()
+	{
+		WithStatsService(server =>
+		{
+			Assert.True(StatsSystem.IsActive());
+			StatsSystem.PushInt("RoomTime_Dungeon1_Entrance", 12);
+			StatsSystem.PushString("Death_Player", "Dungeon1_Entrance");
+			Engine.Run(20f);
+			Thread.Sleep(50);
+			Assert.Equal(0, server.Batches);
+
+			Engine.Run(11f);
+			Assert.True(server.WaitUntil(s => s.Batches == 1));
+			Assert.Equal(new[] { "dew2 RoomTime_Dungeon1_Entrance = 12", "dew2 Death_Player = \"Dungeon1_Entrance\"" },
+				server.Stats.ConvertAll(s => s.ToString()).ToArray());
+
+			for (int i = 0; i < 32; i++) StatsSystem.PushInt("Count_" + i, i);
+			Assert.True(server.WaitUntil(s => s.Batches == 2));
+			Assert.Equal(34, server.Stats.Count);
+			Assert.Equal("31", server.Stats[33].Value);
+
+			StatsSystem.PushString("Menu", "quit \"now\"");
+			StatsSystem.ForceFlush();
+			Assert.True(server.WaitUntil(s => s.Batches == 3));
+			StatsSystem.PushInt("Frames", 9);
+			Engine.Quit();
+			Assert.True(server.WaitUntil(s => s.Batches == 4));
+			Assert.Equal("quit \"now\"", server.Stats[34].Value);
+			Assert.Equal("Frames", server.Stats[35].Key);
+		});
+	}
+
+	[Fact]
+	public void AFailedUploadIsLoggedAndNothingIsSentWithoutAnUplink()
+	{
+		WithStatsService(server =>
+		{
+			string url = server.Url;
+			server.Dispose();
+			using (var log = new LogCapture())
+			{
+				StatsSystem.PushInt("Lost", 1);
+				StatsSystem.ForceFlush();
+				var watch = System.Diagnostics.Stopwatch.StartNew();
+				while (!log.Has("Warning: Stats upload to " + url + " failed") && watch.ElapsedMilliseconds < 5000) Thread.Sleep(5);
+				Assert.True(log.Has("Warning: Stats upload to " + url + " failed"), string.Join("\n", log.Lines));
+			}
+		});
+
+		TestScene.Fresh();
+		Statics.Clear(typeof(StatsSystem), "savedUplink");
+		Assert.False(StatsSystem.IsActive());
+		StatsSystem.PushInt("Nowhere", 1);
+		StatsSystem.ForceFlush();
+		Assert.Null(GameObject.Find("CaldeRen_Uplink"));
+		Statics.Clear(typeof(StatsSystem), "savedUplink");
+	}
+
+	static string ReadUntil(NetworkStream stream, StringBuilder text, string end)
+	{
+		var buffer = new byte[4096];
+		var watch = System.Diagnostics.Stopwatch.StartNew();
+		while (!text.ToString().Contains(end) && watch.ElapsedMilliseconds < 5000)
+		{
+			if (stream.DataAvailable) text.Append(Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
+			else
+			{
+				Engine.Step();
+				Thread.Sleep(2);
+			}
+		}
+		return text.ToString();
+	}
+
+	[Fact]
+	public void TheRemoteLogSendsItsLinesInFramesIncludingThoseFromBeforeTheConnection()
+	{
+		TestScene.Fresh();
+		NetLogger.Init();
+		Debug.Log("before the client");
+		Debug.LogWarning("careful");
+
+		using (var client = new TcpClient())
+		{
+			client.Connect(IPAddress.Loopback, 11001);
+			NetworkStream stream = client.GetStream();
+			var text = new StringBuilder();
+			ReadUntil(stream, text, "<!Log sink accepted, captain Needa\n!>");
+
+			Debug.LogError("broken");
+			for (int i = 0; i < 200; i++) Debug.Log("line " + i);
+			string got = ReadUntil(stream, text, "<!line 199\n!>");
+
+			int at = 0;
+			foreach (string frame in new[] { "<!before the client\n!>", "<!warn:careful\n!>", "<!A NetLogger request!\n!>",
+				"<!Log sink accepted, captain Needa\n!>", "<!err:broken\n\n!>", "<!line 0\n!>", "<!line 100\n!><!line 101\n!>", "<!line 199\n!>" })
+			{
+				int found = got.IndexOf(frame, at, StringComparison.Ordinal);
+				Assert.True(found >= 0, "missing in order: " + frame);
+				at = found + frame.Length;
+			}
+
+			Engine.Reset();
+			Assert.Contains("<!Stop listening\n!>", ReadUntil(stream, text, "<!Stop listening\n!>"));
+		}
+	}
+}

@@ -12,6 +12,16 @@ public class EntityEventsOwner {
     public event OnDamageFunc DamageListener;
     public event OnVarSetFunc VarSetListener;
 
+    /// <summary>
+    /// What came with a room change, for listeners that need more than the two rooms.
+    /// </summary>
+    public class RoomEventData {
+    }
+
+    public delegate void OnRoomChangeFunc(Entity ent, LevelRoom to, LevelRoom from, RoomEventData data);
+
+    public event OnRoomChangeFunc RoomChangeListener;
+
     public void SendDeath(Entity ent) {
         if (DeathListener != null) {
             DeathListener(ent);

@@ -17,6 +17,11 @@ public class LevelRoom : MonoBehaviour
 		get { return new Bounds(transform.TransformPoint(_bounds.center), _bounds.size); }
 	}
 
+	public string RoomName
+	{
+		get { return name; }
+	}
+
 	void OnEnable()
 	{
 		allRooms.Add(this);

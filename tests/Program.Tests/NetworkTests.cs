@@ -65,6 +65,28 @@ public class NetworkTests
 	}
 
 	[Fact]
+	public void ThePlayersRoomTimeAndDeathReachTheStatsService()
+	{
+		WithStatsService(server =>
+		{
+			Engine.SceneLoader = level => EntityScene.Room();
+			Application.LoadLevel("Dungeon1");
+			Engine.Step();
+			Entity player = EntityScene.Make("Player", Vector3.zero, 3f, go => EntityScene.Add<EntityStatsCounter>(go));
+
+			Engine.Run(4f);
+			EntityScene.Hit(player, 1);
+			Engine.Run(1f);
+			EntityScene.Hit(player, 5);
+			StatsSystem.ForceFlush();
+
+			Assert.True(server.WaitUntil(s => s.Stats.Count == 2));
+			Assert.Equal(new[] { "dew2 RoomTime_Dungeon1_Room = 5", "dew2 Death_Player = \"Dungeon1_Room\"" },
+				server.Stats.ConvertAll(s => s.ToString()).ToArray());
+		});
+	}
+
+	[Fact]
 	public void AFailedUploadIsLoggedAndNothingIsSentWithoutAnUplink()
 	{
 		WithStatsService(server =>

@@ -78,6 +78,73 @@ public class PlatformTests
 	}
 
 	[Fact]
+	public void KillingATaggedEntityUnlocksItsAchievementOnceAndCountsTheKill()
+	{
+		TestScene.Fresh();
+		Statics.Clear(typeof(AchievementListener), "instance");
+		Statics.Clear(typeof(GameStatListener), "instance");
+		EntityScene.Room();
+		var slain = TestScene.Asset<AchievementId>("BossSlain");
+		string run = Guid.NewGuid().ToString("N");
+		var kills = TestScene.Asset<GameStatId>("Kills" + run, "_mode", GameStatId.TypeMode.IncInt, "_isGlobal", false);
+		Func<string, Vector3, Entity> foe = (tag, pos) => EntityScene.Make("Foe", pos, 0,
+			go => EntityScene.Add<Killable>(go, "_maxHp", 2f, "_deathData", new KillableOverrideData.DeathData { deathTag = tag }),
+			go => EntityScene.Add<AchievementEntityDeath>(go, "_result", slain, "_tag", "boss"),
+			go => EntityScene.Add<GameStatEntityDeath>(go, "_stat", kills, "_value", 1));
+		Entity minion = foe("minion", new Vector3(3, 0, 0)), boss = foe("boss", Vector3.zero), twin = foe("boss", new Vector3(-3, 0, 0));
+
+		using (var log = new LogCapture())
+		{
+			EntityScene.Hit(minion, 5);
+			Assert.False(log.Has("Hello we unlocked"));
+			EntityScene.Hit(boss, 1);
+			Assert.False(log.Has("Hello we unlocked"));
+			EntityScene.Hit(boss, 1);
+			EntityScene.Hit(twin, 5);
+			Engine.Run(1f);
+
+			Assert.Single(log.Lines.FindAll(l => l == "Log: Hello we unlocked BossSlain"));
+			Assert.Equal(new[] { "1", "1", "1" }, Pushed(log, "Kills" + run));
+		}
+		Assert.Equal(3, Resources.Load<SaverOwner>("Saves/Main").GetSaver("/local/gamestats").LoadInt("Kills" + run));
+	}
+
+	[Fact]
+	public void EntityVarsUnlockAtTheirTargetAndReportTheirShareAsAStat()
+	{
+		TestScene.Fresh();
+		Statics.Clear(typeof(AchievementListener), "instance");
+		Statics.Clear(typeof(GameStatListener), "instance");
+		EntityScene.Room();
+		var hoarder = TestScene.Asset<AchievementId>("Hoarder");
+		string run = Guid.NewGuid().ToString("N");
+		var share = TestScene.Asset<GameStatId>("Found" + run, "_mode", GameStatId.TypeMode.Percent);
+		var sum = TestScene.Asset<ExpressionHolder>("Sum", "_valueExpr", "a + b");
+		var achievementData = new[] {
+			new AchievementEntityVars.VarData { varName = "keys", maxValue = 5 },
+			new AchievementEntityVars.VarData { complexVar = sum, varSignals = new[] { "a", "b" }, maxValue = 5 } };
+		var statData = new[] {
+			new GameStatEntityVars.VarData { varName = "keys", maxValue = 5 },
+			new GameStatEntityVars.VarData { complexVar = sum, varSignals = new[] { "a", "b" }, maxValue = 5 } };
+		Entity ent = EntityScene.Make("Player", Vector3.zero, 0,
+			go => EntityScene.Add<AchievementEntityVars>(go, "_result", hoarder, "_data", achievementData, "_targetVal", 7),
+			go => EntityScene.Add<GameStatEntityVars>(go, "_stat", share, "_data", statData));
+
+		using (var log = new LogCapture())
+		{
+			ent.SetStateVariable("keys", 9);
+			ent.SetStateVariable("other", 50);
+			Assert.False(log.Has("Hello we unlocked"));
+			ent.SetStateVariable("b", 2);
+			ent.SetStateVariable("a", 1);
+
+			Assert.Single(log.Lines.FindAll(l => l == "Log: Hello we unlocked Hoarder"));
+			Assert.Equal(new[] { "50", "70", "80" }, Pushed(log, "Found" + run));
+		}
+		Assert.Equal(0.8f, Resources.Load<SaverOwner>("Saves/Main").GetSaver("/global/gamestats").LoadFloat("Found" + run));
+	}
+
+	[Fact]
 	public void LeaderboardRecordsAreSetAndRecordsAnswerLater()
 	{
 		TestScene.Fresh();

@@ -61,7 +61,7 @@ public static class Host
         GuiWindow window = UnityEngine.Object.FindObjectOfType<GuiWindow>();
         if (window != null) return "window " + window.name + " shown";
         LevelRoot level = UnityEngine.Object.FindObjectOfType<LevelRoot>();
-        if (level != null) return "level with " + level.AllRooms().Count + " room(s)" + DescribePlayer();
+        if (level != null) return "level with " + level.AllRooms().Count + " room(s)" + DescribePlayer() + DescribeEnemies();
         return "nothing shown";
     }
 
@@ -73,6 +73,29 @@ public static class Host
         Vector3 p = player.WorldPosition, f = player.ForwardVector;
         EntityAction action = player.CurrentAction;
         return " | player at (" + p.x.ToString("0.00") + ", " + p.y.ToString("0.00") + ", " + p.z.ToString("0.00") + ") facing ("
-            + f.x.ToString("0.0") + ", " + f.z.ToString("0.0") + ")" + (action != null ? ", in action " + action.ActionName : "");
+            + f.x.ToString("0.0") + ", " + f.z.ToString("0.0") + ")" + (action != null ? ", in action " + action.ActionName : "")
+            + DescribeHp(player);
+    }
+
+    /// <summary>The entities the level's AI controllers drive, where they are and what they do.</summary>
+    static string DescribeEnemies()
+    {
+        string text = "";
+        foreach (Entity ent in UnityEngine.Object.FindObjectsOfType<Entity>())
+        {
+            AIController ai = ent.GetComponent<AIController>();
+            if (ai == null || !ai.HasEntity(ent)) continue;
+            Vector3 p = ent.WorldPosition;
+            EntityAction action = ent.CurrentAction;
+            text += " | " + ent.name + " at (" + p.x.ToString("0.00") + ", " + p.z.ToString("0.00") + ")"
+                + (action != null ? ", in action " + action.ActionName : "") + DescribeHp(ent);
+        }
+        return text;
+    }
+
+    static string DescribeHp(Entity ent)
+    {
+        Killable killable = ent.GetEntityComponent<Killable>();
+        return killable != null ? ", hp " + killable.CurrentHp : "";
     }
 }

@@ -36,7 +36,7 @@ public static class Scenes
 
     /// <summary>
     /// The level: a LevelRoot with its LevelData and one room, the collision world with the room's
-    /// floor, and the spawner that puts the player in.
+    /// floor, the spawner that puts the player in, and an enemy patrolling its path.
     /// </summary>
     public static LevelRoot BuildMain()
     {
@@ -68,6 +68,18 @@ public static class Scenes
         Serialized.Set(spawner, "_cameraPrefab", Resources.Load<GameObject>("Player/Camera"));
         Serialized.Set(spawner, "_controllerPrefab", Resources.Load<PlayerController>("Player/Controller"));
         spawnerObj.SetActive(true);
+
+        GameObject path = new GameObject("EnemyPath");
+        path.transform.SetParent(room.transform, false);
+        foreach (Vector3 p in new[] { new Vector3(3, 0, 4), new Vector3(7, 0, 4), new Vector3(5, 0, 7) })
+        {
+            GameObject point = new GameObject("Point");
+            point.transform.SetParent(path.transform, false);
+            point.transform.position = p;
+        }
+        Serialized.Set(path.AddComponent<PatrolPath>(), "_loop", true);
+        Entity enemy = (Entity)Object.Instantiate(Resources.Load<Entity>("Enemies/Grunt"), new Vector3(3, 0, 4), Quaternion.identity);
+        enemy.transform.SetParent(room.transform, true);
         return root;
     }
 

@@ -67,7 +67,7 @@ public class TargetScanCanceller : AIStateCanceller
 			if ( cancel._useAngle )
 			{
 				traceCone = true;
-				angle = Mathf.Cos(cancel._angle * 0.5f);
+				angle = Mathf.Cos(cancel._angle * Mathf.Deg2Rad * 0.5f);
 			}
 		}
 

@@ -15,6 +15,6 @@ public class TestRumbleDevice : RumbleController.IRumbleDevice {
 	}
 
 	public static RumbleController.IRumbleDevice Create() {
-		return null;
+		return new TestRumbleDevice();
 	}
 }

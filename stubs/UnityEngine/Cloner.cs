@@ -85,7 +85,8 @@ namespace UnityEngine
         {
             for (Type t = type; t != null && t != stopAt && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (IsSerialized(f) || (t.Namespace == "UnityEngine" && !f.IsStatic && !f.IsInitOnly)) yield return f;
+                    // A script's lifecycle flags stay with the original: a copy wakes and starts anew.
+                    if (IsSerialized(f) || (t.Namespace == "UnityEngine" && t != typeof(MonoBehaviour) && !f.IsStatic && !f.IsInitOnly)) yield return f;
         }
 
         static void CopyFields(object from, object to, Dictionary<object, object> map, Type stopAt)
@@ -114,9 +115,20 @@ namespace UnityEngine
             }
             if (type.IsValueType && type.Namespace == "UnityEngine") return value;
             if (!type.IsValueType && !type.IsSerializable) return value;
-            object result = type.IsValueType ? value : Activator.CreateInstance(type, true);
+            object result = type.IsValueType ? value : NewSerialized(type);
             foreach (FieldInfo f in SerializedFields(type, null)) f.SetValue(result, CopyValue(f.GetValue(value), map));
             return result;
+        }
+
+        /// <summary>
+        /// A new instance of a serialized class, as the engine's deserializer makes it: through its
+        /// parameterless constructor, or without a constructor where the class has none.
+        /// </summary>
+        internal static object NewSerialized(Type type)
+        {
+            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                return Activator.CreateInstance(type, true);
+            return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
         }
     }
 

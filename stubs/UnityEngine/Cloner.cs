@@ -115,20 +115,9 @@ namespace UnityEngine
             }
             if (type.IsValueType && type.Namespace == "UnityEngine") return value;
             if (!type.IsValueType && !type.IsSerializable) return value;
-            object result = type.IsValueType ? value : NewSerialized(type);
+            object result = type.IsValueType ? value : Serialized.NewInstance(type);
             foreach (FieldInfo f in SerializedFields(type, null)) f.SetValue(result, CopyValue(f.GetValue(value), map));
             return result;
-        }
-
-        /// <summary>
-        /// A new instance of a serialized class, as the engine's deserializer makes it: through its
-        /// parameterless constructor, or without a constructor where the class has none.
-        /// </summary>
-        internal static object NewSerialized(Type type)
-        {
-            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-                return Activator.CreateInstance(type, true);
-            return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
         }
     }
 

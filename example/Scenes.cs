@@ -68,9 +68,15 @@ public static class Scenes
         Serialized.Set(spawner, "_cameraPrefab", Resources.Load<GameObject>("Player/Camera"));
         Serialized.Set(spawner, "_controllerPrefab", Resources.Load<PlayerController>("Player/Controller"));
         spawnerObj.SetActive(true);
+        Enemy(room.transform);
+        return root;
+    }
 
+    /// <summary>An enemy placed in the room with the looping path it patrols.</summary>
+    static Entity Enemy(Transform room)
+    {
         GameObject path = new GameObject("EnemyPath");
-        path.transform.SetParent(room.transform, false);
+        path.transform.SetParent(room, false);
         foreach (Vector3 p in new[] { new Vector3(3, 0, 4), new Vector3(7, 0, 4), new Vector3(5, 0, 7) })
         {
             GameObject point = new GameObject("Point");
@@ -79,8 +85,8 @@ public static class Scenes
         }
         Serialized.Set(path.AddComponent<PatrolPath>(), "_loop", true);
         Entity enemy = (Entity)Object.Instantiate(Resources.Load<Entity>("Enemies/Grunt"), new Vector3(3, 0, 4), Quaternion.identity);
-        enemy.transform.SetParent(room.transform, true);
-        return root;
+        enemy.transform.SetParent(room, true);
+        return enemy;
     }
 
     /// <summary>The layer of the level's floors, which entities stand on.</summary>

@@ -85,7 +85,8 @@ namespace UnityEngine
         {
             for (Type t = type; t != null && t != stopAt && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (IsSerialized(f) || (t.Namespace == "UnityEngine" && !f.IsStatic && !f.IsInitOnly)) yield return f;
+                    // A script's lifecycle flags stay with the original: a copy wakes and starts anew.
+                    if (IsSerialized(f) || (t.Namespace == "UnityEngine" && t != typeof(MonoBehaviour) && !f.IsStatic && !f.IsInitOnly)) yield return f;
         }
 
         static void CopyFields(object from, object to, Dictionary<object, object> map, Type stopAt)

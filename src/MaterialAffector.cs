@@ -197,7 +197,7 @@ public class MaterialAffector
 				}
 				current = Color.Lerp(current, c.Color, c.Mu);
 			}
-			realMat.color = current;
+			realMat.SetColor(colorValue, current);
 		}
 
 		for (int i = baseTexturers.Count-1; i >= 0; i--)

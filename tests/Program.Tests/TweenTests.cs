@@ -1,0 +1,121 @@
+using UnityEngine;
+using Xunit;
+
+[Collection("engine")]
+public class TweenTests
+{
+	[Fact]
+	public void AMoveOfTwoUpOverASecondIsHalfwayAtHalfTimeAndThereAtTheEnd()
+	{
+		TestScene.Fresh();
+		GameObject sign = new GameObject("Sign");
+		sign.transform.position = new Vector3(1, 0, 0);
+		PositionTweener tween = sign.AddComponent<PositionTweener>();
+		TestScene.Set(tween, "_curve", AnimationCurve.Linear(0, 0, 1, 1));
+		TestScene.Set(tween, "_targetOffset", new Vector3(0, 2, 0));
+		TestScene.Set(tween, "_deactivateWhenDone", true);
+		Engine.Step();
+
+		tween.Show();
+		Engine.Run(0.5f);
+		Fx.Near(new Vector3(1, 1, 0), sign.transform.position, 0.05f);
+		Engine.Run(0.55f);
+		Fx.Near(new Vector3(1, 2, 0), sign.transform.position);
+		Assert.False(tween.enabled);
+
+		// Hiding goes back down and puts the object away at the end.
+		tween.Hide();
+		Engine.Run(1.05f);
+		Fx.Near(new Vector3(1, 0, 0), sign.transform.position);
+		Assert.False(sign.activeSelf);
+
+		// The interpolator moves between two points the same way, eased or not.
+		PositionInterpolator mover = new GameObject("Mover").AddComponent<PositionInterpolator>();
+		mover.StartInterpolation(Vector3.zero, new Vector3(0, 2, 0), 1f);
+		Engine.Run(0.5f);
+		Fx.Near(new Vector3(0, 1, 0), mover.transform.position, 0.05f);
+		Engine.Run(0.55f);
+		Fx.Near(new Vector3(0, 2, 0), mover.transform.position);
+		Assert.False(mover.enabled);
+		TestScene.Set(mover, "mode", PositionInterpolator.Mode.Smooth);
+		mover.Interpolate(0.25f);
+		Fx.Near(new Vector3(0, 2 * 0.15625f, 0), mover.transform.position);
+	}
+
+	[Fact]
+	public void ARotatorTurnsAtItsSpeedAndACurveMoverFollowsItsCurve()
+	{
+		TestScene.Fresh();
+		GameObject fan = new GameObject("Fan");
+		ObjectRotator rotator = fan.AddComponent<ObjectRotator>();
+		TestScene.Set(rotator, "_axes", new[] { new ObjectRotator.AxisData { speed = 90f, axis = Vector3.up } });
+		GameObject buoy = new GameObject("Buoy");
+		buoy.transform.position = new Vector3(0, 1, 0);
+		ObjectCurveMover bob = buoy.AddComponent<ObjectCurveMover>();
+		AnimationCurve wave = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1), new Keyframe(2, 0));
+		TestScene.Set(bob, "_axes", new[] { new ObjectCurveMover.AxisData { dist = 0.5f, curve = wave, axis = Vector3.up } });
+
+		for (int i = 0; i < 60; i++) Engine.Step();
+		Assert.Equal(90f, Quaternion.Angle(Quaternion.identity, fan.transform.rotation), 1);
+		Fx.Near(Vector3.right, fan.transform.forward, 0.02f);
+		Assert.Equal(1.5f, buoy.transform.position.y, 1);
+		// Disabled and enabled again, the rotator starts over from where it began.
+		rotator.enabled = false;
+		rotator.enabled = true;
+		Engine.Step();
+		Assert.InRange(Quaternion.Angle(Quaternion.identity, fan.transform.rotation), 1f, 3f);
+		// The curve mover wraps at the end of its curve.
+		Engine.Run(1f);
+		Assert.Equal(1f, buoy.transform.position.y, 1);
+	}
+
+	[Fact]
+	public void TweenersAndInterpolatorsBlendColoursScalesAndLights()
+	{
+		TestScene.Fresh();
+		GameObject box = new GameObject("Box");
+		box.transform.localScale = new Vector3(2, 2, 2);
+		ScaleTweener grow = box.AddComponent<ScaleTweener>();
+		TestScene.Set(grow, "_inTime", 0.5f);
+		Renderer fader = new GameObject("Fade").AddComponent<MeshRenderer>();
+		fader.sharedMaterial = new Material((Shader)null);
+		fader.gameObject.SetActive(false);
+		FadeTweener fade = fader.gameObject.AddComponent<FadeTweener>();
+		TestScene.Set(fade, "_renderer", fader);
+		TestScene.Set(fade, "_startHidden", false);
+		fade.SetColors(Color.black, Color.white);
+		fader.gameObject.SetActive(true);
+		Engine.Step();
+
+		grow.Show();
+		Fx.Near(new Vector3(0.02f, 0.02f, 0.02f), box.transform.localScale);
+		Engine.Run(0.55f);
+		Fx.Near(new Vector3(2, 2, 2), box.transform.localScale);
+		fade.ForceUpdate(0.25f, 0f, true);
+		Assert.Equal(0.25f, fader.material.color.g, 3);
+
+		// An interpolator tree: the light blends toward its base colour while its child recolours a renderer.
+		Light sun = new GameObject("Sun").AddComponent<Light>();
+		sun.type = LightType.Directional;
+		sun.color = Color.white;
+		GameObject tree = new GameObject("Dusk");
+		tree.SetActive(false);
+		LightInterpolator toBase = tree.AddComponent<LightInterpolator>();
+		ColorInterpolator tint = new GameObject("Tint").AddComponent<ColorInterpolator>();
+		MeshRenderer glass = tint.gameObject.AddComponent<MeshRenderer>();
+		glass.sharedMaterial = new Material((Shader)null);
+		TestScene.Set(tint, "_renderer", glass);
+		TestScene.Set(tint, "_to", Color.red);
+		TestScene.Set(toBase, "_children", new GeneralInterpolator[] { tint });
+		tree.SetActive(true);
+		sun.color = Color.blue;
+		toBase.StartInterpolation(true);
+		toBase.Interpolate(0.5f);
+		Assert.Equal(new Color(0.5f, 0.5f, 1f, 1f), sun.color);
+		Assert.Equal(new Color(0.5f, 0f, 0f, 1f), glass.material.color);
+		toBase.FinishInterpolation(true, false);
+		Assert.Equal(Color.white, sun.color);
+		Assert.False(tree.activeSelf);
+		Assert.False(tint.gameObject.activeSelf);
+	}
+}

@@ -26,7 +26,7 @@ public class SmallLightChanger : UpdateBehaviour, IUpdatable {
 
         SmallLightTag top = SmallLightTag.GetTopTag(_changerTag);
 
-        if (top != currTag) {
+        if ((object)top != currTag) {
             currTag = top;
             // Starting from the current color keeps the fade smooth if the tag changes mid-fade.
             startColor = _target.color;

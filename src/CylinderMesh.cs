@@ -34,6 +34,10 @@ public class CylinderMesh : MonoBehaviour {
     }
 
 
+    private void Awake() {
+        RebuildMesh();
+    }
+
     private void RebuildMesh() {
         var mesh = this.Mesh;
         mesh.Clear();

@@ -135,6 +135,18 @@ public class WorldTexCoordQuad : MonoBehaviour, IMeshCreator
 		
 	}
 	
+	/// <summary>
+	/// Builds the quad, and builds it again whenever it has moved.
+	/// </summary>
+	private void Update()
+	{
+		if(MeshFilter.sharedMesh == null || transform.position != _lastPos)
+		{
+			_lastPos = transform.position;
+			UpdateMesh();
+		}
+	}
+	
 	public Vector3 LastPos {
 		get { return _lastPos; }
 	}	

@@ -30,6 +30,8 @@ public class SlimeTests
 		go.transform.position = new Vector3(0, 1, 0);
 		SlimeSimulator sim = go.AddComponent<SlimeSimulator>();
 		TestScene.Set(sim, "_parts", 12);
+		// The floor plane is 1 below the parts' start.
+		TestScene.Set(sim, "_plane", new Vector4(0, 1, 0, 1));
 		TestScene.Set(sim, "_size", new Vector3(0.5f, 0.5f, 0.5f));
 		// Parts push apart when closer than 0.2 and pull together a little further out.
 		TestScene.Set(sim, "_forces", new AnimationCurve(new Keyframe(0, -2f), new Keyframe(0.2f, 0f), new Keyframe(0.4f, 0.3f), new Keyframe(0.8f, 0f)));
@@ -60,7 +62,7 @@ public class SlimeTests
 		Vector3 min = parts[0].pos, max = parts[0].pos;
 		foreach (SlimeSimulator.Part p in parts)
 		{
-			Assert.InRange(p.pos.y, -0.01f, 0.5f);
+			Assert.InRange(p.pos.y, -1.01f, -0.5f);
 			min = Vector3.Min(min, p.pos);
 			max = Vector3.Max(max, p.pos);
 		}

@@ -7,10 +7,10 @@ using UnityEngine;
 /// </summary>
 public static class Host
 {
-    public static void Main()
+    public static void Main(string[] args)
     {
         Engine.SceneLoader = Scenes.Load;
-        Application.LoadLevel(Scenes.Title);
+        Application.LoadLevel(args.Length > 0 ? args[0] : Scenes.Title);
         Engine.Step();
         PrintState();
         string line;
@@ -25,11 +25,12 @@ public static class Host
                 case "hold": Hold(words[1], count > 0 ? count : 30); break;
                 case "run": Run(words.Length > 1 ? int.Parse(words[1]) : 1); break;
                 case "state": break;
-                case "quit": return;
+                case "quit": Engine.Quit(); return;
                 default: Console.WriteLine("commands: press KEY | hold KEY [FRAMES] | run [FRAMES] | state | quit"); continue;
             }
             PrintState();
         }
+        Engine.Quit();
     }
 
     static void Hold(string keyName, int frames)
@@ -58,10 +59,26 @@ public static class Host
 
     static string Describe()
     {
+        Minigames.Snowboard.Player rider = UnityEngine.Object.FindObjectOfType<Minigames.Snowboard.Player>();
+        if (rider != null) return "rider at " + rider.transform.position + (rider.IsOnGround() ? " riding" : " in the air or down");
+        if (UnityEngine.Object.FindObjectOfType<Minigames.Snowboard.ScreenTitle>() != null) return "snowboard title";
+        SmashPawn[] pawns = UnityEngine.Object.FindObjectsOfType<SmashPawn>();
+        if (pawns.Length > 0) return string.Join(", ", Array.ConvertAll(pawns, p => p.name + " at " + p.transform.position + " " + p.damage + "%"));
         GuiWindow window = UnityEngine.Object.FindObjectOfType<GuiWindow>();
         if (window != null) return "window " + window.name + " shown";
         LevelRoot level = UnityEngine.Object.FindObjectOfType<LevelRoot>();
-        if (level != null) return "level with " + level.AllRooms().Count + " room(s)";
+        if (level != null) return "level with " + level.AllRooms().Count + " room(s)" + DescribePlayer();
         return "nothing shown";
+    }
+
+    static string DescribePlayer()
+    {
+        PlayerSpawner spawner = UnityEngine.Object.FindObjectOfType<PlayerSpawner>();
+        Entity player = spawner != null ? spawner.Player : null;
+        if (player == null) return "";
+        Vector3 p = player.WorldPosition, f = player.ForwardVector;
+        EntityAction action = player.CurrentAction;
+        return " | player at (" + p.x.ToString("0.00") + ", " + p.y.ToString("0.00") + ", " + p.z.ToString("0.00") + ") facing ("
+            + f.x.ToString("0.0") + ", " + f.z.ToString("0.0") + ")" + (action != null ? ", in action " + action.ActionName : "");
     }
 }

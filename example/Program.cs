@@ -67,8 +67,22 @@ public static class Host
         GuiWindow window = UnityEngine.Object.FindObjectOfType<GuiWindow>();
         if (window != null) return "window " + window.name + " shown";
         LevelRoot level = UnityEngine.Object.FindObjectOfType<LevelRoot>();
-        if (level != null) return "level with " + level.AllRooms().Count + " room(s)" + DescribePlayer();
+        if (level != null) return "level with " + level.AllRooms().Count + " room(s)" + DescribePlayer() + DescribeCameraAndMusic();
         return "nothing shown";
+    }
+
+    static string DescribeCameraAndMusic()
+    {
+        string text = "";
+        FollowTransform cam = UnityEngine.Object.FindObjectOfType<FollowTransform>();
+        if (cam != null)
+        {
+            Vector3 c = cam.transform.position;
+            text += " | camera at (" + c.x.ToString("0.00") + ", " + c.y.ToString("0.00") + ", " + c.z.ToString("0.00") + ")";
+        }
+        if (MusicPlayer.InstanceExists && MusicPlayer.Instance.CurrentSong != null)
+            text += " | music " + MusicPlayer.Instance.CurrentSong.SongName;
+        return text;
     }
 
     static string DescribePlayer()

@@ -44,7 +44,7 @@ public static class Scenes
 
     /// <summary>
     /// The level: a LevelRoot with its LevelData and one room, the collision world with the room's
-    /// floor, and the spawner that puts the player in.
+    /// floor, the spawner that puts the player in (its camera follows the player) and the level's music.
     /// </summary>
     public static LevelRoot BuildMain()
     {
@@ -76,6 +76,14 @@ public static class Scenes
         Serialized.Set(spawner, "_cameraPrefab", Resources.Load<GameObject>("Player/Camera"));
         Serialized.Set(spawner, "_controllerPrefab", Resources.Load<PlayerController>("Player/Controller"));
         spawnerObj.SetActive(true);
+
+        GameObject music = new GameObject("Music");
+        music.SetActive(false);
+        MusicActivator activator = music.AddComponent<MusicActivator>();
+        Serialized.Set(activator, "_song", Resources.Load<MusicSong>("Music/Field"));
+        Serialized.Set(activator, "_layer", Resources.Load<MusicLayer>("Music/LevelLayer"));
+        Serialized.Set(activator, "_fadeTime", -1f);
+        music.SetActive(true);
         return root;
     }
 

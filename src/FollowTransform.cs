@@ -4,8 +4,9 @@ using UnityEngine;
 /// <summary>
 /// Keeps the camera at its look vector from the followed point, facing along it. The followed
 /// point is the target, drawn toward a second target by its mu (0 keeps the target, 1 sits on the
-/// second). The base vectors are the serialized ones; SetVectors changes the ones in use. Followers
-/// are found by their tag.
+/// second), kept where the other camera behaviours allow in the current room. The base vectors are
+/// the serialized ones; SetVectors changes the ones in use. Followers are found by their tag. A
+/// follower with no target takes the player that the spawner puts in along with this camera.
 /// </summary>
 public class FollowTransform : CameraBehaviour
 {
@@ -24,6 +25,7 @@ public class FollowTransform : CameraBehaviour
 	private Vector3 upEuler;
 	private Transform secondTarget;
 	private float secondMu;
+	private LevelRoom room;
 
 	/// <summary>
 	/// The follower with the tag, or null. With onlyActive, one that is not active and enabled is
@@ -45,6 +47,14 @@ public class FollowTransform : CameraBehaviour
 		look = _look;
 		upEuler = _upEuler;
 		followers.Add(this);
+		if (_target == null)
+			PlayerSpawner.RegisterSpawnListener(OnPlayerSpawned);
+	}
+
+	private void OnPlayerSpawned(Entity player, GameObject camera, PlayerController cont)
+	{
+		if (this != null && _target == null && camera == transform.root.gameObject)
+			_target = player.transform;
 	}
 
 	private void OnDestroy()
@@ -92,11 +102,23 @@ public class FollowTransform : CameraBehaviour
 		return secondTarget;
 	}
 
+	public override void SetRoom(LevelRoom room)
+	{
+		this.room = room;
+	}
+
 	public override void DoLateUpdate()
 	{
 		if (_target == null)
 			return;
-		transform.position = FollowPoint - look;
+		Vector3 p = FollowPoint;
+		CameraBehaviour[] others = GetComponents<CameraBehaviour>();
+		for (int i = 0; i < others.Length; i++)
+		{
+			if (others[i] != this)
+				p = others[i].GetConstrainedPos(room, p);
+		}
+		transform.position = p - look;
 		transform.rotation = Quaternion.LookRotation(look, Quaternion.Euler(upEuler) * Vector3.up);
 	}
 }

@@ -51,6 +51,26 @@ public class CameraTests
 	}
 
 	[Fact]
+	public void InTheMainSceneTheCameraFollowsTheSpawnedPlayerAndTheLevelMusicPlays()
+	{
+		TestScene.Fresh();
+		Engine.SceneLoader = Scenes.Load;
+		Application.LoadLevel(Scenes.Main);
+		Engine.Step();
+		Engine.Step();
+		Entity player = Object.FindObjectOfType<PlayerSpawner>().Player;
+		FollowTransform follow = Object.FindObjectOfType<FollowTransform>();
+		Assert.Same(follow, FollowTransform.GetFollower("Main", true));
+		Assert.Equal("Main Camera", Camera.main.name);
+
+		player.transform.position = new Vector3(3, 0, 2);
+		Engine.Step();
+		Fx.Near(new Vector3(3, 8, -4), follow.transform.position);
+		Assert.Equal("Field", MusicPlayer.Instance.CurrentSong.SongName);
+		Assert.Same(MusicPlayer.Instance.CurrentSong, MusicSelector.Instance.CurrentSong(Resources.Load<MusicLayer>("Music/LevelLayer")));
+	}
+
+	[Fact]
 	public void ACameraTrackZoomsAndLocksTheFollowerAlongItsSegment()
 	{
 		TestScene.Fresh();

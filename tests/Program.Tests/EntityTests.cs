@@ -38,7 +38,7 @@ public class EntityTests
 		Steps(1);
 
 		Assert.NotNull(spawned);
-		Assert.NotNull(cam.GetComponent<Camera>());
+		Assert.NotNull(cam.GetComponentInChildren<Camera>());
 		Assert.True(cont.HasEntity(spawned));
 		Press(KeyCode.RightArrow, 30);
 		Assert.InRange(spawned.WorldPosition.x, 1.8f, 2.2f);

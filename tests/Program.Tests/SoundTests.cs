@@ -169,6 +169,44 @@ public class MusicTests
 	}
 
 	[Fact]
+	public void AMusicAreaOverridesTheBaseMusicForTheEntityInsideAndItsSwitchStopsItOutOfPlay()
+	{
+		TestScene.Fresh();
+		EntityScene.Room();
+		MusicLayer layer = TestScene.Asset<MusicLayer>("Level");
+		MusicSong town = Song("town"), cave = Song("cave");
+		GameObject baseObj = new GameObject("BaseMusic");
+		baseObj.SetActive(false);
+		TestScene.Set(baseObj.AddComponent<ChangeMusicBase>(), "_song", town);
+		baseObj.SetActive(true);
+		BC_ColliderAABB box = BCScene.Box("CaveArea", new Vector3(5, 1, 0), new Vector3(1, 2, 1), BCScene.TriggerLayer, trigger: true);
+		ChangeMusicArea area = box.gameObject.AddComponent<ChangeMusicArea>();
+		TestScene.Set(area, "_song", cave);
+		TestScene.Set(area, "_priority", 1);
+		Entity hero = EntityScene.Make("Hero", Vector3.zero, 0, go =>
+		{
+			go.AddComponent<RoomSwitchable>();
+			EntityScene.Add<ChangeMusicObject>(go, "_baseLayer", layer);
+		});
+
+		Engine.Run(0.1f);
+		Assert.Same(town, MusicSelector.Instance.CurrentSong(layer));
+		hero.transform.position = new Vector3(5, 0, 0);
+		Engine.Run(0.1f);
+		Assert.Same(cave, MusicSelector.Instance.CurrentSong(layer));
+		hero.transform.position = Vector3.zero;
+		Engine.Run(0.1f);
+		Assert.Same(town, MusicSelector.Instance.CurrentSong(layer));
+
+		// Out of play, the entity's music part is switched off, and back on when it returns.
+		ChangeMusicObject part = hero.GetComponent<ChangeMusicObject>();
+		hero.Deactivate();
+		Assert.False(part.enabled);
+		hero.Activate();
+		Assert.True(part.enabled);
+	}
+
+	[Fact]
 	public void LayersOrderByPriorityWhateverOrderTheyStartIn()
 	{
 		TestScene.Fresh();

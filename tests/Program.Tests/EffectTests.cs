@@ -91,3 +91,117 @@ public class EffectTests
 		Assert.Empty(Fx.Playing("pop"));
 	}
 }
+
+[Collection("engine")]
+public class MaterialTests
+{
+	static Material Mat(string name, Color color)
+	{
+		Material m = new Material((Shader)null) { name = name };
+		m.SetColor("_Color", color);
+		return m;
+	}
+
+	[Fact]
+	public void ATintFadesInOverTheBaseOnACopyAndStoppingItRestoresTheBase()
+	{
+		TestScene.Fresh();
+		Material skin = Mat("Skin", Color.white);
+		MeshRenderer body = null;
+		Entity hero = EntityScene.Make("Hero", Vector3.zero, 0, go =>
+		{
+			body = go.AddComponent<MeshRenderer>();
+			body.sharedMaterial = skin;
+			EntityScene.Add<EntityGraphics>(go, "_renderer", body,
+				"_data", new[] { new EntityGraphics.Data { type = GraphicsMaterialType.Main, mat = skin } });
+		});
+		MaterialColorEffect prefab = Fx.Prefab<MaterialColorEffect>("Hurt", "_matType", GraphicsMaterialType.Main, "_color", Color.red, "_fadeTime", 1f);
+		Engine.Step();
+
+		MaterialColorEffect hurt = EffectFactory.Instance.CreateEffect(prefab, new BaseEffect.EffectData { target = hero.transform, graphics = hero.RealGraphics }).Object;
+		Engine.Run(0.5f);
+		Material shown = body.sharedMaterial;
+		Assert.NotSame(skin, shown);
+		Assert.Equal(Color.white, skin.GetColor("_Color"));
+		Color c = shown.GetColor("_Color");
+		Assert.Equal(1f, c.r, 3);
+		Assert.InRange(c.g, 0.45f, 0.55f);
+		Assert.Equal(c.g, c.b, 3);
+
+		hurt.Stop();
+		Engine.Run(1.1f);
+		Assert.False(hurt.gameObject.activeSelf);
+		Assert.Same(skin, body.sharedMaterial);
+	}
+
+	[Fact]
+	public void TintsStackByPriorityBlendingFromTheLowestAndTexturesTakeTheHighest()
+	{
+		Material baseMat = Mat("Base", Color.white), real = Mat("Real", Color.white);
+		baseMat.SetColor("_OutlineColor", Color.white);
+		MaterialAffector affector = new MaterialAffector(real, baseMat, "_OutlineColor");
+		Assert.Same(baseMat, affector.Material);
+
+		MaterialColorer red = affector.AffectColor(Color.red, 0, 0.5f);
+		affector.Update();
+		Assert.Equal(new Color(1f, 0.5f, 0.5f, 1f), real.GetColor("_OutlineColor"));
+		Assert.Equal(Color.white, real.GetColor("_Color"));
+		Assert.Same(real, affector.Material);
+
+		// A higher priority blends over the lower ones; an equal one added later goes under the older.
+		MaterialColorer blue = affector.AffectColor(Color.blue, 5, 1f);
+		affector.AffectColor(Color.green, 5, 1f);
+		affector.Update();
+		Assert.Equal(Color.blue, real.GetColor("_OutlineColor"));
+		blue.Stop();
+		affector.Update();
+		Assert.Equal(Color.green, real.GetColor("_OutlineColor"));
+
+		Texture2D low = new Texture2D(1, 1), high = new Texture2D(1, 1);
+		affector.AffectTexture(high, "_MainTex", 3);
+		MaterialTexturer lowTex = affector.AffectTexture(low, "_MainTex", 1);
+		affector.Update();
+		Assert.Same(high, real.GetTexture("_MainTex"));
+
+		affector.Reset();
+		Assert.Equal(Color.white, real.GetColor("_OutlineColor"));
+		Assert.Null(real.GetTexture("_MainTex"));
+		Assert.True(affector.IsEmpty);
+		red.Mu = 1f;
+		lowTex.Stop();
+		Assert.True(affector.IsEmpty);
+	}
+
+	[Fact]
+	public void SharedMaterialsAreSwappedForCopiesThatTakeTheChanges()
+	{
+		TestScene.Fresh();
+		Material glow = Mat("Glow", Color.white), rock = Mat("Rock", Color.black);
+		MeshRenderer lamp = new GameObject("Lamp").AddComponent<MeshRenderer>();
+		lamp.sharedMaterials = new[] { rock, glow };
+		SharedRendererInterface shared = lamp.gameObject.AddComponent<SharedRendererInterface>();
+		TestScene.Set(shared, "_mat", glow);
+		shared.SetColor(Color.yellow);
+		Assert.Same(rock, lamp.sharedMaterials[0]);
+		Assert.NotSame(glow, lamp.sharedMaterials[1]);
+		Assert.Equal(Color.yellow, lamp.sharedMaterials[1].GetColor("_Color"));
+		Assert.Equal(Color.white, glow.GetColor("_Color"));
+
+		// A level part gives all renderers below it one copy each of its materials.
+		GameObject part = new GameObject("Part");
+		part.SetActive(false);
+		MeshRenderer a = new GameObject("A").AddComponent<MeshRenderer>(), b = new GameObject("B").AddComponent<MeshRenderer>();
+		a.transform.SetParent(part.transform, false);
+		b.transform.SetParent(part.transform, false);
+		a.sharedMaterial = glow;
+		b.sharedMaterials = new[] { rock, glow };
+		CombinedMaterialUpdater combined = part.AddComponent<CombinedMaterialUpdater>();
+		TestScene.Set(combined, "_baseMats", new[] { glow });
+		part.SetActive(true);
+		combined.SetFloat("_Pulse", 0.5f);
+		Assert.Same(a.sharedMaterial, b.sharedMaterials[1]);
+		Assert.Equal(0.5f, a.sharedMaterial.GetFloat("_Pulse"));
+		Assert.Equal(0f, glow.GetFloat("_Pulse"));
+		Assert.Same(rock, b.sharedMaterials[0]);
+	}
+}

@@ -73,4 +73,42 @@ public class HelperTests
 		Engine.Step();
 		Assert.False(shadow.activeSelf);
 	}
+
+	[Fact]
+	public void VariableListenersSwitchObjectsLayersAndHitsWithTheirEntitysVariables()
+	{
+		TestScene.Fresh();
+		EntityScene.Room();
+		GameObject door = null;
+		Entity chest = EntityScene.Make("Chest", Vector3.zero, 5, go =>
+		{
+			door = new GameObject("Lid");
+			door.transform.SetParent(go.transform, false);
+			EntityScene.Add<VarListenerDisable>(go, "_var", "open", "_targetValue", 1,
+				"_compsToDisable", new MonoBehaviour[0], "_compsToEnable", new MonoBehaviour[0],
+				"_objectsToDisable", new[] { door }, "_objectsToEnable", new GameObject[0],
+				"_objRefsToDisable", new string[0], "_objRefsToEnable", new string[0]);
+			EntityScene.Add<VarListenerChangeLayer>(go, "_var", "ghost", "_targetValue", 1, "_target", go, "_layer", (LayerMask)(1 << 12));
+			EntityScene.Add<VarListenerHitDisable>(go, "_var", "shield", "_targetValue", 1);
+		});
+		Killable life = chest.GetComponent<Killable>();
+
+		chest.SetStateVariable("open", 1);
+		Assert.False(door.activeSelf);
+		chest.SetStateVariable("open", 0);
+		Assert.True(door.activeSelf);
+
+		int layer = chest.gameObject.layer;
+		chest.SetStateVariable("ghost", 1);
+		Assert.Equal(12, chest.gameObject.layer);
+		chest.SetStateVariable("ghost", 2);
+		Assert.Equal(layer, chest.gameObject.layer);
+
+		chest.SetStateVariable("shield", 1);
+		EntityScene.Hit(chest, 2);
+		Assert.Equal(5f, life.CurrentHp);
+		chest.SetStateVariable("shield", 0);
+		EntityScene.Hit(chest, 2);
+		Assert.Equal(3f, life.CurrentHp);
+	}
 }

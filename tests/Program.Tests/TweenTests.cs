@@ -118,4 +118,60 @@ public class TweenTests
 		Assert.False(tree.activeSelf);
 		Assert.False(tint.gameObject.activeSelf);
 	}
+
+	/// <summary>An object with an animation of one-second clips and an entity animator over it.</summary>
+	static EntityAnimator Animated(string name, params string[] clips)
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		AnimationClip[] list = System.Array.ConvertAll(clips, c => new AnimationClip { name = c, length = 1f });
+		EntityScene.Add<Animation>(go, "_animations", list, "playAutomatically", false);
+		EntityAnimator anim = EntityScene.Add<EntityAnimator>(go, "_anims", new EntityAnimator.AnimationData[0]);
+		go.SetActive(true);
+		return anim;
+	}
+
+	[Fact]
+	public void AnimationHelpersStartPhaseShowAndPauseTheirAnimations()
+	{
+		TestScene.Fresh();
+		EntityAnimator wheel = Animated("Wheel", "spin");
+		GameObject starter = new GameObject("Starter");
+		starter.SetActive(false);
+		EntityScene.Add<AnimationStarter>(starter, "_animator", wheel, "_anim", "spin");
+		starter.SetActive(true);
+
+		// A phase taken from the position: x 2.3 gives 0.3 for every clip.
+		GameObject flag = new GameObject("Flag");
+		flag.SetActive(false);
+		flag.transform.position = new Vector3(2.3f, 0, 0);
+		Animation wave = EntityScene.Add<Animation>(flag, "_animations", new[] { new AnimationClip { name = "wave", length = 1f } }, "playAutomatically", false);
+		EntityScene.Add<AnimationRandomizer>(flag, "_posScale", new Vector3(1, 0, 0));
+		EntityScene.Add<PausableAnimation>(flag);
+		flag.SetActive(true);
+
+		EntityAnimator bird = Animated("Bird", "peck");
+		GameObject birds = new GameObject("Birds");
+		birds.SetActive(false);
+		EntityScene.Add<RandomAnimObject>(birds, "_time", new Range(0.2f, 0.2f),
+			"_data", new[] { new RandomAnimObject.Data { animator = bird, anim = "peck" } });
+		birds.SetActive(true);
+		Engine.Step();
+
+		Assert.True(wheel.IsPlaying);
+		Assert.True(wheel.GetComponent<Animation>().IsPlaying("spin"));
+		Assert.Equal(0.3f, wave["wave"].normalizedTime, 3);
+		Assert.False(bird.gameObject.activeSelf);
+		Engine.Run(0.25f);
+		Assert.True(bird.gameObject.activeSelf);
+		Assert.True(bird.GetComponent<Animation>().IsPlaying("peck"));
+
+		// Pausing the game stops the animation where it is; the release lets it go on.
+		wave.Play("wave");
+		wave["wave"].speed = 2f;
+		ObjectUpdater.PauseTag pause = ObjectUpdater.Instance.RequestPause();
+		Assert.Equal(0f, wave["wave"].speed);
+		pause.Release();
+		Assert.Equal(2f, wave["wave"].speed);
+	}
 }

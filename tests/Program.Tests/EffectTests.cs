@@ -90,6 +90,68 @@ public class EffectTests
 		Engine.Run(0.6f);
 		Assert.Empty(Fx.Playing("pop"));
 	}
+	[Fact]
+	public void CompoundDelayedAndRepeatingEffectsPlayTheirPartsWhenTheySay()
+	{
+		TestScene.Fresh();
+		DummyQuickEffect pop = Fx.Prefab<DummyQuickEffect>("Pop", "_sound", Fx.Sound("pop", 5f));
+		DummyQuickEffect ring = Fx.Prefab<DummyQuickEffect>("Ring", "_sound", Fx.Sound("ring", 5f));
+		CompoundQuickEffect both = Fx.Prefab<CompoundQuickEffect>("Both", "_effects", new BaseQuickEffect[] { pop, ring });
+		DelayedEffect later = Fx.Prefab<DelayedEffect>("Later", "_realEffects", new BaseQuickEffect[] { ring }, "_countdown", 0.5f);
+		TimedRepeatEffect rain = Fx.Prefab<TimedRepeatEffect>("Rain", "_realEffects", new BaseQuickEffect[] { pop },
+			"_repeatInterval", new Range(0.3f, 0.3f), "_time", 1f, "_posRandomizeValue", Vector3.zero);
+		Engine.Step();
+		EffectFactory factory = EffectFactory.Instance;
+
+		factory.PlayQuickEffect(both, Vector3.zero, null);
+		Assert.Single(Fx.Playing("pop"));
+		Assert.Single(Fx.Playing("ring"));
+		factory.PlayQuickEffect(later, Vector3.zero, null);
+		Engine.Run(0.4f);
+		Assert.Single(Fx.Playing("ring"));
+		Engine.Run(0.2f);
+		Assert.Equal(2, Fx.Playing("ring").Length);
+
+		// Three bursts in its second, 0.3 apart, and nothing after.
+		factory.PlayQuickEffect(rain, new Vector3(3, 0, 0), null);
+		Engine.Run(1.1f);
+		Assert.Equal(4, Fx.Playing("pop").Length);
+		Engine.Run(0.5f);
+		Assert.Equal(4, Fx.Playing("pop").Length);
+
+		// A substitution table swaps one effect for another and leaves the rest.
+		EffectTransformationData swap = TestScene.Asset<EffectTransformationData>("Swap",
+			"_transform", new[] { new EffectTransformationData.Data { from = pop, to = ring } }, "_baseTransform", new EffectTransformationData.BaseData[0]);
+		Assert.Same(ring, EffectTransformationData.GetEffect(swap, pop));
+		Assert.Same(both, EffectTransformationData.GetEffect(swap, both));
+		Assert.Same(pop, EffectTransformationData.GetEffect(null, pop));
+	}
+
+	[Fact]
+	public void ADynamicCompoundRunsItsPartsAndEndsWhenTheyAllHave()
+	{
+		TestScene.Fresh();
+		DummyBaseEffect hum = Fx.Prefab<DummyBaseEffect>("Hum", "_sound", Fx.Sound("hum", 1f, loop: true));
+		DummyBaseEffect buzz = Fx.Prefab<DummyBaseEffect>("Buzz", "_sound", Fx.Sound("buzz", 1f, loop: true), "_scaleVolume", true);
+		DynamicCompoundEffect group = Fx.Prefab<DynamicCompoundEffect>("Group");
+		Transform target = new GameObject("Target").transform;
+		Engine.Step();
+
+		DynamicCompoundEffect.Data data = new DynamicCompoundEffect.Data { target = target, power = 0.5f };
+		data.AddEffect(hum);
+		data.AddEffect(buzz);
+		DynamicCompoundEffect running = EffectFactory.Instance.CreateEffect(group, data).Object;
+		Assert.Single(Fx.Playing("hum"));
+		Assert.Equal(0.5f, Assert.Single(Fx.Playing("buzz")).volume);
+		running.SetPower(0.25f);
+		Assert.Equal(0.25f, Assert.Single(Fx.Playing("buzz")).volume);
+
+		running.Stop();
+		Assert.Empty(Fx.Playing("hum"));
+		Assert.Empty(Fx.Playing("buzz"));
+		Engine.Step();
+		Assert.False(running.gameObject.activeSelf);
+	}
 }
 
 [Collection("engine")]

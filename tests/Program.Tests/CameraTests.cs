@@ -148,4 +148,42 @@ public class CameraTests
 		Assert.False(front);
 		Assert.True(behind);
 	}
+
+	/// <summary>Notes, while the camera renders, whether a renderer is drawn.</summary>
+	class RenderProbe : MonoBehaviour
+	{
+		public Renderer watched;
+		public bool? drawnWhileRendering;
+		void OnPreRender() { drawnWhileRendering = watched.enabled; }
+	}
+
+	[Fact]
+	public void AMirrorCameraReflectsItsViewAndLeavesOutWhatIsBelowItsPlane()
+	{
+		TestScene.Fresh();
+		Camera plain = new GameObject("Plain").AddComponent<Camera>();
+		GameObject mirrorObj = new GameObject("Mirror");
+		Camera mirror = mirrorObj.AddComponent<Camera>();
+		mirrorObj.AddComponent<MirrorCam>();
+		plain.transform.position = mirror.transform.position = new Vector3(0, 2, -5);
+		MeshRenderer under = new GameObject("Under").AddComponent<MeshRenderer>();
+		under.transform.position = new Vector3(0, -1, 0);
+		under.gameObject.AddComponent<MirrorIgnoreObject>();
+		MeshRenderer over = new GameObject("Over").AddComponent<MeshRenderer>();
+		over.transform.position = new Vector3(0, 1, 0);
+		over.gameObject.AddComponent<MirrorIgnoreObject>();
+		RenderProbe probeUnder = mirrorObj.AddComponent<RenderProbe>();
+		probeUnder.watched = under;
+		RenderProbe probeOver = mirrorObj.AddComponent<RenderProbe>();
+		probeOver.watched = over;
+
+		mirror.Render();
+		Assert.False(probeUnder.drawnWhileRendering);
+		Assert.True(probeOver.drawnWhileRendering);
+		Assert.True(under.enabled);
+		Fx.Near(plain.worldToCameraMatrix.MultiplyPoint3x4(new Vector3(1, -3, 2)), mirror.worldToCameraMatrix.MultiplyPoint3x4(new Vector3(1, 3, 2)));
+		// Rendering again reflects once, not twice.
+		mirror.Render();
+		Fx.Near(plain.worldToCameraMatrix.MultiplyPoint3x4(new Vector3(1, -3, 2)), mirror.worldToCameraMatrix.MultiplyPoint3x4(new Vector3(1, 3, 2)));
+	}
 }

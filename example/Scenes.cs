@@ -44,7 +44,8 @@ public static class Scenes
 
     /// <summary>
     /// The level: a LevelRoot with its LevelData and one room, the collision world with the room's
-    /// floor, the spawner that puts the player in, and an enemy patrolling its path.
+    /// floor, the spawner that puts the player in (its camera follows the player), an enemy patrolling
+    /// its path, and the level's music.
     /// </summary>
     public static LevelRoot BuildMain()
     {
@@ -77,6 +78,14 @@ public static class Scenes
         Serialized.Set(spawner, "_controllerPrefab", Resources.Load<PlayerController>("Player/Controller"));
         spawnerObj.SetActive(true);
         Enemy(room.transform);
+
+        GameObject music = new GameObject("Music");
+        music.SetActive(false);
+        MusicActivator activator = music.AddComponent<MusicActivator>();
+        Serialized.Set(activator, "_song", Resources.Load<MusicSong>("Music/Field"));
+        Serialized.Set(activator, "_layer", Resources.Load<MusicLayer>("Music/LevelLayer"));
+        Serialized.Set(activator, "_fadeTime", -1f);
+        music.SetActive(true);
         return root;
     }
 

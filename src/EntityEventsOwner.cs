@@ -12,6 +12,16 @@ public class EntityEventsOwner {
     public event OnDamageFunc DamageListener;
     public event OnVarSetFunc VarSetListener;
 
+    /// <summary>
+    /// What came with a room change, for listeners that need more than the two rooms.
+    /// </summary>
+    public class RoomEventData {
+    }
+
+    public delegate void OnRoomChangeFunc(Entity ent, LevelRoom to, LevelRoom from, RoomEventData data);
+
+    public event OnRoomChangeFunc RoomChangeListener;
+
     public void SendDeath(Entity ent) {
         if (DeathListener != null) {
             DeathListener(ent);
@@ -33,6 +43,12 @@ public class EntityEventsOwner {
     public void SendVarSet(Entity ent, string name, int value) {
         if (VarSetListener != null) {
             VarSetListener(ent, name, value);
+        }
+    }
+
+    public void SendRoomChange(Entity ent, LevelRoom to, LevelRoom from, RoomEventData data) {
+        if (RoomChangeListener != null) {
+            RoomChangeListener(ent, to, from, data);
         }
     }
 }

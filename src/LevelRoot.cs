@@ -73,4 +73,51 @@ public class LevelRoot : MonoBehaviour {
 			return newRoom.GetComponent<LevelRoom>();
 		}
 	}
+
+	private Entity player;
+	private GameObject playerCamera;
+	private LevelRoom currentRoom;
+
+	public LevelRoom CurrentRoom {
+		get { return currentRoom; }
+	}
+
+	private void Awake() {
+		PlayerSpawner.RegisterSpawnListener(GotPlayer);
+	}
+
+	private void GotPlayer(Entity player, GameObject camera, PlayerController cont) {
+		this.player = player;
+		this.playerCamera = camera;
+	}
+
+	/// <summary>
+	/// Follows the player from room to room: the room the player walks into activates, then the
+	/// one left behind finishes its deactivation.
+	/// </summary>
+	private void Update() {
+		if (player == null) {
+			return;
+		}
+		var room = LevelRoom.GetRoomForPosition(player.WorldTracePosition, currentRoom);
+		if (room == null || room == currentRoom) {
+			return;
+		}
+		var from = currentRoom;
+		currentRoom = room;
+		if (from != null) {
+			from.Deactivate();
+		}
+		room.Activate();
+		if (playerCamera != null) {
+			var behaviours = playerCamera.GetComponentsInChildren<CameraBehaviour>();
+			for (int i = 0; i < behaviours.Length; i++) {
+				behaviours[i].SetRoom(room);
+			}
+		}
+		player.LocalEvents.SendRoomChange(player, room, from, new EntityEventsOwner.RoomEventData());
+		if (from != null) {
+			from.DeactivateDone();
+		}
+	}
 }

@@ -109,7 +109,6 @@ public class RoomActionHinter : RoomObjectComponent
         if (_action != null && catchTriggersFunc != null)
         {
             _action.OnGotTrigger -= catchTriggersFunc;
-            catchTriggersFunc = null;
         }
 
         // Running effects are stopped so they do not outlive the room.

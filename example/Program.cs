@@ -61,7 +61,7 @@ public static class Host
         GuiWindow window = UnityEngine.Object.FindObjectOfType<GuiWindow>();
         if (window != null) return "window " + window.name + " shown";
         LevelRoot level = UnityEngine.Object.FindObjectOfType<LevelRoot>();
-        if (level != null) return "level with " + level.AllRooms().Count + " room(s)" + DescribePlayer();
+        if (level != null) return "level with " + level.AllRooms().Count + " room(s)" + (level.CurrentRoom != null ? ", in " + level.CurrentRoom.RoomName : "") + DescribePlayer();
         return "nothing shown";
     }
 

@@ -37,7 +37,7 @@ public class TitleScreenTests
 
         Assert.Equal(Scenes.Main, Application.loadedLevelName);
         Assert.NotNull(Object.FindObjectOfType<LevelRoot>());
-        Assert.Single(Object.FindObjectOfType<LevelRoot>().AllRooms());
+        Assert.Equal(2, Object.FindObjectOfType<LevelRoot>().AllRooms().Count);
         Assert.True(window == null);
     }
 

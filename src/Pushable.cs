@@ -5,7 +5,8 @@ using UnityEngine;
 /// HitTarget is null.
 /// </summary>
 public class Pushable : MonoBehaviour {
-  public enum PushMode { Normal, Float, Slide }
+  // A block slides along the ground under a normal push, so Slide names the same mode.
+  public enum PushMode { Normal, Float, Slide = Normal }
   public struct PushData {
     public Vector3 dir;
     public float dist;

@@ -44,9 +44,9 @@ public static class Scenes
 
     /// <summary>
     /// The level: a LevelRoot with its LevelData and two rooms, the collision world with the rooms'
-    /// floors, and the spawner that puts the player in. In the first room a plate opens the door
-    /// to the second: the plate's touch trigger fires the room action, whose observer hides the
-    /// door.
+    /// floors, the spawner that puts the player in (its camera follows the player) and the level's
+    /// music. In the first room a plate opens the door to the second: the plate's touch trigger
+    /// fires the room action, whose observer hides the door.
     /// </summary>
     public static LevelRoot BuildMain()
     {
@@ -84,6 +84,14 @@ public static class Scenes
         Serialized.Set(spawner, "_cameraPrefab", Resources.Load<GameObject>("Player/Camera"));
         Serialized.Set(spawner, "_controllerPrefab", Resources.Load<PlayerController>("Player/Controller"));
         spawnerObj.SetActive(true);
+
+        GameObject music = new GameObject("Music");
+        music.SetActive(false);
+        MusicActivator activator = music.AddComponent<MusicActivator>();
+        Serialized.Set(activator, "_song", Resources.Load<MusicSong>("Music/Field"));
+        Serialized.Set(activator, "_layer", Resources.Load<MusicLayer>("Music/LevelLayer"));
+        Serialized.Set(activator, "_fadeTime", -1f);
+        music.SetActive(true);
         return root;
     }
 

@@ -51,6 +51,26 @@ public class CameraTests
 	}
 
 	[Fact]
+	public void InTheMainSceneTheCameraFollowsTheSpawnedPlayerAndTheLevelMusicPlays()
+	{
+		TestScene.Fresh();
+		Engine.SceneLoader = Scenes.Load;
+		Application.LoadLevel(Scenes.Main);
+		Engine.Step();
+		Engine.Step();
+		Entity player = Object.FindObjectOfType<PlayerSpawner>().Player;
+		FollowTransform follow = Object.FindObjectOfType<FollowTransform>();
+		Assert.Same(follow, FollowTransform.GetFollower("Main", true));
+		Assert.Equal("Main Camera", Camera.main.name);
+
+		player.transform.position = new Vector3(3, 0, 2);
+		Engine.Step();
+		Fx.Near(new Vector3(3, 8, -4), follow.transform.position);
+		Assert.Equal("Field", MusicPlayer.Instance.CurrentSong.SongName);
+		Assert.Same(MusicPlayer.Instance.CurrentSong, MusicSelector.Instance.CurrentSong(Resources.Load<MusicLayer>("Music/LevelLayer")));
+	}
+
+	[Fact]
 	public void ACameraTrackZoomsAndLocksTheFollowerAlongItsSegment()
 	{
 		TestScene.Fresh();
@@ -127,5 +147,43 @@ public class CameraTests
 		Engine.Step();
 		Assert.False(front);
 		Assert.True(behind);
+	}
+
+	/// <summary>Notes, while the camera renders, whether a renderer is drawn.</summary>
+	class RenderProbe : MonoBehaviour
+	{
+		public Renderer watched;
+		public bool? drawnWhileRendering;
+		void OnPreRender() { drawnWhileRendering = watched.enabled; }
+	}
+
+	[Fact]
+	public void AMirrorCameraReflectsItsViewAndLeavesOutWhatIsBelowItsPlane()
+	{
+		TestScene.Fresh();
+		Camera plain = new GameObject("Plain").AddComponent<Camera>();
+		GameObject mirrorObj = new GameObject("Mirror");
+		Camera mirror = mirrorObj.AddComponent<Camera>();
+		mirrorObj.AddComponent<MirrorCam>();
+		plain.transform.position = mirror.transform.position = new Vector3(0, 2, -5);
+		MeshRenderer under = new GameObject("Under").AddComponent<MeshRenderer>();
+		under.transform.position = new Vector3(0, -1, 0);
+		under.gameObject.AddComponent<MirrorIgnoreObject>();
+		MeshRenderer over = new GameObject("Over").AddComponent<MeshRenderer>();
+		over.transform.position = new Vector3(0, 1, 0);
+		over.gameObject.AddComponent<MirrorIgnoreObject>();
+		RenderProbe probeUnder = mirrorObj.AddComponent<RenderProbe>();
+		probeUnder.watched = under;
+		RenderProbe probeOver = mirrorObj.AddComponent<RenderProbe>();
+		probeOver.watched = over;
+
+		mirror.Render();
+		Assert.False(probeUnder.drawnWhileRendering);
+		Assert.True(probeOver.drawnWhileRendering);
+		Assert.True(under.enabled);
+		Fx.Near(plain.worldToCameraMatrix.MultiplyPoint3x4(new Vector3(1, -3, 2)), mirror.worldToCameraMatrix.MultiplyPoint3x4(new Vector3(1, 3, 2)));
+		// Rendering again reflects once, not twice.
+		mirror.Render();
+		Fx.Near(plain.worldToCameraMatrix.MultiplyPoint3x4(new Vector3(1, -3, 2)), mirror.worldToCameraMatrix.MultiplyPoint3x4(new Vector3(1, 3, 2)));
 	}
 }

@@ -45,4 +45,10 @@ public class EntityEventsOwner {
             VarSetListener(ent, name, value);
         }
     }
+
+    public void SendRoomChange(Entity ent, LevelRoom to, LevelRoom from, RoomEventData data) {
+        if (RoomChangeListener != null) {
+            RoomChangeListener(ent, to, from, data);
+        }
+    }
 }

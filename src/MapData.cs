@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Map facts about one scene, loaded as the Resources asset "Maps/&lt;scene&gt;". WorldMap names the
-/// world the scene belongs to.
+/// The map of a scene, loaded as Resources "Maps/&lt;scene&gt;": WorldMap names the world the
+/// scene belongs to.
 /// </summary>
 [PersistentScriptableObject]
 public class MapData : ScriptableObject

@@ -25,9 +25,9 @@ public class ProjHitDeflecting : ProjHitListener
 			/* Deflect other projectile */
 			Projectile.DeflectResult deflectResult = otherProj.SendDeflectEvent(owner);
 
-			// Only the Default response redirects the other shot, which may handle the deflect
+			// Only the Neutral response redirects the other shot, which may handle the deflect
 			// itself.
-			if (deflectResult == Projectile.DeflectResult.Default)
+			if (deflectResult == Projectile.DeflectResult.Neutral)
 			{
 				Projectile.ProjectileData data = otherProj.CurrentData;
 

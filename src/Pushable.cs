@@ -5,7 +5,7 @@ using UnityEngine;
 /// HitTarget is null.
 /// </summary>
 public class Pushable : MonoBehaviour {
-  public enum PushMode { Normal, Float, Slide }
+  public enum PushMode { Normal, Float, Slide, FloatAdjust, RigidAdjust }
   public struct PushData {
     public Vector3 dir;
     public float dist;

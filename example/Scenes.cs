@@ -117,12 +117,9 @@ public static class Scenes
     /// <summary>The layer of the level's floors, which entities stand on.</summary>
     public const int FloorLayer = 8;
 
-<<<<<<< HEAD
-=======
     /// <summary>The layers of walls and of trigger areas, which the player collides with.</summary>
     public const int WallLayer = 9, TriggerLayer = 11;
 
->>>>>>> issue7
     /// <summary>The minigame's title: confirm starts the slope, cancel ends the minigame.</summary>
     public static ScreenTitle BuildSnowboardTitle()
     {
@@ -277,10 +274,4 @@ public static class Scenes
         go.transform.SetParent(parent, false);
         return go.transform;
     }
-<<<<<<< HEAD
-
-    /// <summary>The layers of walls and of trigger areas, which the player collides with.</summary>
-    public const int WallLayer = 9, TriggerLayer = 11;
-=======
->>>>>>> issue7
 }

@@ -69,7 +69,7 @@ public class EntityPusher : EntityComponent, IUpdatable {
   void Awake() { realAngle = Mathf.Cos(_pushAngle * 0.5f * Mathf.Deg2Rad); }
 
   protected override void DoEnable(Entity owner) {
-    detector = CollisionDetector.GetOrAdd(owner.gameObject);
+    detector = CollisionDetector.GetOrAdd(owner.gameObject, true);
   }
   
   protected override void DoActivate() { timer = 0; pushTarget = null; isPushing = false; animState = null; }

@@ -5,8 +5,9 @@ using UnityEngine;
 /// HitTarget is null.
 /// </summary>
 public class Pushable : MonoBehaviour {
-  // A block slides along the ground under a normal push, so Slide names the same mode.
-  public enum PushMode { Normal, Float, FloatAdjust, RigidAdjust, Slide = Normal }
+  // A block slides along the ground under a normal push, so Slide names the same mode; a
+  // projectile's push asks for a float (FloatAdjust) or a rigid one (RigidAdjust), the same modes.
+  public enum PushMode { Normal, Float, Slide = Normal, FloatAdjust = Float, RigidAdjust = Normal }
   public struct PushData {
     public Vector3 dir;
     public float dist;

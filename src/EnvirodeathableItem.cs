@@ -119,7 +119,7 @@ public class EnvirodeathableItem : ItemComponent, IEnvirodeathable {
 				// can run; otherwise the state stops.
 				if (owner != null && owner.gameObject.activeInHierarchy) {
 					Vector3 p = owner.Owner.transform.position;
-					var cols = PhysicsUtility.OverlapSphere (p, 0.01f, (int)owner._checkLayer);
+					var cols = PhysicsUtility.OverlapSphere (p, 0.01f, (int)owner._checkLayer, true);
 					for (int i = cols.Count - 1; i >= 0; --i) {
 						var area = cols [i].GetComponent<EnvirodeathArea> ();
 						if (area != null) {

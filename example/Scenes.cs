@@ -44,9 +44,9 @@ public static class Scenes
 
     /// <summary>
     /// The level: a LevelRoot with its LevelData and two rooms, the collision world with the rooms'
-    /// floors, the spawner that puts the player in (its camera follows the player), an enemy patrolling
-    /// its path, and the level's music. In the first room a plate opens the door to the second: the
-    /// plate's touch trigger fires the room action, whose observer hides the door.
+    /// floors, the spawner that puts the player in (its camera follows the player) and the player's HUD,
+    /// an enemy patrolling its path, and the level's music. In the first room a plate opens the door to
+    /// the second: the plate's touch trigger fires the room action, whose observer hides the door.
     /// </summary>
     public static LevelRoot BuildMain()
     {
@@ -84,6 +84,12 @@ public static class Scenes
         Serialized.Set(spawner, "_cameraPrefab", Resources.Load<GameObject>("Player/Camera"));
         Serialized.Set(spawner, "_controllerPrefab", Resources.Load<PlayerController>("Player/Controller"));
         spawnerObj.SetActive(true);
+        GameObject hud = new GameObject("HUD");
+        hud.SetActive(false);
+        EntityHUD entityHud = hud.AddComponent<EntityHUD>();
+        Serialized.Set(entityHud, "_data", Resources.Load<EntityHUDData>("Hud/Data"));
+        Serialized.Set(entityHud, "_input", Resources.Load<MappedInput>("Input/Main"));
+        hud.SetActive(true);
         Enemy(room.transform);
 
         GameObject music = new GameObject("Music");

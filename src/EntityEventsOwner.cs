@@ -1,16 +1,19 @@
 /// <summary>
-/// The events of one entity: its death, the hits it takes and its state variables being set.
+/// The events of one entity: its death, the hits it takes, its state variables being set and the
+/// items it picks up.
 /// </summary>
 public class EntityEventsOwner {
     public delegate void OnDeathFunc(Entity ent);
     public delegate void OnDetailedDeathFunc(Entity ent, Killable.DetailedDeathData data);
     public delegate void OnDamageFunc(Entity ent, HitData data);
     public delegate void OnVarSetFunc(Entity ent, string name, int value);
+    public delegate void OnItemGetFunc(Entity ent, Item item);
 
     public event OnDeathFunc DeathListener;
     public event OnDetailedDeathFunc DetailedDeathListener;
     public event OnDamageFunc DamageListener;
     public event OnVarSetFunc VarSetListener;
+    public event OnItemGetFunc ItemGetListener;
 
     /// <summary>
     /// What came with a room change, for listeners that need more than the two rooms.
@@ -43,6 +46,12 @@ public class EntityEventsOwner {
     public void SendVarSet(Entity ent, string name, int value) {
         if (VarSetListener != null) {
             VarSetListener(ent, name, value);
+        }
+    }
+
+    public void SendItemGet(Entity ent, Item item) {
+        if (ItemGetListener != null) {
+            ItemGetListener(ent, item);
         }
     }
 

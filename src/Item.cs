@@ -2,8 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// An item lying in the world. An entity touching it (through its trigger collider) picks it up:
-/// its ItemComponents are applied to the entity, OnPickedUp is raised and the item goes. OnDespawn
-/// is raised whenever it goes.
+/// its ItemComponents are applied to the entity, OnPickedUp is raised, the entity is told (its
+/// ItemGetListener) and the item goes. OnDespawn is raised whenever it goes. Its ItemId gives the
+/// message shown when it is picked up.
 /// </summary>
 [AddComponentMenu("Ittle 2/Item/Item")]
 public class Item : ItemBase, IBC_CollisionEventListener, IBC_TriggerEnterListener {
@@ -12,6 +13,9 @@ public class Item : ItemBase, IBC_CollisionEventListener, IBC_TriggerEnterListen
 
     public event OnPickedUpFunc OnPickedUp;
     public event OnDespawnFunc OnDespawn;
+
+    [SerializeField]
+    private ItemId _itemId;
 
     private ItemComponent[] comps;
     private BC_Collider betterCollider;
@@ -31,6 +35,10 @@ public class Item : ItemBase, IBC_CollisionEventListener, IBC_TriggerEnterListen
 
     protected override Item DoSelectItem(Entity forEnt, ItemBase prefab) {
         return this;
+    }
+
+    public ItemId ItemId {
+        get { return _itemId; }
     }
 
     public bool IsActive {
@@ -78,6 +86,7 @@ public class Item : ItemBase, IBC_CollisionEventListener, IBC_TriggerEnterListen
         if (OnPickedUp != null) {
             OnPickedUp(this, ent);
         }
+        ent.LocalEvents.SendItemGet(ent, this);
         Deactivate();
     }
 

@@ -44,6 +44,20 @@ public class PlayerController : ControllerBase, IUpdatable {
         return ent != null && entity == ent;
     }
 
+    /// <summary>
+    /// The button that starts the named action; null when none does.
+    /// </summary>
+    public InputButton GetActionButton(string actionName) {
+        if (_actions != null) {
+            for (int i = 0; i < _actions.Length; ++i) {
+                if (_actions[i].actionName == actionName) {
+                    return _actions[i].button;
+                }
+            }
+        }
+        return null;
+    }
+
     void IUpdatable.UpdateObject() {
         if (entity == null || entity.InactiveOrDead || _input == null) {
             return;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -20,38 +21,170 @@ public class HudTests
 		return tiles;
 	}
 
-	[Fact]
-	public void ThePlayersHealthMeterFollowsItsHp()
+	static void Hud(EntityHUDData data)
 	{
-		TestScene.Fresh();
 		GameObject hud = new GameObject("HUD");
 		hud.SetActive(false);
-		TestScene.Set(hud.AddComponent<EntityHUD>(), "_data", Resources.Load<EntityHUDData>("Hud/Data"));
+		EntityHUD h = hud.AddComponent<EntityHUD>();
+		TestScene.Set(h, "_data", data);
+		TestScene.Set(h, "_input", Resources.Load<MappedInput>("Input/Main"));
 		hud.SetActive(true);
+	}
+
+	/// <summary>The player spawned with its controller (X attacks), the HUD's windows on the overlay camera.</summary>
+	static Entity Player(float maxHp)
+	{
+		GameObject cam = new GameObject("OverlayCamera");
+		cam.AddComponent<Camera>().orthographicSize = 5f;
 		GameObject spawnerObj = new GameObject("Spawner");
 		spawnerObj.SetActive(false);
 		PlayerSpawner spawner = spawnerObj.AddComponent<PlayerSpawner>();
-		TestScene.Set(spawner, "_playerPrefab", Creature("Player", 12));
+		TestScene.Set(spawner, "_playerPrefab", Creature("Player", maxHp));
+		TestScene.Set(spawner, "_controllerPrefab", Resources.Load<PlayerController>("Player/Controller"));
 		spawnerObj.SetActive(true);
 		Engine.Step();
 		Engine.Step();
+		return spawner.Player;
+	}
 
-		HealthMeter meter = Object.FindObjectOfType<HealthMeter>();
+	static T Window<T>(string name) where T : Component
+	{
+		foreach (T w in GameObject.Find("OverlayCamera").GetComponentsInChildren<T>(true)) if (w.name == name) return w;
+		return null;
+	}
+
+	static ItemId Id(string name, ItemId.ShowMode mode, string tag = null)
+	{
+		return TestScene.Asset<ItemId>(name, "_itemGetString", "item.key", "_showMode", mode, "_showTag", tag);
+	}
+
+	/// <summary>Picks up an item with that id (it adds a key) and tells whether its message shows.</summary>
+	static bool PickUpShows(Entity player, ItemId id)
+	{
+		foreach (ItemMessageBox b in Object.FindObjectsOfType<ItemMessageBox>()) b.Hide();
+		GameObject go = new GameObject(id.name);
+		go.SetActive(false);
+		TestScene.Set(go.AddComponent<VarUpdatingItem>(), "_varName", "keys");
+		TestScene.Set(go.GetComponent<VarUpdatingItem>(), "_addValue", 1);
+		TestScene.Set(go.AddComponent<Item>(), "_itemId", id);
+		ItemFactory.Instance.GetItem(go.GetComponent<Item>(), null, Vector3.zero, false).PickUp(player, false);
+		return Object.FindObjectOfType<ItemMessageBox>() != null;
+	}
+
+	static void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Engine.Step();
+		Input.SetKey(key, false);
+		Engine.Step();
+	}
+
+	class RecordAction : EntityHUDAction
+	{
+		public List<bool> calls = new List<bool>();
+		public override void Do(Entity ent, bool on) { calls.Add(on); }
+	}
+
+	[Fact]
+	public void TheHudShowsThePlayersStateAndHidesWhileItsVariableIsSet()
+	{
+		TestScene.Fresh();
+		Hud(Resources.Load<EntityHUDData>("Hud/Data"));
+		Entity player = Player(12);
+
+		HealthMeter meter = Window<HealthMeter>("HealthMeter");
 		Assert.Equal(new[] { 4, 4, 4 }, Tiles(meter));
-		spawner.Player.GetEntityComponent<Killable>().CurrentHp = 5;
+		player.GetEntityComponent<Killable>().CurrentHp = 5;
 		Engine.Step();
 		Engine.Step();
 		Assert.Equal(new[] { 4, 1, 0 }, Tiles(meter)); // 4 per tile: full, a quarter, empty
+
+		CounterOverlay keys = Window<CounterOverlay>("KeyCounter");
+		WeaponIconOverlay sword = Window<WeaponIconOverlay>("SwordIcon");
+		OverlayWindow map = Window<OverlayWindow>("MapIcon");
+		Assert.False(keys.gameObject.activeSelf || sword.gameObject.activeSelf || map.gameObject.activeSelf);
+
+		Assert.True(PickUpShows(player, Id("Key", ItemId.ShowMode.Once)));
+		Assert.Equal("You got a key!", Object.FindObjectOfType<ItemMessageBox>().GetComponent<TextMesh>().text);
+		Assert.True(keys.gameObject.activeSelf);
+		Assert.Equal("1", keys.GetComponentInChildren<BetterTextMesh>().Text);
+		player.SetStateVariable("sword", 2);
+		Assert.Equal("Sword2", sword.transform.Find("icon").GetComponent<Renderer>().material.mainTexture.name);
+		Assert.Equal("X", sword.transform.Find("key/text").GetComponent<TextMesh>().text); // the key of "attack"
+		Resources.Load<SaverOwner>("Saves/Main").GetSaver("/local/player").SaveBool("hasMap", true);
+		Engine.Step();
+		Assert.True(map.gameObject.activeSelf);
+
+		player.SetStateVariable("hideHud", 1);
+		player.SetStateVariable("keys", 4);
+		Engine.Step();
+		Assert.False(meter.gameObject.activeSelf || keys.gameObject.activeSelf || sword.gameObject.activeSelf || map.gameObject.activeSelf);
+		player.SetStateVariable("hideHud", 0);
+		Engine.Step();
+		Assert.True(meter.gameObject.activeSelf && keys.gameObject.activeSelf && sword.gameObject.activeSelf && map.gameObject.activeSelf);
+		Assert.Equal("4", keys.GetComponentInChildren<BetterTextMesh>().Text); // set while hidden
+	}
+
+	[Fact]
+	public void AnItemsMessageShowsAsItsIdSaysAndATagOnlyOnce()
+	{
+		TestScene.Fresh();
+		GameObject level = new GameObject("Level");
+		TestScene.Set(level.AddComponent<LevelData>(), "_levelName", "Cave");
+		level.AddComponent<LevelRoot>();
+		Hud(Resources.Load<EntityHUDData>("Hud/Data"));
+		Entity player = Player(12);
+		SaverOwner saver = Resources.Load<SaverOwner>("Saves/Main");
+
+		ItemId heart = Id("Heart", ItemId.ShowMode.Normal);
+		Assert.True(PickUpShows(player, heart));
+		for (int i = 0; i < 21; i++) Engine.Step(0.1f);
+		Assert.Null(Object.FindObjectOfType<ItemMessageBox>()); // hidden after its show time
+		Assert.True(PickUpShows(player, heart));
+		Assert.False(PickUpShows(player, Id("Rock", ItemId.ShowMode.Never)));
+
+		Assert.True(PickUpShows(player, Id("Key", ItemId.ShowMode.Once)));
+		Assert.False(PickUpShows(player, Id("BigKey", ItemId.ShowMode.Once, "Key")));
+		Assert.True(saver.GetSaver("/local/player/shownItems").LoadBool("Key"));
+
+		Assert.True(PickUpShows(player, Id("Map", ItemId.ShowMode.OncePerLevel)));
+		Assert.False(PickUpShows(player, Id("Map", ItemId.ShowMode.OncePerLevel)));
+		Assert.True(saver.GetSaver("/local/levels/Cave/shownItems").LoadBool("Map"));
+		Assert.False(saver.GetSaver("/local/player/shownItems").LoadBool("Map"));
+	}
+
+	[Fact]
+	public void AHotkeyRunsItsButtonsActionTogglingOrNotButNotWhileTheHudIsHidden()
+	{
+		TestScene.Fresh();
+		EntityHUDData data = Resources.Load<EntityHUDData>("Hud/Data");
+		OverlayWindow prefab = GuiWidgetTests.Prefab("""{"type": "GameObject", "name": "Button", "components": [{"type": "OverlayWindow"}]}""").GetComponent<OverlayWindow>();
+		RecordAction lamp = ScriptableObject.CreateInstance<RecordAction>(), bomb = ScriptableObject.CreateInstance<RecordAction>();
+		TestScene.Set(data, "_buttons", new[] {
+			new EntityHUDData.Button { hotkey = Resources.Load<InputButton>("Input/Confirm"), buttonPrefab = prefab, buttonAction = lamp },
+			new EntityHUDData.Button { hotkey = Resources.Load<InputButton>("Input/Cancel"), buttonPrefab = prefab, buttonAction = bomb, toggle = false } });
+		Hud(data);
+		Entity player = Player(12);
+
+		Assert.Equal(2, System.Array.FindAll(Object.FindObjectsOfType<OverlayWindow>(), w => w.name == "Button").Length);
+		Press(KeyCode.Return);
+		Press(KeyCode.Return);
+		Press(KeyCode.Escape);
+		Press(KeyCode.Escape);
+		Assert.Equal(new[] { true, false }, lamp.calls);
+		Assert.Equal(new[] { true, true }, bomb.calls);
+
+		player.SetStateVariable("hideHud", 1);
+		Press(KeyCode.Return);
+		Assert.Equal(2, lamp.calls.Count);
+		Assert.Empty(System.Array.FindAll(Object.FindObjectsOfType<OverlayWindow>(), w => w.name == "Button"));
 	}
 
 	[Fact]
 	public void AConnectedMeterFollowsItsEntityUntilStopped()
 	{
 		TestScene.Fresh();
-		GameObject hud = new GameObject("HUD");
-		hud.SetActive(false);
-		TestScene.Set(hud.AddComponent<EntityHUD>(), "_data", Resources.Load<EntityHUDData>("Hud/Data"));
-		hud.SetActive(true);
+		Hud(Resources.Load<EntityHUDData>("Hud/Data"));
 		Entity boss = EntityFactory.Instance.GetEntity(Creature("Boss", 20), null, Vector3.zero);
 		Engine.Step();
 

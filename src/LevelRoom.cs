@@ -3,9 +3,9 @@ using UnityEngine;
 
 /// <summary>
 /// A room of a level; LevelRoot holds its rooms as children. The room covers the box _bounds,
-/// given relative to its own position. A room inits once, activates when the player enters it and
-/// deactivates in two phases when the player leaves: first its objects' components deactivate
-/// (fired triggers reset), then, once the change is done, its objects hide.
+/// given relative to its own position. A room inits once, at the start, activates when the player
+/// enters it and deactivates in two phases when the player leaves: first its objects' components
+/// deactivate (fired triggers reset), then, once the change is done, its objects hide.
 /// </summary>
 public class LevelRoom : MonoBehaviour
 {
@@ -46,6 +46,15 @@ public class LevelRoom : MonoBehaviour
 	void OnDisable()
 	{
 		allRooms.Remove(this);
+	}
+
+	/// <summary>
+	/// A room inits at the level's start, while its objects are all in place; objects joining
+	/// later catch up on their own.
+	/// </summary>
+	void Start()
+	{
+		Init();
 	}
 
 	public void Init()

@@ -13,7 +13,7 @@ public class EntityDropTests
 	}
 
 	/// <summary>An item prefab: a static trigger sphere that adds to a state variable when picked up.</summary>
-	static Item ItemPrefab(string name, string var, int add)
+	internal static Item ItemPrefab(string name, string var, int add)
 	{
 		GameObject go = new GameObject(name);
 		go.SetActive(false);

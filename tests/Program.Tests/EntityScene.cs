@@ -25,14 +25,23 @@ public static class EntityScene
 	/// <summary>
 	/// An entity as its prefab holds it: a walking mover, a hittable, hit points (none when hp is
 	/// 0), a body with a sphere collider standing on the floor layer, and the given parts; then woken
-	/// and activated.
+	/// and activated at pos.
 	/// </summary>
 	public static Entity Make(string name, Vector3 pos, float hp, params System.Action<GameObject>[] parts)
+	{
+		Entity ent = Prefab(name, hp, parts);
+		ent.transform.position = pos;
+		ent.gameObject.SetActive(true);
+		ent.Activate();
+		return ent;
+	}
+
+	/// <summary>The same entity left asleep, as a prefab that the entity factory copies.</summary>
+	public static Entity Prefab(string name, float hp, params System.Action<GameObject>[] parts)
 	{
 		GameObject go = new GameObject(name);
 		go.SetActive(false);
 		go.layer = BCScene.BodyLayer;
-		go.transform.position = pos;
 		Entity ent = Add<Entity>(go, "_floorLayer", (LayerMask)(1 << BCScene.FloorLayer));
 		TestScene.Set(ent, "_defaultMover", Add<Moveable>(go, "_moverName", "walk", "_speed", 4f, "_moveAnim", "walk", "_idleAnim", "idle"));
 		Add<BC_Body>(go);
@@ -41,8 +50,6 @@ public static class EntityScene
 		go.AddComponent<EntityHittable>();
 		if (hp > 0) Add<Killable>(go, "_maxHp", hp, "_hitPrio", 10);
 		foreach (var part in parts) part(go);
-		go.SetActive(true);
-		ent.Activate();
 		return ent;
 	}
 

@@ -436,6 +436,34 @@ public class AITests
 	}
 
 	[Fact]
+	public void ARoomEventHandsTheNamedEntityFromItsControllerToTheNewOneWhichRunsItsStates()
+	{
+		TestScene.Fresh();
+		LevelRoom room = RoomScene.Room(RoomScene.Level(), "Room", Vector3.zero);
+		GameObject sitters = new GameObject("Sitters"), guards = new GameObject("Guards");
+		Idle(sitters, "Sit", -1, "sit");
+		Idle(guards, "Stand", -1, "stand");
+		AIController sitPrefab = sitters.AddComponent<AIController>(), guardPrefab = guards.AddComponent<AIController>();
+		Entity npc = Make("Npc", new Vector3(2, 0, 0), 0, go => Animated(go, "idle", "sit", "stand"), go => go.AddComponent<EntityTag>());
+		AIController old = ControllerFactory.Instance.GetController(sitPrefab);
+		old.ControlEntity(npc);
+		GameObject obj = RoomScene.Obj(room, "Action", Vector3.zero);
+		DummyAction action = obj.AddComponent<DummyAction>();
+		DummyTrigger trigger = Add<DummyTrigger>(obj, "_targets", new RoomAction[] { action });
+		Add<ChangeEntityControllerEventObserver>(obj, "_action", action, "_entityName", "Npc", "_newCont", guardPrefab);
+		obj.SetActive(true);
+		Steps(2);
+		room.Activate();
+		Assert.Equal("sit", Playing(npc));
+
+		trigger.Fire();
+		Steps(2);
+		Assert.False(old.HasEntity(npc));
+		Assert.Same(ControllerFactory.Instance.GetController(guardPrefab), ControllerFactory.Instance.GetControllerForEnt(npc));
+		Assert.Equal("stand", Playing(npc));
+	}
+
+	[Fact]
 	public void AnEnvirodeathCancellerHoldsItsModeOnADeathableWhileItIsInside()
 	{
 		TestScene.Fresh();

@@ -69,19 +69,32 @@ public class NetworkTests
 	{
 		WithStatsService(server =>
 		{
-			Engine.SceneLoader = level => EntityScene.Room();
+			PlayerSpawner spawner = null;
+			Engine.SceneLoader = level =>
+			{
+				LevelRoot root = RoomScene.Level();
+				RoomScene.Room(root, "Hall", Vector3.zero);
+				RoomScene.Room(root, "Vault", new Vector3(20, 0, 0));
+				GameObject go = new GameObject("PlayerSpawner");
+				go.SetActive(false);
+				spawner = EntityScene.Add<PlayerSpawner>(go, "_playerPrefab",
+					EntityScene.Prefab("Player", 3f, p => EntityScene.Add<EntityStatsCounter>(p)));
+				go.SetActive(true);
+			};
 			Application.LoadLevel("Dungeon1");
 			Engine.Step();
-			Entity player = EntityScene.Make("Player", Vector3.zero, 3f, go => EntityScene.Add<EntityStatsCounter>(go));
+			Engine.Step();
+			Entity player = spawner.Player;
 
 			Engine.Run(4f);
 			EntityScene.Hit(player, 1);
+			player.MovePosition(new Vector3(20, 0, 0));
 			Engine.Run(1f);
 			EntityScene.Hit(player, 5);
 			StatsSystem.ForceFlush();
 
-			Assert.True(server.WaitUntil(s => s.Stats.Count == 2));
-			Assert.Equal(new[] { "dew2 RoomTime_Dungeon1_Room = 5", "dew2 Death_Player = \"Dungeon1_Room\"" },
+			Assert.True(server.WaitUntil(s => s.Stats.Count == 3));
+			Assert.Equal(new[] { "dew2 RoomTime_Dungeon1_Hall = 4", "dew2 RoomTime_Dungeon1_Vault = 1", "dew2 Death_Player = \"Dungeon1_Vault\"" },
 				server.Stats.ConvertAll(s => s.ToString()).ToArray());
 		});
 	}

@@ -181,6 +181,37 @@ public class PlatformTests
 	}
 
 	[Fact]
+	public void ARoomEventSendsTheSavedScoreToItsLeaderboardAndPushesItsStatButAFastReplaySendsNothing()
+	{
+		TestScene.Fresh();
+		Statics.Clear(typeof(LeaderboardListener), "instance");
+		Statics.Clear(typeof(GameStatListener), "instance");
+		var board = TestScene.Asset<LeaderboardId>("Arena");
+		string run = Guid.NewGuid().ToString("N");
+		var cleared = TestScene.Asset<GameStatId>("Cleared" + run, "_mode", GameStatId.TypeMode.IncInt, "_isGlobal", false);
+		SaverOwner saves = Resources.Load<SaverOwner>("Saves/Main");
+		saves.GetSaver("/local/arena").SaveInt("score", 1234);
+		LevelRoom room = RoomScene.Room(RoomScene.Level(), "Room", Vector3.zero);
+		GameObject go = RoomScene.Obj(room, "Goal", Vector3.zero);
+		DummyAction action = go.AddComponent<DummyAction>();
+		DummyTrigger trigger = EntityScene.Add<DummyTrigger>(go, "_targets", new RoomAction[] { action });
+		EntityScene.Add<LeaderboardEventObserver>(go, "_action", action, "_board", board, "_saver", saves, "_valuePath", "/local/arena/score");
+		EntityScene.Add<GameStatRoomEventObserver>(go, "_action", action, "_stat", cleared, "_value", 1);
+		go.SetActive(true);
+		room.Activate();
+		using (var log = new LogCapture())
+		{
+			trigger.Fire();
+			room.Deactivate();
+			room.DeactivateDone();
+			room.Activate();
+			Assert.True(action.HasFired);
+			Assert.Single(log.Lines.FindAll(l => l == "Log: Set leaderboard record Arena (LeaderboardId) => 1234"));
+			Assert.Equal(new[] { "1" }, Pushed(log, "Cleared" + run));
+		}
+	}
+
+	[Fact]
 	public void SaveWritesCopiesAndDeletesAreMirroredToTheCloudUplink()
 	{
 		string dir = TestScene.Fresh();

@@ -66,6 +66,15 @@ public class CameraTests
 		player.transform.position = new Vector3(3, 0, 2);
 		Engine.Step();
 		Fx.Near(new Vector3(3, 8, -4), follow.transform.position);
+		// The level camera keeps the followed point inside the player's room until told not to.
+		Transform far = new GameObject("Far").transform;
+		far.position = new Vector3(43, 0, 2);
+		follow.SetSecondTarget(far, 0.5f);
+		Engine.Step();
+		Fx.Near(new Vector3(10, 8, -4), follow.transform.position);
+		follow.GetComponent<LevelCamera>().CancelConstrain(true);
+		Engine.Step();
+		Fx.Near(new Vector3(23, 8, -4), follow.transform.position);
 		Assert.Equal("Field", MusicPlayer.Instance.CurrentSong.SongName);
 		Assert.Same(MusicPlayer.Instance.CurrentSong, MusicSelector.Instance.CurrentSong(Resources.Load<MusicLayer>("Music/LevelLayer")));
 	}

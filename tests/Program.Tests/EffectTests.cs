@@ -152,11 +152,67 @@ public class EffectTests
 		Engine.Step();
 		Assert.False(running.gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void ARoomEventPlaysItsEffectsInAndOutAndAnEffectedObjectKeepsItsOwnWhileEnabled()
+	{
+		TestScene.Fresh();
+		DummyQuickEffect pop = Fx.Prefab<DummyQuickEffect>("Pop", "_sound", Fx.Sound("pop", 5f));
+		DummyQuickEffect ring = Fx.Prefab<DummyQuickEffect>("Ring", "_sound", Fx.Sound("ring", 5f));
+		DummyBaseEffect glow = Fx.Prefab<DummyBaseEffect>("Glow", "_sound", Fx.Sound("hum", 1f, loop: true));
+		LevelRoom room = RoomScene.Room(RoomScene.Level(), "Room", Vector3.zero);
+		GameObject torch = RoomScene.Obj(room, "Torch", new Vector3(3, 0, 0));
+		DummyTrigger trigger = EntityScene.Add<DummyTrigger>(torch, "_targets", new RoomAction[0]);
+		EntityScene.Add<EffectEventObserver>(torch, "_trigger", trigger, "_onEffect", pop, "_offEffect", ring, "_contEffect", glow);
+		torch.SetActive(true);
+		Engine.Step();
+		room.Activate();
+
+		trigger.Fire();
+		Assert.Equal(new Vector3(3, 0, 0), Assert.Single(Fx.Playing("pop")).transform.position);
+		Assert.Single(Fx.Playing("hum"));
+		trigger.Unfire();
+		Assert.Single(Fx.Playing("ring"));
+		Assert.Empty(Fx.Playing("hum"));
+
+		GameObject lamp = new GameObject("Lamp");
+		lamp.SetActive(false);
+		lamp.transform.position = new Vector3(0, 0, 5);
+		EntityScene.Add<EffectedObject>(lamp, "_effects", new BaseEffect[] { glow, null }, "_startEffect", pop);
+		lamp.SetActive(true);
+		Assert.Equal(2, Fx.Playing("pop").Length);
+		DummyBaseEffect lit = EffectFactory.Instance.EffectRoot.GetComponentInChildren<DummyBaseEffect>();
+		Engine.Step();
+		Assert.Equal(lamp.transform.position, Assert.Single(Fx.Playing("hum")).transform.position);
+		lamp.SetActive(false);
+		Assert.Empty(Fx.Playing("hum"));
+		Assert.False(lit.gameObject.activeSelf);
+	}
 }
 
 [Collection("engine")]
 public class MaterialTests
 {
+	[Fact]
+	public void ARoomEventSwapsTheMaterialInItsSlotAndTheRoomsResetPutsTheOldOneBack()
+	{
+		TestScene.Fresh();
+		Material rock = Mat("Rock", Color.black), dull = Mat("Dull", Color.black), lit = Mat("Lit", Color.white);
+		LevelRoom room = RoomScene.Room(RoomScene.Level(), "Room", Vector3.zero);
+		GameObject crystal = RoomScene.Obj(room, "Crystal", Vector3.zero);
+		MeshRenderer renderer = crystal.AddComponent<MeshRenderer>();
+		renderer.sharedMaterials = new[] { rock, dull };
+		DummyTrigger trigger = EntityScene.Add<DummyTrigger>(crystal, "_targets", new RoomAction[0]);
+		EntityScene.Add<ChangeMaterialEventObserver>(crystal, "_trigger", trigger, "_renderer", renderer, "_material", lit, "_matIndex", 1);
+		crystal.SetActive(true);
+		room.Activate();
+
+		trigger.Fire();
+		Assert.Equal(new[] { rock, lit }, renderer.sharedMaterials);
+		room.Deactivate();
+		Assert.Equal(new[] { rock, dull }, renderer.sharedMaterials);
+	}
+
 	static Material Mat(string name, Color color)
 	{
 		Material m = new Material((Shader)null) { name = name };

@@ -207,6 +207,31 @@ public class MusicTests
 	}
 
 	[Fact]
+	public void RoomEventsStartASongOnTheirLayerAndStopTheLayer()
+	{
+		TestScene.Fresh();
+		MusicLayer boss = TestScene.Asset<MusicLayer>("Boss", "_prio", 5);
+		MusicSong fight = Song("fight");
+		LevelRoom room = RoomScene.Room(RoomScene.Level(), "Arena", Vector3.zero);
+		GameObject go = RoomScene.Obj(room, "Fight", Vector3.zero);
+		DummyTrigger start = EntityScene.Add<DummyTrigger>(go, "_targets", new RoomAction[0]);
+		DummyTrigger end = EntityScene.Add<DummyTrigger>(go, "_targets", new RoomAction[0]);
+		EntityScene.Add<ChangeMusicEventObserver>(go, "_trigger", start, "_layer", boss, "_song", fight);
+		EntityScene.Add<ChangeMusicEventObserver>(go, "_trigger", end, "_layer", boss, "_stopLayer", true);
+		go.SetActive(true);
+		room.Activate();
+
+		start.Fire();
+		Engine.Step();
+		Assert.Same(fight, MusicSelector.Instance.CurrentSong(boss));
+		Assert.Single(Fx.Playing("fight"));
+		end.Fire();
+		Engine.Step();
+		Assert.Null(MusicSelector.Instance.CurrentSong(boss));
+		Assert.Empty(Fx.Playing("fight"));
+	}
+
+	[Fact]
 	public void LayersOrderByPriorityWhateverOrderTheyStartIn()
 	{
 		TestScene.Fresh();

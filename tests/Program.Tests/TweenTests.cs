@@ -70,6 +70,64 @@ public class TweenTests
 	}
 
 	[Fact]
+	public void ARoomEventPlaysATransformerInAndAnUnfireHalfwayBackTurnsAroundOnTheNextFire()
+	{
+		TestScene.Fresh();
+		LevelRoom room = RoomScene.Room(RoomScene.Level(), "Room", Vector3.zero);
+		GameObject gate = RoomScene.Obj(room, "Gate", Vector3.zero);
+		var parts = new ObjectTransformerBase[] {
+			EntityScene.Add<ObjectTransformerMove>(gate, "_offset", new Vector3(0, 2, 0)),
+			EntityScene.Add<ObjectTransformerRotate>(gate, "_angle", 90f),
+			EntityScene.Add<ObjectTransformerScale>(gate, "_scale", new Vector3(2, 2, 2)) };
+		ObjectTransformer transformer = EntityScene.Add<ObjectTransformer>(gate, "_length", 1f, "_realTransformers", parts);
+		DummyTrigger trigger = EntityScene.Add<DummyTrigger>(gate, "_targets", new RoomAction[0]);
+		EntityScene.Add<ObjectTransformEventObserver>(gate, "_trigger", trigger, "_transformer", transformer);
+		gate.SetActive(true);
+		room.Activate();
+
+		trigger.Fire();
+		Engine.Run(0.5f);
+		Fx.Near(new Vector3(0, 1, 0), gate.transform.position, 0.05f);
+		Assert.Equal(45f, Quaternion.Angle(Quaternion.identity, gate.transform.rotation), 0);
+		Fx.Near(new Vector3(1.5f, 1.5f, 1.5f), gate.transform.localScale, 0.05f);
+		Engine.Run(0.55f);
+		Fx.Near(new Vector3(0, 2, 0), gate.transform.position);
+		Fx.Near(Vector3.right, gate.transform.forward);
+		Fx.Near(new Vector3(2, 2, 2), gate.transform.localScale);
+		Assert.False(transformer.enabled);
+
+		trigger.Unfire();
+		Engine.Run(0.5f);
+		Fx.Near(new Vector3(0, 1, 0), gate.transform.position, 0.05f);
+		trigger.Fire();
+		Engine.Run(0.6f);
+		Fx.Near(new Vector3(0, 2, 0), gate.transform.position);
+		Fx.Near(Vector3.right, gate.transform.forward);
+		Assert.False(transformer.enabled);
+	}
+
+	[Fact]
+	public void AMoverEffectCarriesItsObjectToItsNamedTargetAlongItsArcAndPutsItAway()
+	{
+		TestScene.Fresh();
+		SimpleObject orb = Fx.Prefab<SimpleObject>("Orb");
+		new GameObject("Goal").transform.position = new Vector3(4, 0, 0);
+		var arc = new ObjectMoverEffect.OffsetCurve { axis = Vector3.up, randRot = new Range(0, 0), randVal = new Range(1, 1),
+			curve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0)) };
+		ObjectMoverEffect carry = Fx.Prefab<ObjectMoverEffect>("Carry", "_namedTarget", "Goal", "_object", orb, "_time", new Range(1, 1),
+			"_posCurve", AnimationCurve.Linear(0, 0, 1, 1), "_curves", new[] { arc });
+		Engine.Step();
+
+		EffectFactory.Instance.PlayQuickEffect(carry, Vector3.zero, null);
+		SimpleObject carried = GeneralObjectFactory.Instance.GetComponentInChildren<SimpleObject>();
+		Assert.Equal(Vector3.zero, carried.transform.position);
+		Engine.Run(0.5f);
+		Fx.Near(new Vector3(2, 1, 0), carried.transform.position, 0.1f);
+		Engine.Run(0.55f);
+		Assert.False(carried.gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void TweenersAndInterpolatorsBlendColoursScalesAndLights()
 	{
 		TestScene.Fresh();

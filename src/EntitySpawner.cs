@@ -1,57 +1,29 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Puts its entities into the room when the room activates, at its own position and facing, and
-/// takes the ones still there out when the room deactivates. Listeners hear of each entity it
-/// spawns.
+/// A room event observer that puts entities into the level. Room triggers that wait on entities
+/// (EntityDeathTrigger) find the spawners of their room, count the entities those are set to put in
+/// and are told of each one as it comes.
 /// </summary>
-[AddComponentMenu("Ittle 2/Room/Entity spawner")]
-public class EntitySpawner : RoomObjectComponent
+public abstract class EntitySpawner : RoomEventObserver
 {
-	public delegate void OnSpawnedEntityFunc(Entity ent);
+	public delegate void OnSpawnedFunc(Entity ent);
 
-	[SerializeField]
-	private Entity _entity;
+	public event OnSpawnedFunc OnSpawnedEntity;
 
-	[SerializeField]
-	private int _count = 1;
+	/// <summary>
+	/// False for a spawner that has nothing to put in; it is not counted.
+	/// </summary>
+	public abstract bool ValidSpawner { get; }
 
-	private List<Entity> spawned = new List<Entity>();
+	/// <summary>
+	/// How many entities one spawn puts in.
+	/// </summary>
+	public abstract int TargetSpawnCount { get; }
 
-	public event OnSpawnedEntityFunc OnSpawnedEntity;
-
-	public bool ValidSpawner
+	protected void SendSpawned(Entity ent)
 	{
-		get { return _entity != null && _count > 0; }
-	}
-
-	public int TargetSpawnCount
-	{
-		get { return _count; }
-	}
-
-	protected override void DoActivate(LevelRoom room)
-	{
-		if(!ValidSpawner)
-			return;
-		for(int i = 0; i < _count; i++)
-		{
-			Entity ent = EntityFactory.Instance.GetEntity(_entity, null, transform.position);
-			ent.TurnTo(transform.forward, 0);
-			spawned.Add(ent);
-			if(OnSpawnedEntity != null)
-				OnSpawnedEntity(ent);
-		}
-	}
-
-	protected override void DoDeactivate(LevelRoom room)
-	{
-		for(int i = 0; i < spawned.Count; i++)
-		{
-			if(spawned[i] != null)
-				spawned[i].Deactivate();
-		}
-		spawned.Clear();
+		if (OnSpawnedEntity != null)
+			OnSpawnedEntity(ent);
 	}
 }

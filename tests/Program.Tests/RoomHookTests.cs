@@ -60,29 +60,6 @@ public class RoomHookTests
 	}
 
 	[Fact]
-	public void ADeathTriggerFiresOnceAllTheEnemiesItsRoomSpawnedAreDead()
-	{
-		TestScene.Fresh();
-		LevelRoom room = Room();
-		Entity slime = Slime();
-		InRoom<EntitySpawner>(room, "Spawner1", new Vector3(2, 0, 0), "_entity", slime, "_count", 1);
-		InRoom<EntitySpawner>(room, "Spawner2", new Vector3(-2, 0, 0), "_entity", slime, "_count", 2);
-		EntityDeathTrigger deaths = InRoom<EntityDeathTrigger>(room, "Deaths", Vector3.zero, "_targets", new RoomAction[0]);
-		room.Activate();
-		Steps(1);
-
-		List<Entity> enemies = Living("Slime");
-		Assert.Equal(3, enemies.Count);
-		Hit(enemies[0], 1);
-		Hit(enemies[1], 1);
-		Steps(2);
-		Assert.False(deaths.IsFired);
-		Hit(enemies[2], 1);
-		Steps(2);
-		Assert.True(deaths.IsFired);
-	}
-
-	[Fact]
 	public void AHitSwitchFiresAfterItsHitPointsForItsAttacker()
 	{
 		TestScene.Fresh();

@@ -22,6 +22,6 @@ public class CutsceneKeyPos : CutsceneKeyInterpolBase
     /// </summary>
     protected override void DoUpdate (float t)
     {
-        transform.localPosition = Vector3.Lerp(_startPos, _endPos, t);
+        _target.localPosition = Vector3.Lerp(_startPos, _endPos, t);
     }
 }

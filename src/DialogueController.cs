@@ -215,6 +215,8 @@ public class DialogueController : ScriptableObject, IDialogReplacer
             }
         }
 
+        activeReplacements = SetupReplacements();
+
         currentPlayer = DialoguePlayer.Instance;
 
         currentPlayer.PlayDialogue(dialogue, this);
@@ -223,8 +225,6 @@ public class DialogueController : ScriptableObject, IDialogReplacer
         pauseTag = ObjectUpdater.Instance.RequestPause(pauseLayer);
         ResetButtonListener();
         buttonListener = _input.RegisterButtonDown(_proceedButtons, ProceedDialogue);
-
-        activeReplacements = SetupReplacements();
 
         this.onDone = onDone;
     }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// Overlay that shows portraits for one dialogue entry: four fixed slots (Left, Right, Left2,

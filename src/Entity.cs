@@ -8,7 +8,6 @@ using UnityEngine;
 /// speed of its current mover, stays on the floor unless something releases it, and keeps named
 /// state variables that are saved with it.
 /// </summary>
-[AddComponentMenu("Ittle 2/Entity/Entity")]
 public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
     /// <summary>
     /// Handed out by ReleaseFromFloor; calling it attaches the entity to the floor again.

@@ -6,7 +6,6 @@ using UnityEngine;
 /// statuses) registered on it may cancel a drop, force one from the victim's super table, or turn
 /// the dropped item into another; they are asked in order of descending Priority.
 /// </summary>
-[AddComponentMenu("Ittle 2/Entity/Drop handler")]
 public class EntityDropHandler : EntityComponent {
     public interface IDropTransformer {
         int Priority { get; }

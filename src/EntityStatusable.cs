@@ -7,7 +7,6 @@ using UnityEngine;
 /// ends it and is not added. Registered affectors, asked in descending priority, may prevent a
 /// status from being added at all.
 /// </summary>
-[AddComponentMenu("Ittle 2/Entity/Statusable")]
 public class EntityStatusable : EntityComponent, IUpdatable {
     public interface IStatusAffector {
         int Priority { get; }

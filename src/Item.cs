@@ -6,7 +6,6 @@ using UnityEngine;
 /// ItemGetListener) and the item goes. OnDespawn is raised whenever it goes. Its ItemId gives the
 /// message shown when it is picked up.
 /// </summary>
-[AddComponentMenu("Ittle 2/Item/Item")]
 public class Item : ItemBase, IBC_CollisionEventListener, IBC_TriggerEnterListener {
     public delegate void OnPickedUpFunc(Item item, Entity ent);
     public delegate void OnDespawnFunc(Item item);

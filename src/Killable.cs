@@ -6,7 +6,6 @@ using UnityEngine;
 /// once: the death listeners are told, the death animation and effects play, and after the death
 /// time the die events get the position and the entity is taken out of play.
 /// </summary>
-[AddComponentMenu("Ittle 2/Entity/Killable")]
 public class Killable : EntityHitListener, IUpdatable {
     public delegate void DieEventFunc(Vector3 pos);
 

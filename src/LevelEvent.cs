@@ -7,7 +7,6 @@ using UnityEngine;
 /// progress from 0 to 1 until its timer runs out. Timer is the time left, StartTime the time the
 /// run started with; a run resumed from saved values goes on where it stopped.
 /// </summary>
-[AddComponentMenu("Ittle 2/Level/Level event")]
 public class LevelEvent : MonoBehaviour
 {
 	[SerializeField]

@@ -7,7 +7,6 @@ using UnityEngine;
 /// each. Hits are changed by the entity's attack modifiers first; a hit that lands plays the hit
 /// effects and knocks an entity back by the result's knockback.
 /// </summary>
-[AddComponentMenu("Ittle 2/Entity/Attacks/Melee")]
 public class MeleeAttack : Attack {
     [Serializable]
     public class AttackData {

@@ -5,7 +5,6 @@ using UnityEngine;
 /// the animations it plays standing and walking. The entity keeps pushed movers on a stack; the
 /// top one is current, otherwise its default mover.
 /// </summary>
-[AddComponentMenu("Ittle 2/Entity/Mover")]
 public class Moveable : MonoBehaviour {
     [SerializeField]
     private string _moverName;

@@ -6,7 +6,6 @@ using UnityEngine;
 /// that way, and each button starts its action (as an attack or a plain action) when pressed and
 /// releases it when let go.
 /// </summary>
-[AddComponentMenu("Ittle 2/Player/Player controller")]
 public class PlayerController : ControllerBase, IUpdatable {
     [Serializable]
     public class ButtonAction {

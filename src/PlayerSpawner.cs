@@ -6,7 +6,6 @@ using UnityEngine;
 /// and the controller that drives the player. Whoever waits for the player (a menu reopening after
 /// a scene change, say) registers a spawn listener; listeners are told once, at the next spawn.
 /// </summary>
-[AddComponentMenu("Ittle 2/Level/Player spawner")]
 public class PlayerSpawner : MonoBehaviour {
     public delegate void OnSpawnFunc(Entity player, GameObject camera, PlayerController cont);
 

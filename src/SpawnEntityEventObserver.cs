@@ -6,7 +6,6 @@ using UnityEngine;
 /// evenly on a circle of _radius around this object (all on it with radius 0), facing as it does.
 /// It spawns again only once all the entities it put in are dead or gone.
 /// </summary>
-[AddComponentMenu("Ittle 2/Room/Event observers/Spawn entity observer")]
 public class SpawnEntityEventObserver : EntitySpawner
 {
 	[SerializeField]

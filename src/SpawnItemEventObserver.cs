@@ -4,7 +4,6 @@ using UnityEngine;
 /// Puts its item into the room at this object when its trigger fires or its action goes off, and
 /// tells its listeners of the item (a PickupItemTrigger waits for it to be picked up).
 /// </summary>
-[AddComponentMenu("Ittle 2/Room/Event observers/Spawn item observer")]
 public class SpawnItemEventObserver : RoomEventObserver
 {
 	public delegate void OnSpawnedFunc(Item item, SpawnItemEventObserver spawner);

@@ -5,7 +5,6 @@ using UnityEngine;
 /// _axis follow the start, those at the back follow the end, and the ones between follow the
 /// point between them in proportion. Show makes the renderer visible, Hide hides it.
 /// </summary>
-[AddComponentMenu("Ittle 2/Graphics/Stretch mesh")]
 public class StretchMesh : MonoBehaviour
 {
 	[SerializeField]

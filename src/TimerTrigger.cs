@@ -5,7 +5,6 @@ using UnityEngine;
 /// _startOnActivate is set, otherwise once StartTimer is called; PauseTimer holds it, RestartTimer
 /// runs it again from the full time and ZeroTimer makes it run out at once.
 /// </summary>
-[AddComponentMenu("Ittle 2/Room/Triggers/Timer trigger")]
 public class TimerTrigger : RoomTrigger, IBaseUpdateable, IUpdatable
 {
 	[SerializeField]

@@ -9,7 +9,7 @@ using Xunit;
 public class DataFormatTests
 {
 	const string Document = @"{
-		""name"": ""Ittle \""Dew\"""",
+		""name"": ""Nia \""Moss\"""",
 		""path"": ""C:\\new\\tab"",
 		""lines"": ""one\ntwo\tthree"",
 		""level"": 3, ""ratio"": 0.25, ""ok"": true,
@@ -19,7 +19,7 @@ public class DataFormatTests
 
 	static void AssertDocument(JsonObject doc)
 	{
-		Assert.Equal("Ittle \"Dew\"", doc.GetString("name"));
+		Assert.Equal("Nia \"Moss\"", doc.GetString("name"));
 		Assert.Equal("C:\\new\\tab", doc.GetString("path"));
 		Assert.Equal("one\ntwo\tthree", doc.GetString("lines"));
 		Assert.Equal(3, doc.GetInt("level"));
@@ -76,7 +76,7 @@ public class DataFormatTests
 
 	static void AssertConfig(ConfigTreeNode root)
 	{
-		Assert.Equal("Ittle: Dew", root.GetNode<ConfigTextNode>("name").Value);
+		Assert.Equal("Nia: Moss", root.GetNode<ConfigTextNode>("name").Value);
 		Assert.Equal("12", root.GetNode<ConfigTextNode>("size").Value);
 		ConfigTreeNode window = root.GetNode<ConfigTreeNode>("window");
 		Assert.Equal("640", window.GetNode<ConfigTextNode>("w").Value);
@@ -94,7 +94,7 @@ public class DataFormatTests
 	[Fact]
 	public void ConfigTextParsesToNodesAndValuesAndPrintsBack()
 	{
-		ConfigTreeNode root = Parse("\n// settings\nname: \"Ittle: Dew\";\nsize: 12;\n  // the window\nwindow: { w: 640; h: 480; mode: { kind: full; }; };\nlangs: [en, de, { code: sv; }, [1, 2]];\nsize: 12;\n");
+		ConfigTreeNode root = Parse("\n// settings\nname: \"Nia: Moss\";\nsize: 12;\n  // the window\nwindow: { w: 640; h: 480; mode: { kind: full; }; };\nlangs: [en, de, { code: sv; }, [1, 2]];\nsize: 12;\n");
 		AssertConfig(root);
 		Assert.Equal(new[] { "name", "size", "window", "langs" }, root.GetKeys());
 

@@ -21,7 +21,7 @@ public class SaveTests
 	{
 		owner.GetSaver("/global/sound").SaveFloat("volume", 0.75f);
 		owner.GetSaver("/global").SaveBool("fullscreen", true);
-		owner.GetSaver("/local/player").SaveData("name", "Ittle \"Dew\"; the 2nd");
+		owner.GetSaver("/local/player").SaveData("name", "Nia \"Moss\"; the 2nd");
 		owner.GetSaver("/local/levels/Dungeon1/").SaveInt("keys", 3);
 		owner.GetSaver("/world/doors").SaveBool("gate", true);
 	}
@@ -30,7 +30,7 @@ public class SaveTests
 	{
 		Assert.Equal(0.75f, owner.GetSaver("/global/sound").LoadFloat("volume"));
 		Assert.True(owner.GetSaver("/global").LoadBool("fullscreen"));
-		Assert.Equal("Ittle \"Dew\"; the 2nd", owner.GetSaver("/local/player").LoadData("name"));
+		Assert.Equal("Nia \"Moss\"; the 2nd", owner.GetSaver("/local/player").LoadData("name"));
 		Assert.Equal(3, owner.GetSaver("/local/levels/Dungeon1", true).LoadInt("keys"));
 		// The world root lives in the local file.
 		Assert.True(owner.GetSaver("/local/world/doors", true).LoadBool("gate"));
@@ -44,7 +44,7 @@ public class SaveTests
 		data.values["empty"] = "";
 		data.values["spaced"] = "  two  words ";
 		data.values["quoted"] = "say \"hi\"; then {leave}";
-		data.values["path"] = "C:\\games\\ittle\\";
+		data.values["path"] = "C:\\games\\nia\\";
 		data.values["lines"] = "line one\nline two\r\n\tend";
 		var player = new RealDataSaver.Data("player");
 		player.values["hp"] = "12.5";

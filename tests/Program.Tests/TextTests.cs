@@ -8,7 +8,7 @@ public class TextTests
 {
 	const string English =
 		"greet: Hello {player}, you have {count} keys;\n" +
-		"title: { text: Ittle Dew; scale: 2 0.5; }\n" +
+		"title: { text: Nia Moss; scale: 2 0.5; }\n" +
 		"logo: { text: ID; scale: 1.5; };\n" +
 		"menu: {\n" +
 		"  start: New game;\n" +
@@ -57,21 +57,21 @@ public class TextTests
 		TestScene.Fresh();
 		var texts = MakeLoader();
 
-		Assert.Equal("Hello Ittle, you have 3 keys", texts.GetStrings().GetString("greet", Vars("player", "Ittle", "count", "3")));
+		Assert.Equal("Hello Nia, you have 3 keys", texts.GetStrings().GetString("greet", Vars("player", "Nia", "count", "3")));
 		Assert.Equal("Sound volume", texts.GetStrings().GetString("menu.options.sound"));
 
 		var start = MakeLabel(texts, "menu.start", Vector3.one);
 		var greet = MakeLabel(texts, "greet", Vector3.one);
-		greet.SetVars(Vars("player", "Ittle", "count", "3"));
+		greet.SetVars(Vars("player", "Nia", "count", "3"));
 		Assert.Equal("New game", start.GetComponent<TextMesh>().text);
-		Assert.Equal("Hello Ittle, you have 3 keys", greet.GetComponent<TextMesh>().text);
+		Assert.Equal("Hello Nia, you have 3 keys", greet.GetComponent<TextMesh>().text);
 
 		texts.SetLanguage("fi");
 		Engine.Step();
 
 		Assert.Equal("fi", texts.CurrentLangCode);
 		Assert.Equal("Uusi peli", start.GetComponent<TextMesh>().text);
-		Assert.Equal("Hei Ittle, sinulla on 3 avainta", greet.GetComponent<TextMesh>().text);
+		Assert.Equal("Hei Nia, sinulla on 3 avainta", greet.GetComponent<TextMesh>().text);
 		Assert.Equal("Äänenvoimakkuus", texts.GetStrings().GetString("menu.options.sound"));
 	}
 
@@ -94,17 +94,17 @@ public class TextTests
 	{
 		TestScene.Fresh();
 		var texts = MakeLoader();
-		texts.SetGlobalValue("player", "Ittle");
+		texts.SetGlobalValue("player", "Nia");
 		texts.SetGlobalValue("count", "9");
 
-		Assert.Equal("Hello Ittle, you have 9 keys", texts.GetStrings().GetString("greet"));
-		Assert.Equal("Hello Tippsie, you have 9 keys", texts.GetStrings().GetString("greet", Vars("player", "Tippsie")));
+		Assert.Equal("Hello Nia, you have 9 keys", texts.GetStrings().GetString("greet"));
+		Assert.Equal("Hello Fox, you have 9 keys", texts.GetStrings().GetString("greet", Vars("player", "Fox")));
 
 		texts.SetLanguage("fi");
-		Assert.Equal("Hei Ittle, sinulla on 9 avainta", texts.GetStrings().GetString("greet"));
+		Assert.Equal("Hei Nia, sinulla on 9 avainta", texts.GetStrings().GetString("greet"));
 
 		texts.ClearGlobalValue("count");
-		Assert.Equal("Hei Ittle, sinulla on {count} avainta", texts.GetStrings().GetString("greet"));
+		Assert.Equal("Hei Nia, sinulla on {count} avainta", texts.GetStrings().GetString("greet"));
 	}
 
 	[Fact]
@@ -115,13 +115,13 @@ public class TextTests
 		var strings = texts.GetStrings();
 
 		var title = strings.GetFullString("title");
-		Assert.Equal("Ittle Dew", title.text);
+		Assert.Equal("Nia Moss", title.text);
 		Assert.Equal(new Vector2(2f, 0.5f), title.scale);
 		Assert.Equal(new Vector2(1.5f, 1.5f), strings.GetFullString("logo").scale);
 		Assert.Equal(Vector2.one, strings.GetFullString("menu.start").scale);
 
 		var label = MakeLabel(texts, "title", new Vector3(2f, 2f, 1f));
-		Assert.Equal("Ittle Dew", label.GetComponent<TextMesh>().text);
+		Assert.Equal("Nia Moss", label.GetComponent<TextMesh>().text);
 		Assert.Equal(new Vector3(4f, 1f, 1f), label.transform.localScale);
 
 		label.SetString("menu.start");

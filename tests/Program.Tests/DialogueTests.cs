@@ -1,3 +1,4 @@
+using static TestScene;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -25,14 +26,6 @@ public class DialogueTests
 	static Dialogue Intro()
 	{
 		return Resources.Load<Dialogue>("Dialogue/Intro");
-	}
-
-	static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Engine.Step();
-		Input.SetKey(key, false);
-		Engine.Step();
 	}
 
 	/// <summary>The observer playing the intro when the trigger fires, then hiding the door.</summary>

@@ -1,3 +1,4 @@
+using static TestScene;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -6,14 +7,6 @@ using static EntityScene;
 [Collection("engine")]
 public class EntityTests
 {
-	static void Press(KeyCode key, int frames = 1)
-	{
-		Input.SetKey(key, true);
-		for (int i = 0; i < frames; i++) Engine.Step();
-		Input.SetKey(key, false);
-		Engine.Step();
-	}
-
 	static void Steps(int n)
 	{
 		for (int i = 0; i < n; i++) Engine.Step();

@@ -1,3 +1,4 @@
+using static TestScene;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -5,14 +6,6 @@ using Xunit;
 [Collection("engine")]
 public class GuiPartsTests
 {
-	static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Engine.Step();
-		Input.SetKey(key, false);
-		Engine.Step();
-	}
-
 	static string[] Playing()
 	{
 		var names = new System.Collections.Generic.List<string>();

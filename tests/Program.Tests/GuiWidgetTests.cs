@@ -1,3 +1,4 @@
+using static TestScene;
 using System.Collections.Generic;
 using System.Text.Json;
 using UnityEngine;
@@ -17,14 +18,6 @@ public class GuiWidgetTests
 	public static GameObject Spawn(string json)
 	{
 		return (GameObject)Object.Instantiate(Prefab(json));
-	}
-
-	static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Engine.Step();
-		Input.SetKey(key, false);
-		Engine.Step();
 	}
 
 	const string Menu = """

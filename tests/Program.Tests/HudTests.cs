@@ -1,3 +1,4 @@
+using static TestScene;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -69,14 +70,6 @@ public class HudTests
 		TestScene.Set(go.AddComponent<Item>(), "_itemId", id);
 		ItemFactory.Instance.GetItem(go.GetComponent<Item>(), null, Vector3.zero, false).PickUp(player, false);
 		return Object.FindObjectOfType<ItemMessageBox>() != null;
-	}
-
-	static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Engine.Step();
-		Input.SetKey(key, false);
-		Engine.Step();
 	}
 
 	class RecordAction : EntityHUDAction

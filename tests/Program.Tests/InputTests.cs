@@ -1,3 +1,4 @@
+using static TestScene;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -41,14 +42,6 @@ public class InputTests
 			"_vertAxis", vert, "_horzAxis", horz,
 			"_saver", ScriptableObject.CreateInstance<SaverOwner>());
 		return p;
-	}
-
-	static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Engine.Step();
-		Input.SetKey(key, false);
-		Engine.Step();
 	}
 
 	[Fact]

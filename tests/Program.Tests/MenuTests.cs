@@ -1,3 +1,4 @@
+using static TestScene;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -5,14 +6,6 @@ using Xunit;
 [Collection("engine")]
 public class MenuTests
 {
-	static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Engine.Step();
-		Input.SetKey(key, false);
-		Engine.Step();
-	}
-
 	/// <summary>A menu prefab placed in the scene, its Start run.</summary>
 	static T Place<T>(string prefab) where T : Component
 	{

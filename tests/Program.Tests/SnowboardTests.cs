@@ -1,3 +1,4 @@
+using static TestScene;
 using Minigames.Snowboard;
 using UnityEngine;
 using Xunit;
@@ -10,14 +11,6 @@ public class SnowboardTests
 		TestScene.Fresh();
 		Engine.SceneLoader = Scenes.Load;
 		Application.LoadLevel(scene);
-		Engine.Step();
-	}
-
-	static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Engine.Step();
-		Input.SetKey(key, false);
 		Engine.Step();
 	}
 

@@ -37,6 +37,15 @@ public static class TestScene
 		Serialized.Set(target, field, value);
 	}
 
+	/// <summary>Holds a key for the given frames, then releases it and runs one more frame.</summary>
+	public static void Press(KeyCode key, int frames = 1)
+	{
+		Input.SetKey(key, true);
+		for (int i = 0; i < frames; i++) Engine.Step();
+		Input.SetKey(key, false);
+		Engine.Step();
+	}
+
 	/// <summary>A ScriptableObject asset with the given name and serialized fields (name, value pairs).</summary>
 	public static T Asset<T>(string name, params object[] fields) where T : ScriptableObject
 	{

@@ -1,3 +1,4 @@
+using static TestScene;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -14,14 +15,6 @@ public class TitleScreenTests
         Engine.SceneLoader = Scenes.Load;
         Application.LoadLevel(Scenes.Title);
         Engine.Step();
-        Engine.Step();
-    }
-
-    static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        Engine.Step();
-        Input.SetKey(key, false);
         Engine.Step();
     }
 

@@ -342,6 +342,26 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void AnAlterLinkSetsTheNamedPropertyOnTheNamedObject()
+	{
+		TestScene.Fresh();
+		GameObject lamp = new GameObject("Lamp");
+		var tags = new List<SmallLightTag>();
+		foreach (string name in new[] { "Glow", "Spark" })
+		{
+			GameObject part = new GameObject(name);
+			part.transform.SetParent(lamp.transform, false);
+			tags.Add(part.AddComponent<SmallLightTag>());
+			Add<PrefabAlterLink>(part, "_target", tags[tags.Count - 1]);
+		}
+		GameObject holder = new GameObject("CaveLamp");
+		PrefabAlterData data = Add<PrefabAlterData>(holder, "_stringData", new[] { new PrefabAlterData.StringData("Glow/_tag", "cave") });
+		Add<PrefabAlter>(holder, "_currInst", lamp, "_data", data).UpdateInstData();
+		Assert.Same(tags[0], SmallLightTag.GetTopTag("cave"));
+		Assert.Same(tags[1], SmallLightTag.GetTopTag("main"));
+	}
+
+	[Fact]
 	public void AMinigameSavesLoadsThroughTheLoaderSceneAndReturnsToWhereItStarted()
 	{
 		string dir = TestScene.Fresh();

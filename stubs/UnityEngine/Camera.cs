@@ -116,12 +116,6 @@ namespace UnityEngine
             return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            Rect r = pixelRect;
-            return new Vector3(position.x * r.width + r.x, position.y * r.height + r.y, position.z);
-        }
-
         /// <summary>A ray from the near plane through the given viewport position.</summary>
         public Ray ViewportPointToRay(Vector3 position)
         {

@@ -190,19 +190,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static Matrix4x4 Transpose(Matrix4x4 m)
-        {
-            Matrix4x4 r = new Matrix4x4();
-            for (int i = 0; i < 4; i++)
-            {
-                for (int j = 0; j < 4; j++)
-                {
-                    r[i, j] = m[j, i];
-                }
-            }
-            return r;
-        }
-
         public Matrix4x4 inverse { get { return Inverse(this); } }
 
         // Gauss-Jordan elimination with partial pivoting; a singular matrix gives the zero matrix.

@@ -102,10 +102,6 @@ public class Killable : EntityHitListener, IUpdatable {
         set { currentHp = Mathf.Clamp(value, 0, _maxHp); }
     }
 
-    public bool IsDead {
-        get { return dead; }
-    }
-
     public Component GetNamedValue(string name) {
         if (_namedValues != null) {
             for (int i = 0; i < _namedValues.Length; ++i) {

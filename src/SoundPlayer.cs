@@ -26,7 +26,11 @@ public class SoundPlayer : MonoBehaviour
 	[SerializeField]
 	private int _transformSoundCount = 8;
 
-	private float soundVolume = 1f;
+	/// <summary>
+	/// The channel volumes of the main mixer, from the shipped SoundPlayerData; sounds play on the
+	/// "sound" channel.
+	/// </summary>
+	private SoundPlayerData.State settings;
 
 	/// <summary>
 	/// Each source sits on its own child object, so a positioned sound can move it. A lent source
@@ -40,6 +44,8 @@ public class SoundPlayer : MonoBehaviour
 
 	private void Awake()
 	{
+		settings = Resources.Load<SoundPlayerData>("SoundPlayerData").MakeState();
+		settings.ResetChannels();
 		for (int i = 0; i < _sourceCount; i++)
 		{
 			GameObject obj = new GameObject("Source" + i);
@@ -130,13 +136,13 @@ public class SoundPlayer : MonoBehaviour
 
 	public float SoundVolume
 	{
-		get { return soundVolume; }
-		set { soundVolume = Mathf.Clamp01(value); }
+		get { return settings.GetChannelVolume("sound"); }
+		set { settings.SetChannelVolume("sound", Mathf.Clamp01(value)); }
 	}
 
 	/// <summary>
-	/// Takes the effect volume saved under "soundVol" in the sound settings, the way the music
-	/// volume is kept under "musicVol".
+	/// Sets the mixer's sound channel to the effect volume saved under "soundVol" in the sound
+	/// settings, the way the music volume is kept under "musicVol".
 	/// </summary>
 	public void Load(IDataSaver saver)
 	{

@@ -69,7 +69,7 @@ public class SoundPlayerData : ScriptableObject
 			float res_left  = curve.Evaluate(result) - value;
 			float val_left  = curve.Evaluate(left) - value;
 			
-			if(Mathf.Sign(res_left) == Mathf.Sign(val_left))
+			if(val_left != 0.0f && Mathf.Sign(res_left) == Mathf.Sign(val_left))
 			{
 				left = result;
 			}

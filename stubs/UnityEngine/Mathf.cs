@@ -4,7 +4,6 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = 3.14159265358979f;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
         public static readonly float Epsilon = float.Epsilon;
@@ -14,7 +13,6 @@ namespace UnityEngine
         public static float Tan(float f) { return System.MathF.Tan(f); }
         public static float Asin(float f) { return System.MathF.Asin(f); }
         public static float Acos(float f) { return System.MathF.Acos(f); }
-        public static float Atan(float f) { return System.MathF.Atan(f); }
         public static float Atan2(float y, float x) { return System.MathF.Atan2(y, x); }
         public static float Sqrt(float f) { return System.MathF.Sqrt(f); }
         public static float Abs(float f) { return System.MathF.Abs(f); }

@@ -126,16 +126,6 @@ namespace UnityEngine
             return Mathf.Acos(Mathf.Clamp(Dot(from, to) / denom, -1f, 1f)) * Mathf.Rad2Deg;
         }
 
-        public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
-        {
-            float sqr = vector.sqrMagnitude;
-            if (sqr > maxLength * maxLength)
-            {
-                return vector * (maxLength / Mathf.Sqrt(sqr));
-            }
-            return vector;
-        }
-
         public static Vector2 Min(Vector2 a, Vector2 b)
         {
             return new Vector2(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y));

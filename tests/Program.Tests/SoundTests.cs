@@ -101,13 +101,22 @@ public class SoundTests
 	}
 
 	[Fact]
-	public void TheSavedSoundVolumeLoadsAndScalesNewSounds()
+	public void ASavedSoundVolumeSetsTheMixersSoundChannelAtStartAndSoundsPlayAtIt()
 	{
 		TestScene.Fresh();
-		RealDataSaver saver = new RealDataSaver("sound");
-		saver.SaveFloat("soundVol", 0.25f);
-		SoundPlayer.Instance.Load(saver);
-		Assert.Equal(0.25f, SoundPlayer.Instance.SoundVolume);
+		SaverOwner saves = Resources.Load<SaverOwner>("Saves/Main");
+		saves.GlobalStorage.GetLocalSaver("sound").SaveFloat("soundVol", 0.25f);
+		saves.SaveAll(false);
+		// The start reads the saves back from their file, once per process.
+		Resources.ClearCache();
+		Statics.Clear(typeof(StartMenu), "isInited");
+		Engine.SceneLoader = Scenes.Load;
+		Application.LoadLevel(Scenes.Title);
+		Engine.Step();
+		Engine.Step();
+
+		SoundPlayerData data = Resources.Load<SoundPlayerData>("SoundPlayerData");
+		Assert.Equal(0.25f, data.MakeState().GetChannelVolume("sound"), 3);
 
 		ISound sound = SoundPlayer.Instance.CreateSound(Fx.Sound("tick", 1f));
 		sound.Volume = 0.5f;
@@ -115,6 +124,9 @@ public class SoundTests
 		// A saver without the value keeps the volume.
 		SoundPlayer.Instance.Load(new RealDataSaver("empty"));
 		Assert.Equal(0.25f, SoundPlayer.Instance.SoundVolume);
+		// A muted channel reads back as muted.
+		SoundPlayer.Instance.SoundVolume = 0f;
+		Assert.Equal(0f, data.MakeState().GetChannelVolume("sound"), 3);
 	}
 }
 

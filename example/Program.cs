@@ -67,7 +67,7 @@ public static class Host
         GuiWindow window = UnityEngine.Object.FindObjectOfType<GuiWindow>();
         if (window != null) return "window " + window.name + " shown";
         LevelRoot level = UnityEngine.Object.FindObjectOfType<LevelRoot>();
-        if (level != null) return "level with " + level.AllRooms().Count + " room(s)" + (level.CurrentRoom != null ? ", in " + level.CurrentRoom.RoomName : "") + DescribePlayer() + DescribeEnemies() + DescribeCameraAndMusic();
+        if (level != null) return "level with " + level.AllRooms().Count + " room(s)" + (level.CurrentRoom != null ? ", in " + level.CurrentRoom.RoomName : "") + DescribePlayer() + DescribeEnemies() + DescribeCameraAndMusic() + DescribeDialogue();
         return "nothing shown";
     }
 
@@ -83,6 +83,15 @@ public static class Host
         if (MusicPlayer.InstanceExists && MusicPlayer.Instance.CurrentSong != null)
             text += " | music " + MusicPlayer.Instance.CurrentSong.SongName;
         return text;
+    }
+
+    /// <summary>The line the dialogue window shows while one is open, and whether the game is paused.</summary>
+    static string DescribeDialogue()
+    {
+        DialogueText text = UnityEngine.Object.FindObjectOfType<DialogueText>();
+        if (text == null) return "";
+        return " | dialogue" + (text.Mesh.gameObject.activeSelf ? " \"" + text.Mesh.Text + "\"" : " opening")
+            + (ObjectUpdater.Instance.IsPaused() ? ", game paused" : "");
     }
 
     static string DescribePlayer()

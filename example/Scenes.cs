@@ -2,8 +2,8 @@ using Minigames.Snowboard;
 using UnityEngine;
 
 /// <summary>
-/// What the game's scene files hold, built in code: the title scene, the main level scene and the
-/// snowboard minigame's title and slope, and the brawler prototype's arena.
+/// What the game's scene files hold, built in code: the title scene, the main level scene, the
+/// minigame loader, the snowboard minigame's title and slope, and the brawler prototype's arena.
 /// </summary>
 public static class Scenes
 {
@@ -12,6 +12,7 @@ public static class Scenes
     public const string SnowboardTitle = "SnowboardTitle";
     public const string Snowboard = "Snowboard";
     public const string Smash = "Smash";
+    public const string MinigameLoaderScene = "minigame_loader";
 
     public static void Load(string name)
     {
@@ -22,6 +23,7 @@ public static class Scenes
             case SnowboardTitle: BuildSnowboardTitle(); break;
             case Snowboard: BuildSnowboard(); break;
             case Smash: BuildSmash(); break;
+            case MinigameLoaderScene: BuildMinigameLoader(); break;
             default: Debug.LogWarning("No such scene: " + name); break;
         }
     }
@@ -47,6 +49,8 @@ public static class Scenes
     /// floors, the spawner that puts the player in (its camera follows the player) and the player's HUD,
     /// an enemy patrolling its path, and the level's music. In the first room a plate opens the door to
     /// the second: the plate's touch trigger fires the room action, whose observer hides the door.
+    /// The action plays the intro dialogue as well, on the overlay camera; a plate in the second room
+    /// starts the snowboard minigame, fading out on the screen fader.
     /// </summary>
     public static LevelRoot BuildMain()
     {
@@ -69,6 +73,10 @@ public static class Scenes
         DisableEventObserver opener = actionObj.AddComponent<DisableEventObserver>();
         Serialized.Set(opener, "_action", action);
         Serialized.Set(opener, "_objectsToDisable", new[] { door });
+        DialogueEventObserver talk = actionObj.AddComponent<DialogueEventObserver>();
+        Serialized.Set(talk, "_action", action);
+        Serialized.Set(talk, "_controller", Resources.Load<DialogueController>("Dialogue/Controller"));
+        Serialized.Set(talk, "_dialogue", Resources.Load<Dialogue>("Dialogue/Intro"));
         actionObj.SetActive(true);
 
         BC_ColliderAABB plate = Box(room.transform, "Plate", new Vector3(0, 0.5f, 4), new Vector3(0.5f, 0.5f, 0.5f), TriggerLayer, true);
@@ -76,6 +84,26 @@ public static class Scenes
         plate.gameObject.AddComponent<RoomObject>();
         Serialized.Set(plate.gameObject.AddComponent<TouchTrigger>(), "_targets", new RoomAction[] { action });
         plate.gameObject.SetActive(true);
+
+        // The minigame's plate lies 2 ahead of its action's place, where the player comes back to.
+        BC_ColliderAABB gamePlate = Box(secondRoom.transform, "MinigamePlate", new Vector3(0, 0, 14), new Vector3(0.5f, 0.5f, 0.5f), TriggerLayer, true);
+        GameObject game = gamePlate.gameObject;
+        game.SetActive(false);
+        gamePlate.Center = new Vector3(0, 0.5f, 2);
+        gamePlate.ResetShape();
+        game.AddComponent<RoomObject>();
+        DummyAction play = game.AddComponent<DummyAction>();
+        StartMinigameEventObserver starter = game.AddComponent<StartMinigameEventObserver>();
+        Serialized.Set(starter, "_action", play);
+        Serialized.Set(starter, "_game", Resources.Load<MinigameData>("Minigames/Snowboard"));
+        Serialized.Set(starter, "_saver", Resources.Load<SaverOwner>("Saves/Main"));
+        Serialized.Set(game.AddComponent<TouchTrigger>(), "_targets", new RoomAction[] { play });
+        game.SetActive(true);
+
+        GameObject overlay = new GameObject("OverlayCamera");
+        overlay.AddComponent<Camera>().orthographic = true;
+        overlay.AddComponent<OverlayCamera>();
+        Object.Instantiate(Resources.Load<GameObject>("Overlays/ScreenFader")).name = "ScreenFader";
 
         GameObject spawnerObj = new GameObject("PlayerSpawner");
         spawnerObj.SetActive(false);
@@ -151,6 +179,17 @@ public static class Scenes
 
     /// <summary>The layers of walls and of trigger areas, which the player collides with.</summary>
     public const int WallLayer = 9, TriggerLayer = 11;
+
+    /// <summary>The scene between a level and a minigame: its loader starts the minigame once its animation has stopped.</summary>
+    public static MinigameLoader BuildMinigameLoader()
+    {
+        GameObject go = new GameObject("MinigameLoader");
+        go.SetActive(false);
+        MinigameLoader loader = go.AddComponent<MinigameLoader>();
+        Serialized.Set(loader, "_anim", go.AddComponent<Animation>());
+        go.SetActive(true);
+        return loader;
+    }
 
     /// <summary>The minigame's title: confirm starts the slope, cancel ends the minigame.</summary>
     public static ScreenTitle BuildSnowboardTitle()

@@ -99,6 +99,30 @@ public class DialogueTests
 	}
 
 	[Fact]
+	public void InTheMainSceneThePlatePlaysTheIntroOnTheOverlayCameraAndTheGameStaysPausedUntilReturnEndsIt()
+	{
+		Entity player = MainScene();
+		Press(KeyCode.UpArrow, 60);
+		Assert.True(ObjectUpdater.Instance.IsPaused());
+		DialogueObjects window = Object.FindObjectOfType<DialogueObjects>();
+		Assert.Equal("OverlayCamera", window.transform.root.name);
+		Steps(60);
+		Assert.Equal(FirstLine, Line(window));
+		Vector3 stopped = player.WorldPosition;
+		Press(KeyCode.UpArrow, 30);
+		Assert.Equal(stopped, player.WorldPosition);
+
+		Press(KeyCode.Return);
+		Press(KeyCode.Return);
+		Assert.Equal("Then let us go and find out.", Line(window));
+		Press(KeyCode.Return);
+		Assert.True(window == null);
+		Assert.False(ObjectUpdater.Instance.IsPaused());
+		Press(KeyCode.UpArrow, 30);
+		Assert.True(player.WorldPosition.z > stopped.z + 1f);
+	}
+
+	[Fact]
 	public void WithCutscenesHiddenOnlyImportantEntriesSendTheirEventsAndNothingShows()
 	{
 		List<string> sent = Fresh();

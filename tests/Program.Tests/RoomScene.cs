@@ -48,6 +48,16 @@ public static class RoomScene
 		return spawner.Player;
 	}
 
+	/// <summary>The main scene as the start loads it, run until its player is spawned; returns the player.</summary>
+	public static Entity MainScene()
+	{
+		TestScene.Fresh();
+		Engine.SceneLoader = Scenes.Load;
+		Application.LoadLevel(Scenes.Main);
+		Steps(2);
+		return Object.FindObjectOfType<PlayerSpawner>().Player;
+	}
+
 	public static void Steps(int n)
 	{
 		for (int i = 0; i < n; i++) Engine.Step();

@@ -23,14 +23,10 @@ public class RoomTests
 	[Fact]
 	public void InTheMainSceneThePlateOpensTheDoorAndTheRoomsSwitchAsThePlayerWalks()
 	{
-		TestScene.Fresh();
-		Engine.SceneLoader = Scenes.Load;
-		Application.LoadLevel(Scenes.Main);
-		Steps(2);
+		Entity player = MainScene();
 		LevelRoot root = Object.FindObjectOfType<LevelRoot>();
 		List<LevelRoom> rooms = root.AllRooms();
 		LevelRoom first = rooms.Find(r => r.RoomName == "Room1"), second = rooms.Find(r => r.RoomName == "Room2");
-		Entity player = Object.FindObjectOfType<PlayerSpawner>().Player;
 		GameObject plate = Find(first, "Plate"), door = Find(first, "Door");
 		Assert.Same(first, root.CurrentRoom);
 		Assert.True(first.IsActive);
@@ -41,6 +37,8 @@ public class RoomTests
 		Hold(KeyCode.UpArrow, 60);
 		Assert.False(door.activeSelf);
 		Assert.True(Find(first, "DoorAction").GetComponent<RoomAction>().HasFired);
+		Steps(60); // the intro dialogue the plate plays, to its end
+		for (int i = 0; i < 3; i++) TestScene.Press(KeyCode.Return);
 
 		Hold(KeyCode.UpArrow, 120);
 		Assert.True(player.WorldPosition.z > 10f);

@@ -1,5 +1,6 @@
 using static TestScene;
 using Minigames.Snowboard;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -161,5 +162,32 @@ public class SnowboardTests
 		Assert.True(RunUntil(() => Application.loadedLevelName == Scenes.SnowboardTitle, 3f));
 		Engine.Step();
 		Assert.NotNull(Object.FindObjectOfType<ScreenTitle>());
+	}
+
+	[Fact]
+	public void ThePlateInTheMainScenesSecondRoomFadesOutStartsTheMinigameThroughItsLoaderAndEscapeReturnsThere()
+	{
+		RoomScene.MainScene().MovePosition(new Vector3(0, 0, 12));
+		var loaded = new List<string>();
+		Engine.SceneLoader = name => { loaded.Add(name); Scenes.Load(name); };
+		LevelRoom room = Object.FindObjectOfType<LevelRoot>().AllRooms().Find(r => r.RoomName == "Room2");
+		RoomAction plate = room.transform.Find("MinigamePlate").GetComponent<RoomAction>();
+
+		Input.SetKey(KeyCode.UpArrow, true);
+		Assert.True(RunUntil(() => plate.HasFired, 2f));
+		Input.SetKey(KeyCode.UpArrow, false);
+		Engine.Run(0.2f);
+		Assert.Equal(Scenes.Main, Application.loadedLevelName); // while the screen fades out
+		Assert.True(RunUntil(() => Application.loadedLevelName == Scenes.SnowboardTitle, 1f));
+		Assert.Equal(new List<string> { Scenes.MinigameLoaderScene, Scenes.SnowboardTitle }, loaded);
+		Engine.Step();
+		Assert.NotNull(Object.FindObjectOfType<ScreenTitle>());
+
+		Press(KeyCode.Escape);
+		Engine.Run(1f);
+		Assert.Equal(new Vector3(0, 0, 14), Object.FindObjectOfType<PlayerSpawner>().Player.WorldPosition);
+		Assert.Equal("Room2", Object.FindObjectOfType<LevelRoot>().CurrentRoom.RoomName);
+		// The plate, ahead of the player, starts nothing again.
+		Assert.Equal(new List<string> { Scenes.MinigameLoaderScene, Scenes.SnowboardTitle, Scenes.Main }, loaded);
 	}
 }

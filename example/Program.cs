@@ -18,12 +18,15 @@ public static class Host
         {
             string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) continue;
-            int count = words.Length > 2 ? int.Parse(words[2]) : 0;
-            switch (words[0])
+            // A frame count that is no number, or press or hold without a key, gets the usage line.
+            int at = words[0] == "run" ? 1 : 2, count = 0;
+            bool slip = words.Length > at && !int.TryParse(words[at], out count)
+                || words.Length < 2 && (words[0] == "press" || words[0] == "hold");
+            switch (slip ? "" : words[0])
             {
                 case "press": Hold(words[1], 1); break;
                 case "hold": Hold(words[1], count > 0 ? count : 30); break;
-                case "run": Run(words.Length > 1 ? int.Parse(words[1]) : 1); break;
+                case "run": Run(words.Length > 1 ? count : 1); break;
                 case "state": break;
                 case "quit": Engine.Quit(); return;
                 default: Console.WriteLine("commands: press KEY | hold KEY [FRAMES] | run [FRAMES] | state | quit"); continue;

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// What the game's scene files hold, built in code: the title scene, the main level scene and the
-/// snowboard minigame's title and slope, and the brawler prototype's arena.
+/// snowboard minigame's title and slope, the brawler prototype's arena and the key test screen.
 /// </summary>
 public static class Scenes
 {
@@ -12,6 +12,7 @@ public static class Scenes
     public const string SnowboardTitle = "SnowboardTitle";
     public const string Snowboard = "Snowboard";
     public const string Smash = "Smash";
+    public const string KeyTest = "KeyTest";
 
     public static void Load(string name)
     {
@@ -22,6 +23,7 @@ public static class Scenes
             case SnowboardTitle: BuildSnowboardTitle(); break;
             case Snowboard: BuildSnowboard(); break;
             case Smash: BuildSmash(); break;
+            case KeyTest: BuildKeyTest(); break;
             default: Debug.LogWarning("No such scene: " + name); break;
         }
     }
@@ -29,16 +31,23 @@ public static class Scenes
     /// <summary>The start menu with its saver, input, texts and start layout.</summary>
     public static StartMenu BuildTitle()
     {
-        GameObject go = new GameObject("StartMenu");
-        go.SetActive(false);
-        StartMenu menu = go.AddComponent<StartMenu>();
-        Serialized.Set(menu, "_layout", Resources.Load<GameObject>("Menus/Start"));
-        Serialized.Set(menu, "_layoutIsPrefab", true);
+        StartMenu menu = Menu<StartMenu>("Menus/Start", "_texts");
         Serialized.Set(menu, "_mainScene", Main);
+        menu.gameObject.SetActive(true);
+        return menu;
+    }
+
+    /// <summary>A menu, not yet active, with its layout prefab, saver, input and texts (in the named field).</summary>
+    static T Menu<T>(string layout, string textsField) where T : MonoBehaviour
+    {
+        GameObject go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        T menu = go.AddComponent<T>();
+        Serialized.Set(menu, "_layout", Resources.Load<GameObject>(layout));
+        Serialized.Set(menu, "_layoutIsPrefab", true);
         Serialized.Set(menu, "_saver", Resources.Load<SaverOwner>("Saves/Main"));
         Serialized.Set(menu, "_input", Resources.Load<MappedInput>("Input/Main"));
-        Serialized.Set(menu, "_texts", Resources.Load<TextLoader>("Texts/Main"));
-        go.SetActive(true);
+        Serialized.Set(menu, textsField, Resources.Load<TextLoader>("Texts/Main"));
         return menu;
     }
 
@@ -256,18 +265,19 @@ public static class Scenes
 
     /// <summary>
     /// The brawler's arena: a floor between two walls and two players, the first on the arrow keys
-    /// and keypad 1, the second on W, A, S, D and G.
+    /// and keypad 1, the second on W, A, S, D and G. The camera looks along -z, so +x is left on screen.
     /// </summary>
     public static SmashUpdate BuildSmash()
     {
         GameObject cam = new GameObject("Camera");
+        cam.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
         Camera camera = cam.AddComponent<Camera>();
         camera.orthographic = true;
 
         GameObject walls = new GameObject("Walls");
         Wall(walls.transform, "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(12f, 1f, 1f));
-        Wall(walls.transform, "WallLeft", new Vector3(-6.5f, 2f, 0f), new Vector3(1f, 6f, 1f));
-        Wall(walls.transform, "WallRight", new Vector3(6.5f, 2f, 0f), new Vector3(1f, 6f, 1f));
+        Wall(walls.transform, "WallLeft", new Vector3(6.5f, 2f, 0f), new Vector3(1f, 6f, 1f));
+        Wall(walls.transform, "WallRight", new Vector3(-6.5f, 2f, 0f), new Vector3(1f, 6f, 1f));
 
         GameObject pawns = new GameObject("Pawns");
         GameObject pawn = Resources.Load<GameObject>("Smash/Pawn");
@@ -291,6 +301,14 @@ public static class Scenes
         smash.fx = new[] { puff, puff, puff, puff, puff };
         arena.SetActive(true);
         return smash;
+    }
+
+    /// <summary>The key test screen: the input's buttons with their keys, a row remapped by a click.</summary>
+    public static TestGui BuildKeyTest()
+    {
+        TestGui gui = Menu<TestGui>("Menus/KeyTest", "_textLoader");
+        gui.gameObject.SetActive(true);
+        return gui;
     }
 
     static void Wall(Transform parent, string name, Vector3 position, Vector3 size)

@@ -72,12 +72,6 @@ public class HudTests
 		return Object.FindObjectOfType<ItemMessageBox>() != null;
 	}
 
-	class RecordAction : EntityHUDAction
-	{
-		public List<bool> calls = new List<bool>();
-		public override void Do(Entity ent, bool on) { calls.Add(on); }
-	}
-
 	[Fact]
 	public void TheHudShowsThePlayersStateAndHidesWhileItsVariableIsSet()
 	{
@@ -151,26 +145,25 @@ public class HudTests
 	{
 		TestScene.Fresh();
 		EntityHUDData data = Resources.Load<EntityHUDData>("Hud/Data");
-		OverlayWindow prefab = GuiWidgetTests.Prefab("""{"type": "GameObject", "name": "Button", "components": [{"type": "OverlayWindow"}]}""").GetComponent<OverlayWindow>();
-		RecordAction lamp = ScriptableObject.CreateInstance<RecordAction>(), bomb = ScriptableObject.CreateInstance<RecordAction>();
-		TestScene.Set(data, "_buttons", new[] {
-			new EntityHUDData.Button { hotkey = Resources.Load<InputButton>("Input/Confirm"), buttonPrefab = prefab, buttonAction = lamp },
-			new EntityHUDData.Button { hotkey = Resources.Load<InputButton>("Input/Cancel"), buttonPrefab = prefab, buttonAction = bomb, toggle = false } });
+		EntityHUDData.Button lamp = data.GetButtons()[0]; // L sets the player's "lamp"
+		TestScene.Set(data, "_buttons", new[] { lamp, new EntityHUDData.Button {
+			hotkey = Resources.Load<InputButton>("Input/Cancel"), buttonPrefab = lamp.buttonPrefab, buttonAction = lamp.buttonAction, toggle = false } });
 		Hud(data);
 		Entity player = Player(12);
 
-		Assert.Equal(2, System.Array.FindAll(Object.FindObjectsOfType<OverlayWindow>(), w => w.name == "Button").Length);
-		Press(KeyCode.Return);
-		Press(KeyCode.Return);
-		Press(KeyCode.Escape);
-		Press(KeyCode.Escape);
-		Assert.Equal(new[] { true, false }, lamp.calls);
-		Assert.Equal(new[] { true, true }, bomb.calls);
+		Assert.Equal(2, System.Array.FindAll(Object.FindObjectsOfType<OverlayWindow>(), w => w.name == "LampButton").Length);
+		List<int> lamps = new List<int>();
+		foreach (KeyCode key in new[] { KeyCode.L, KeyCode.L, KeyCode.Escape, KeyCode.Escape })
+		{
+			Press(key);
+			lamps.Add(player.GetStateVariable("lamp"));
+		}
+		Assert.Equal(new[] { 1, 0, 1, 1 }, lamps);
 
 		player.SetStateVariable("hideHud", 1);
-		Press(KeyCode.Return);
-		Assert.Equal(2, lamp.calls.Count);
-		Assert.Empty(System.Array.FindAll(Object.FindObjectsOfType<OverlayWindow>(), w => w.name == "Button"));
+		Press(KeyCode.L);
+		Assert.Equal(1, player.GetStateVariable("lamp"));
+		Assert.Empty(System.Array.FindAll(Object.FindObjectsOfType<OverlayWindow>(), w => w.name == "LampButton"));
 	}
 
 	[Fact]

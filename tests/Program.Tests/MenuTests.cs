@@ -105,9 +105,9 @@ public class MenuTests
 	}
 
 	/// <summary>The keys a key configuration row shows, in order.</summary>
-	static string RowKeys(KeyConfigMenu menu, int row)
+	static string RowKeys(Component menu, int row)
 	{
-		Transform list = menu.transform.Find("Layout/buttonList");
+		Transform list = menu.GetComponentInChildren<GuiListApplier>().transform; // the button list
 		List<string> keys = new List<string>();
 		foreach (Transform key in list.GetChild(row).Find("keys"))
 			if (key.gameObject.activeSelf) keys.Add(key.Find("text").GetComponent<TextMesh>().text);
@@ -181,6 +181,32 @@ public class MenuTests
 		Press(KeyCode.Return);
 		Assert.False(invalid.activeSelf);
 		Assert.Equal("DownArrow,S", RowKeys(menu, 1));
+	}
+
+	[Fact]
+	public void TheKeyTestScreenCapturesAKeyPerRowClickConfirmSavesAndCancelRedraws()
+	{
+		TestScene.Fresh();
+		Scenes.BuildKeyTest();
+		Engine.Step();
+		GuiWindow layout = Object.FindObjectOfType<GuiWindow>();
+		InputButton up = Resources.Load<InputButton>("Input/Up");
+
+		Press(KeyCode.Return); // the first row, Up: waits for a key
+		Press(KeyCode.I);
+		Assert.Equal("I", RowKeys(layout, 0));
+		Times(7, KeyCode.DownArrow); // below the rows: confirm
+		Press(KeyCode.Return);
+		Assert.Equal(new[] { KeyCode.I }, up.Data.buttons);
+		Assert.Equal("I", Resources.Load<SaverOwner>("Saves/Main").GlobalStorage.GetLocalSaver("buttonMap").GetLocalSaver("Up").LoadData("keys"));
+
+		Press(KeyCode.I); // up, now on I: the last row, Attack
+		Press(KeyCode.Return);
+		Press(KeyCode.J);
+		Assert.Equal("J", RowKeys(layout, 6));
+		Press(KeyCode.Escape); // cancel
+		Assert.Equal("X", RowKeys(layout, 6));
+		Assert.Equal(new[] { KeyCode.X }, Resources.Load<InputButton>("Input/Attack").Data.buttons);
 	}
 
 	static SuperPauseMenu OpenPause()

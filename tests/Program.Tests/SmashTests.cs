@@ -34,12 +34,17 @@ public class SmashTests
 		SmashPawn[] p = StartArena();
 		Assert.True(p[0].grounded && p[1].grounded);
 
-		// The first player's left arrow is key 4, which runs along +x, toward the second player.
+		// The first player's left arrow is key 4, which runs along +x, toward the second player:
+		// leftward as the arena's camera, turned to look along -z, sees it.
+		Camera cam = Object.FindObjectOfType<SmashUpdate>().Cam;
+		Vector3 seen = cam.WorldToViewportPoint(p[0].transform.position);
 		Input.SetKey(KeyCode.LeftArrow, true);
 		while (p[0].transform.position.x < 0.9f && Time.time < 2f) Engine.Step();
 		Input.SetKey(KeyCode.LeftArrow, false);
 		Engine.Run(0.3f);
 		Assert.InRange(p[0].transform.position.x, 1f, 1.6f);
+		Vector3 now = cam.WorldToViewportPoint(p[0].transform.position);
+		Assert.True(now.x < seen.x && now.z > 0f);
 
 		float top = Hold(KeyCode.W, 1f, p[1].transform);
 		Engine.Run(0.5f);
@@ -62,7 +67,7 @@ public class SmashTests
 	{
 		SmashPawn[] p = StartArena();
 
-		// D is key 6: the second player runs along -x, facing left (mirrored), into the left wall.
+		// D is key 6: the second player runs along -x, facing left (mirrored), into the wall at -x.
 		Hold(KeyCode.D, 2.5f, p[1].transform);
 		Assert.Equal(1, p[1].dir);
 		Assert.InRange(p[1].transform.position.x, -5.71f, -5.4f);

@@ -285,8 +285,8 @@ public static partial class BC_Sweeps {
       hit = new SweepHit(MTDAxis.normalized, MTD, 0f, true);
       return true;
     }
-    // The contact interval must be open, not already over, and begin within tmax.
-    if (tfirst > tlast || tlast < 0f || tfirst > tmax) {
+    // The contact interval must be open, not over by t = 0, and begin within tmax.
+    if (tfirst > tlast || tlast <= 0f || tfirst > tmax) {
       return false;
     }
     // CollideThruAxis gives the entry normal from B toward A.

@@ -43,6 +43,11 @@ public class CollisionWorldTests
 		Assert.Equal(1f, slanted.transform.position.x, 3);
 		Assert.Equal(new Vector3(0, 0, 3), slanted.Velocity);
 		Assert.True(slanted.transform.position.z > 4.9f);
+
+		// A body touching the wall moves away from it.
+		straight.Velocity = new Vector3(-3, 0, 0);
+		Engine.Run(0.5f);
+		Assert.Equal(-0.5f, straight.transform.position.x, 1);
 	}
 
 	[Fact]

@@ -356,6 +356,10 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
     public void StopMoving() {
         moving = false;
         moveDir = Vector3.zero;
+        // The walk animation stops now, so an animation played after this stays.
+        if (playingMoveAnim && state.currentAction == null && !InactiveOrDead) {
+            PlayDefaultAnim();
+        }
     }
 
     /// <summary>

@@ -52,7 +52,7 @@ public class EntityTests
 		TestScene.Fresh();
 		Room();
 		Entity ent = Make("Walker", new Vector3(0, 0.3f, 0), 0,
-			go => Add<Moveable>(go, "_moverName", "run", "_speed", 8f));
+			go => Add<Moveable>(go, "_moverName", "run", "_speed", 8f), go => Animated(go, "idle", "walk", "attack"));
 		ent.SetMoveDirection(new Vector3(1, 0, 0), true);
 		Steps(30);
 		Assert.InRange(ent.WorldPosition.x, 1.8f, 2.2f);
@@ -67,9 +67,12 @@ public class EntityTests
 		Assert.InRange(ent.WorldPosition.x, 7.8f, 8.2f);
 		Assert.Null(ent.PushMover("fly"));
 
+		// An animation played once the walk stops stays.
 		ent.StopMoving();
+		ent.PlayAnimation("attack");
 		Steps(10);
 		Assert.InRange(ent.WorldPosition.x, 7.8f, 8.2f);
+		Assert.Equal("attack", Playing(ent));
 	}
 
 	[Fact]

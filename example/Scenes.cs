@@ -102,8 +102,11 @@ public static class Scenes
         return root;
     }
 
-    /// <summary>An enemy placed in the room with the looping path it patrols.</summary>
-    static Entity Enemy(Transform room)
+    /// <summary>
+    /// The room's spawner, which puts in an enemy as the room is entered (its timer trigger fires
+    /// at once), and the looping path the enemy patrols.
+    /// </summary>
+    static void Enemy(Transform room)
     {
         GameObject path = new GameObject("EnemyPath");
         path.transform.SetParent(room, false);
@@ -114,9 +117,18 @@ public static class Scenes
             point.transform.position = p;
         }
         Serialized.Set(path.AddComponent<PatrolPath>(), "_loop", true);
-        Entity enemy = (Entity)Object.Instantiate(Resources.Load<Entity>("Enemies/Grunt"), new Vector3(3, 0, 4), Quaternion.identity);
-        enemy.transform.SetParent(room, true);
-        return enemy;
+        GameObject spawner = new GameObject("EnemySpawner");
+        spawner.SetActive(false);
+        spawner.transform.SetParent(room, false);
+        spawner.transform.position = new Vector3(3, 0, 4);
+        spawner.AddComponent<RoomObject>();
+        TimerTrigger enter = spawner.AddComponent<TimerTrigger>();
+        Serialized.Set(enter, "_targets", new RoomAction[0]);
+        Serialized.Set(enter, "_time", 0f);
+        SpawnEntityEventObserver spawn = spawner.AddComponent<SpawnEntityEventObserver>();
+        Serialized.Set(spawn, "_trigger", enter);
+        Serialized.Set(spawn, "_entity", Resources.Load<Entity>("Enemies/Grunt"));
+        spawner.SetActive(true);
     }
 
     static LevelRoom Room(GameObject level, string name, Vector3 pos)

@@ -64,6 +64,11 @@ public class EntityDeathTrigger : RoomTrigger
 		base.DoDeactivate(room);
 		
 		currentDeathCount = 0;
+		// The room's entities go with it, so none is followed past it.
+		for (int i = 0; i < currentEnts.Count; i++) {
+			currentEnts[i].LocalEvents.DeathListener -= EntityDied;
+		}
+		currentEnts.Clear();
 	}
 	
 	protected override bool OverrideHintEvent()

@@ -87,7 +87,7 @@ public class AITests
 		Input.SetKey(KeyCode.Return, true);
 		Steps(1);
 		Input.SetKey(KeyCode.Return, false);
-		Steps(2);
+		Steps(3);
 		Entity enemy = null;
 		foreach (AIController ai in UnityEngine.Object.FindObjectsOfType<AIController>())
 			if (ai.HasEntity(ai.GetComponent<Entity>())) enemy = ai.GetComponent<Entity>();

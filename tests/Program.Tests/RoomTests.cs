@@ -48,11 +48,13 @@ public class RoomTests
 		Assert.True(second.IsActive);
 		Assert.False(first.IsActive);
 		Assert.False(plate.activeSelf);
+		Assert.Empty(Object.FindObjectsOfType<AIController>()); // the first room's enemy went with it
 
 		Hold(KeyCode.DownArrow, 120);
 		Assert.Same(first, root.CurrentRoom);
 		Assert.True(plate.activeSelf);
 		Assert.False(door.activeSelf);
+		Assert.Single(Object.FindObjectsOfType<AIController>());
 	}
 
 	[Fact]

@@ -26,7 +26,7 @@ public class SpawnTests
 	}
 
 	[Fact]
-	public void TheRoomsDeathTriggerFiresOnceTheEntitiesItsSpawnersPutInHaveDiedAndTheSwitchWaitsForThem()
+	public void TheRoomsDeathTriggerFiresOnceTheEntitiesItsSpawnersPutInHaveDiedTheSwitchWaitsForThemAndTheyGoWithTheRoom()
 	{
 		TestScene.Fresh();
 		LevelRoom room = Room(Level(), "Room", Vector3.zero);
@@ -58,13 +58,24 @@ public class SpawnTests
 		Engine.Step();
 		Assert.False(door.HasFired);
 		Assert.Equal(new List<Transform> { spawned[1].EffectTransform }, door.GetHintTargets());
-		Hit(spawned[1], 5);
+
+		// The foes go with their room, which starts afresh on return.
+		room.Deactivate();
+		room.DeactivateDone();
+		Steps(2);
+		Assert.True(spawned[1].InactiveOrDead);
+		room.Activate();
+		lever.Fire();
+		Assert.Equal(4, spawned.Count);
+		Hit(spawned[2], 5);
+		Assert.False(door.HasFired);
+		Hit(spawned[3], 5);
 		Assert.True(door.HasFired);
 		Assert.True(trigger.IsFired);
 		Assert.True(lever.CanFire);
 		lever.Unfire();
 		lever.Fire();
-		Assert.Equal(4, spawned.Count);
+		Assert.Equal(6, spawned.Count);
 	}
 
 	[Fact]

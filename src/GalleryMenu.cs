@@ -49,9 +49,8 @@ public class GalleryMenu : MonoBehaviour
 
   void MovedCursor(float value, object ctx)
   {
-    // Maps the 0..1 slider onto an index, e.g. 0.5 with 6 pictures gives 3; 1.0 gives Count, which
-    // ShowPicture rejects.
-    value *= allResources.Count;
+    // Maps the 0..1 slider onto an index, e.g. 0.5 with 5 pictures gives 2; 1.0 gives the last.
+    value *= allResources.Count - 1;
     ShowPicture((int)value);
   }
 
@@ -125,7 +124,7 @@ public class GalleryMenu : MonoBehaviour
 
     GuiContentData data = new GuiContentData();
     // Set after the secret pictures are added so the slider range covers them.
-    data.SetValue("picRange", new Range(0, allResources.Count));
+    data.SetValue("picRange", new Range(0, allResources.Count - 1));
     menuRoot.ApplyContent(data, true);
 
     currIndex = 0;

@@ -14,7 +14,8 @@ public class ObjectTransformerScale : ObjectTransformerBase
 	{
 		Vector3 cur = target.localScale;
 		startScale = cur;
-		endScale = MathUtility.CompMul(cur, _scale);
+		// An out play divides by the scale that an in play multiplies by.
+		endScale = dir ? MathUtility.CompMul(cur, _scale) : new Vector3(cur.x / _scale.x, cur.y / _scale.y, cur.z / _scale.z);
 	}
 
 	public override void ApplyState(Transform target, bool endState)

@@ -118,11 +118,12 @@ public class Water : UpdateBehaviour, IUpdatable {
                         mats[i] = newMats[waterIndex];
                         changeMats = true;
                         replaces++;
-                    } else if (mats[i] == _advancedMat) {
-                        mats[i] = advancedMat;
-                        changeMats = true;
-                        replaces++;
                     }
+                }
+                if (mats[i] == _advancedMat) {
+                    mats[i] = advancedMat;
+                    changeMats = true;
+                    replaces++;
                 }
             }
 

@@ -156,5 +156,14 @@ public class EntityGraphicsTests
 		Assert.Equal(go.transform.position.y, animated.GetFloat("_WaterHeight"), 4);
 		Engine.Run(1f);
 		Assert.InRange(go.transform.position.y, -0.5f, -0.49f);
+
+		// Water with only an advanced material puts its clone on the scene's renderers.
+		Material sea = new Material((Shader)null) { name = "Sea" };
+		shore.sharedMaterials = new[] { sea };
+		GameObject advanced = new GameObject("AdvancedWater");
+		advanced.SetActive(false);
+		Add<Water>(advanced, "_waterMats", new Material[0], "_advancedMat", sea);
+		advanced.SetActive(true);
+		Assert.NotSame(sea, shore.sharedMaterials[0]);
 	}
 }

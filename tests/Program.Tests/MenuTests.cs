@@ -39,6 +39,8 @@ public class MenuTests
 		Press(KeyCode.RightArrow);
 		Press(KeyCode.RightArrow);
 		Assert.Equal("Pic3", Picture(gallery)); // the last one: no secret pictures without the saved flag
+		Press(KeyCode.LeftArrow);
+		Assert.Equal("Pic2", Picture(gallery));
 
 		Press(KeyCode.Escape);
 		Assert.True(done);

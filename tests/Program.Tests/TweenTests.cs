@@ -99,6 +99,7 @@ public class TweenTests
 		trigger.Unfire();
 		Engine.Run(0.5f);
 		Fx.Near(new Vector3(0, 1, 0), gate.transform.position, 0.05f);
+		Fx.Near(new Vector3(1.5f, 1.5f, 1.5f), gate.transform.localScale, 0.05f);
 		trigger.Fire();
 		Engine.Run(0.6f);
 		Fx.Near(new Vector3(0, 2, 0), gate.transform.position);

@@ -94,7 +94,7 @@ public static class Host
         EntityAction action = player.CurrentAction;
         return " | player at (" + p.x.ToString("0.00") + ", " + p.y.ToString("0.00") + ", " + p.z.ToString("0.00") + ") facing ("
             + f.x.ToString("0.0") + ", " + f.z.ToString("0.0") + ")" + (action != null ? ", in action " + action.ActionName : "")
-            + DescribeHp(player);
+            + DescribeHp(player) + (player.HasStateVariable("keys") ? ", keys " + player.GetStateVariable("keys") : "");
     }
 
     /// <summary>The entities the level's AI controllers drive, where they are and what they do.</summary>

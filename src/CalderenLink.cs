@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Text;
+using System.Threading.Tasks;
 using UnityEngine;
 using SerializeUtils;
 
@@ -20,6 +21,7 @@ public class CalderenLink : MonoBehaviour
 	private string gameTag;
 	private StatPacket pending = new StatPacket();
 	private float timer;
+	private Task posting;
 
 	public void Startup(string url, string gameTag)
 	{
@@ -56,7 +58,7 @@ public class CalderenLink : MonoBehaviour
 	private void Post(string body)
 	{
 		string target = url;
-		client.PostAsync(target, new StringContent(body, Encoding.UTF8, "application/json")).ContinueWith(task => {
+		posting = client.PostAsync(target, new StringContent(body, Encoding.UTF8, "application/json")).ContinueWith(task => {
 			if (task.IsFaulted)
 				Debug.LogWarning("Stats upload to " + target + " failed: " + task.Exception.GetBaseException().Message);
 			else if (!task.Result.IsSuccessStatusCode)
@@ -74,5 +76,8 @@ public class CalderenLink : MonoBehaviour
 	void OnApplicationQuit()
 	{
 		Flush();
+		// The program ends after quit, so the last post is waited for (a few seconds at most).
+		if (posting != null)
+			posting.Wait(TimeSpan.FromSeconds(5));
 	}
 }

@@ -9,9 +9,8 @@ namespace UnityEngine
 {
     internal static class Cloner
     {
-        internal static Transform TransformOf(Object o) { return (o as GameObject)?.transform ?? (o as Component)?.transform; }
-
-        internal static Object Clone(Object original, Transform parent)
+        /// <summary>The copy is placed (parent, then place) before it wakes, as the engine places it.</summary>
+        internal static Object Clone(Object original, Transform parent, Action<Transform> place = null)
         {
             if (ReferenceEquals(original, null)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
@@ -28,6 +27,7 @@ namespace UnityEngine
             finally { Engine.suspendLifecycle--; }
             copy.name = source.name + "(Clone)";
             if (parent != null) copy.transform.SetParent(parent, false);
+            place?.Invoke(copy.transform);
             Engine.Introduce(copy);
             return (Object)map[original];
         }

@@ -51,10 +51,7 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
-            Object copy = Cloner.Clone(original, null);
-            Transform t = Cloner.TransformOf(copy);
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return copy;
+            return Cloner.Clone(original, null, t => { t.position = position; t.rotation = rotation; });
         }
 
         public static Object Instantiate(Object original, Transform parent) { return Cloner.Clone(original, parent); }

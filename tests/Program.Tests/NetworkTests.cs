@@ -1,22 +1,38 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using StatsService;
 using UnityEngine;
 using Xunit;
 
+/// <summary>
+/// The shipped platform names the stats uplink, so every test's stats go to a stats service on
+/// loopback, never to the address the uplink's code names.
+/// </summary>
+static class LoopbackStats
+{
+	static readonly StatsServer server = new StatsServer();
+
+	[ModuleInitializer]
+	internal static void PointStatsUrlAtLoopback()
+	{
+		Environment.SetEnvironmentVariable("STATS_URL", server.Url);
+	}
+}
+
 [Collection("engine")]
 public class NetworkTests
 {
-	/// <summary>Runs the stats uplink of a platform that names it, posting to a stats service on loopback.</summary>
+	/// <summary>Runs the stats uplink the shipped platform names, posting to a stats service on loopback.</summary>
 	static void WithStatsService(Action<StatsServer> test)
 	{
 		TestScene.Fresh();
 		Statics.Clear(typeof(StatsSystem), "savedUplink");
+		string before = Environment.GetEnvironmentVariable("STATS_URL");
 		using (var server = new StatsServer())
-		using (new TestPlatform("{\"statsUplinkName\": \"Stats.CalderenUplink\"}"))
 		{
 			Environment.SetEnvironmentVariable("STATS_URL", server.Url);
 			try
@@ -25,7 +41,7 @@ public class NetworkTests
 			}
 			finally
 			{
-				Environment.SetEnvironmentVariable("STATS_URL", null);
+				Environment.SetEnvironmentVariable("STATS_URL", before);
 				Statics.Clear(typeof(StatsSystem), "savedUplink");
 			}
 		}
@@ -100,6 +116,20 @@ public class NetworkTests
 	}
 
 	[Fact]
+	public void FromTheStartThePlayersTimeInTheFirstRoomReachesTheStatsServiceOnQuit()
+	{
+		WithStatsService(server =>
+		{
+			ShippedDataTests.Start();
+			TestScene.Press(KeyCode.UpArrow, 200);
+			Assert.Equal("Room2", UnityEngine.Object.FindObjectOfType<LevelRoot>().CurrentRoom.RoomName);
+			Engine.Quit();
+			Assert.True(server.WaitUntil(s => s.Stats.Count == 1));
+			Assert.Equal("dew2 RoomTime_Main_Room1 = 3", server.Stats[0].ToString());
+		});
+	}
+
+	[Fact]
 	public void AFailedUploadIsLoggedAndNothingIsSentWithoutAnUplink()
 	{
 		WithStatsService(server =>
@@ -118,10 +148,13 @@ public class NetworkTests
 
 		TestScene.Fresh();
 		Statics.Clear(typeof(StatsSystem), "savedUplink");
-		Assert.False(StatsSystem.IsActive());
-		StatsSystem.PushInt("Nowhere", 1);
-		StatsSystem.ForceFlush();
-		Assert.Null(GameObject.Find("CaldeRen_Uplink"));
+		using (new TestPlatform("{}"))
+		{
+			Assert.False(StatsSystem.IsActive());
+			StatsSystem.PushInt("Nowhere", 1);
+			StatsSystem.ForceFlush();
+			Assert.Null(GameObject.Find("CaldeRen_Uplink"));
+		}
 		Statics.Clear(typeof(StatsSystem), "savedUplink");
 	}
 

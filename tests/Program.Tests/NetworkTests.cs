@@ -121,7 +121,10 @@ public class NetworkTests
 		WithStatsService(server =>
 		{
 			ShippedDataTests.Start();
-			TestScene.Press(KeyCode.UpArrow, 200);
+			TestScene.Press(KeyCode.UpArrow, 60);
+			RoomScene.Steps(60); // the intro dialogue the door plate plays, to its end
+			for (int i = 0; i < 3; i++) TestScene.Press(KeyCode.Return);
+			TestScene.Press(KeyCode.UpArrow, 120);
 			Assert.Equal("Room2", UnityEngine.Object.FindObjectOfType<LevelRoot>().CurrentRoom.RoomName);
 			Engine.Quit();
 			Assert.True(server.WaitUntil(s => s.Stats.Count == 1));

@@ -106,7 +106,16 @@ public static class Host
         EntityAction action = player.CurrentAction;
         return " | player at (" + p.x.ToString("0.00") + ", " + p.y.ToString("0.00") + ", " + p.z.ToString("0.00") + ") facing ("
             + f.x.ToString("0.0") + ", " + f.z.ToString("0.0") + ")" + (action != null ? ", in action " + action.ActionName : "")
-            + DescribeHp(player) + (player.HasStateVariable("keys") ? ", keys " + player.GetStateVariable("keys") : "");
+            + DescribeHp(player) + DescribeVariables(player);
+    }
+
+    /// <summary>The player's variables that the HUD's key counter and its lamp button show and set.</summary>
+    static string DescribeVariables(Entity player)
+    {
+        string text = "";
+        foreach (string name in new[] { "keys", "lamp" })
+            if (player.HasStateVariable(name)) text += ", " + name + " " + player.GetStateVariable(name);
+        return text;
     }
 
     /// <summary>The entities the level's AI controllers drive, where they are and what they do.</summary>

@@ -81,4 +81,28 @@ public class TitleScreenTests
             current.SetValue(null, null);
         }
     }
+    [Fact]
+    public void TheStartAnswersATypingSlipWithTheUsageLineAndGoesOnToItsQuitSave()
+    {
+        Engine.Reset();
+        Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+        System.IO.TextReader stdin = System.Console.In;
+        System.IO.TextWriter stdout = System.Console.Out;
+        StringWriter output = new StringWriter();
+        try
+        {
+            System.Console.SetIn(new StringReader("press\nrun abc\nhold Return xx\nrun 2\nquit\n"));
+            System.Console.SetOut(output);
+            Host.Main(new string[0]);
+        }
+        finally
+        {
+            System.Console.SetIn(stdin);
+            System.Console.SetOut(stdout);
+        }
+        string[] lines = output.ToString().Split('\n');
+        Assert.Equal(3, System.Array.FindAll(lines, l => l.StartsWith("commands: press KEY")).Length);
+        Assert.Contains(lines, l => l.StartsWith("[scene Title | frame 3"));
+        Assert.Contains(lines, l => l.Contains("Global data saved successfully"));
+    }
 }

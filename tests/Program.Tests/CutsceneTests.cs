@@ -33,26 +33,12 @@ public class CutsceneTests
 		return s != null ? s.name : null;
 	}
 
-	/// <summary>The scene a cutscene leads to: a room with the door "Shore" and the player's spawner.</summary>
-	static void Shore()
-	{
-		LevelRoom room = Room(Level(), "Beach", Vector3.zero);
-		GameObject door = new GameObject("Shore");
-		door.transform.SetParent(room.transform, false);
-		door.transform.position = new Vector3(3, 0, 2);
-		door.AddComponent<SceneDoor>();
-		GameObject spawner = new GameObject("PlayerSpawner");
-		spawner.SetActive(false);
-		Add<PlayerSpawner>(spawner, "_playerPrefab", Resources.Load<Entity>("Player/Player"));
-		spawner.SetActive(true);
-	}
-
 	[Fact]
 	public void KeysFollowTheAnimatorsTimeAndASkipFiresTheEndEventWhichLoadsTheSceneAtItsDoor()
 	{
 		TestScene.Fresh();
 		var loaded = new List<string>();
-		Engine.SceneLoader = name => { loaded.Add(name); Shore(); };
+		Engine.SceneLoader = name => { loaded.Add(name); DoorScene("Beach", "Shore", new Vector3(3, 0, 2), Vector3.forward); };
 		// 10 frames a second; the key group runs from frame 20 and its keys count from there.
 		GameObject scene = GuiWidgetTests.Spawn(Scene("CutsceneBase", 10, 100, """
 		  "_endEvent": "ToShore", "_input": {"asset": "Input/Main"}, "_skipButtons": [{"asset": "Input/Cancel"}],

@@ -211,25 +211,11 @@ public class LevelTests
 		Assert.Equal(new Vector3(4, 0, 4), player.WorldPosition);
 	}
 
-	static void Cave()
-	{
-		LevelRoom room = Room(Level(), "Hall", Vector3.zero);
-		GameObject door = new GameObject("East");
-		door.transform.SetParent(room.transform, false);
-		door.transform.position = new Vector3(4, 0, -3);
-		door.transform.rotation = Quaternion.LookRotation(Vector3.right);
-		door.AddComponent<SceneDoor>();
-		GameObject spawner = new GameObject("PlayerSpawner");
-		spawner.SetActive(false);
-		Add<PlayerSpawner>(spawner, "_playerPrefab", Resources.Load<Entity>("Player/Player"));
-		spawner.SetActive(true);
-	}
-
 	[Fact]
 	public void ASceneDoorFadesLoadsTheSceneAndPutsThePlayerAtTheNamedDoorOrPosition()
 	{
 		string dir = TestScene.Fresh();
-		Engine.SceneLoader = name => { if (name == "Cave") Cave(); };
+		Engine.SceneLoader = name => { if (name == "Cave") DoorScene("Hall", "East", new Vector3(4, 0, -3), Vector3.right); };
 		GameObject fader = (GameObject)Object.Instantiate(Resources.Load<GameObject>("Overlays/ScreenFader"));
 		fader.name = "ScreenFader";
 		Object.DontDestroyOnLoad(fader);

@@ -36,6 +36,24 @@ public static class RoomScene
 		return go;
 	}
 
+	/// <summary>
+	/// A scene a scene door leads to: a room with the named door at pos, facing along forward, and the
+	/// player's spawner, which puts the player in on the next frame.
+	/// </summary>
+	public static void DoorScene(string roomName, string doorName, Vector3 pos, Vector3 forward)
+	{
+		LevelRoom room = Room(Level(), roomName, Vector3.zero);
+		GameObject door = new GameObject(doorName);
+		door.transform.SetParent(room.transform, false);
+		door.transform.position = pos;
+		door.transform.rotation = Quaternion.LookRotation(forward);
+		door.AddComponent<SceneDoor>();
+		GameObject spawner = new GameObject("PlayerSpawner");
+		spawner.SetActive(false);
+		EntityScene.Add<PlayerSpawner>(spawner, "_playerPrefab", Resources.Load<Entity>("Player/Player"));
+		spawner.SetActive(true);
+	}
+
 	/// <summary>The player, put in by a spawner at pos as the level does.</summary>
 	public static Entity Player(Vector3 pos)
 	{

@@ -10,6 +10,9 @@ public static class Host
     public static void Main(string[] args)
     {
         Engine.SceneLoader = Scenes.Load;
+        // A start at a named scene reads the saves first, as the title would have.
+        if (args.Length > 0)
+            StartMenu.InitGame(Resources.Load<SaverOwner>("Saves/Main"), Resources.Load<MappedInput>("Input/Main"), Resources.Load<TextLoader>("Texts/Main"));
         Application.LoadLevel(args.Length > 0 ? args[0] : Scenes.Title);
         Engine.Step();
         PrintState();

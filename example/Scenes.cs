@@ -59,8 +59,8 @@ public static class Scenes
     /// floors, the spawner that puts the player in (its camera follows the player) and the player's HUD,
     /// an enemy patrolling its path, and the level's music. In the first room a plate opens the door to
     /// the second: the plate's touch trigger fires the room action, whose observer hides the door.
-    /// The action plays the intro dialogue as well, on the overlay camera; a plate in the second room
-    /// starts the snowboard minigame, fading out on the screen fader.
+    /// The action plays the intro dialogue as well, on the overlay camera; a plate behind the player's
+    /// start starts the snowboard minigame, fading out on the screen fader.
     /// </summary>
     public static LevelRoot BuildMain()
     {
@@ -95,11 +95,12 @@ public static class Scenes
         Serialized.Set(plate.gameObject.AddComponent<TouchTrigger>(), "_targets", new RoomAction[] { action });
         plate.gameObject.SetActive(true);
 
-        // The minigame's plate lies 2 ahead of its action's place, where the player comes back to.
-        BC_ColliderAABB gamePlate = Box(secondRoom.transform, "MinigamePlate", new Vector3(0, 0, 14), new Vector3(0.5f, 0.5f, 0.5f), TriggerLayer, true);
+        // The minigame's plate lies 2 behind its action's place, where the player comes back to, in
+        // the line of the door plate.
+        BC_ColliderAABB gamePlate = Box(room.transform, "MinigamePlate", new Vector3(0, 0, -4), new Vector3(0.5f, 0.5f, 0.5f), TriggerLayer, true);
         GameObject game = gamePlate.gameObject;
         game.SetActive(false);
-        gamePlate.Center = new Vector3(0, 0.5f, 2);
+        gamePlate.Center = new Vector3(0, 0.5f, -2);
         gamePlate.ResetShape();
         game.AddComponent<RoomObject>();
         DummyAction play = game.AddComponent<DummyAction>();

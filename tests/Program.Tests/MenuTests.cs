@@ -197,18 +197,18 @@ public class MenuTests
 		Press(KeyCode.Return); // the first row, Up: waits for a key
 		Press(KeyCode.I);
 		Assert.Equal("I", RowKeys(layout, 0));
-		Times(7, KeyCode.DownArrow); // below the rows: confirm
+		Times(8, KeyCode.DownArrow); // below the rows: confirm
 		Press(KeyCode.Return);
 		Assert.Equal(new[] { KeyCode.I }, up.Data.buttons);
 		Assert.Equal("I", Resources.Load<SaverOwner>("Saves/Main").GlobalStorage.GetLocalSaver("buttonMap").GetLocalSaver("Up").LoadData("keys"));
 
-		Press(KeyCode.I); // up, now on I: the last row, Attack
+		Press(KeyCode.I); // up, now on I: the last row, the HUD's lamp
 		Press(KeyCode.Return);
 		Press(KeyCode.J);
-		Assert.Equal("J", RowKeys(layout, 6));
+		Assert.Equal("J", RowKeys(layout, 7));
 		Press(KeyCode.Escape); // cancel
-		Assert.Equal("X", RowKeys(layout, 6));
-		Assert.Equal(new[] { KeyCode.X }, Resources.Load<InputButton>("Input/Attack").Data.buttons);
+		Assert.Equal("L", RowKeys(layout, 7));
+		Assert.Equal(new[] { KeyCode.L }, Resources.Load<InputButton>("Input/Lamp").Data.buttons);
 	}
 
 	static SuperPauseMenu OpenPause()

@@ -165,17 +165,17 @@ public class SnowboardTests
 	}
 
 	[Fact]
-	public void ThePlateInTheMainScenesSecondRoomFadesOutStartsTheMinigameThroughItsLoaderAndEscapeReturnsThere()
+	public void ThePlateBehindTheMainScenesStartFadesOutStartsTheMinigameAndEscapeReturnsWhereTheDoorPlateIsReached()
 	{
-		RoomScene.MainScene().MovePosition(new Vector3(0, 0, 12));
+		RoomScene.MainScene();
 		var loaded = new List<string>();
 		Engine.SceneLoader = name => { loaded.Add(name); Scenes.Load(name); };
-		LevelRoom room = Object.FindObjectOfType<LevelRoot>().AllRooms().Find(r => r.RoomName == "Room2");
-		RoomAction plate = room.transform.Find("MinigamePlate").GetComponent<RoomAction>();
+		Transform room = Object.FindObjectOfType<LevelRoot>().CurrentRoom.transform;
+		RoomAction plate = room.Find("MinigamePlate").GetComponent<RoomAction>();
 
-		Input.SetKey(KeyCode.UpArrow, true);
+		Input.SetKey(KeyCode.DownArrow, true);
 		Assert.True(RunUntil(() => plate.HasFired, 2f));
-		Input.SetKey(KeyCode.UpArrow, false);
+		Input.SetKey(KeyCode.DownArrow, false);
 		Engine.Run(0.2f);
 		Assert.Equal(Scenes.Main, Application.loadedLevelName); // while the screen fades out
 		Assert.True(RunUntil(() => Application.loadedLevelName == Scenes.SnowboardTitle, 1f));
@@ -185,9 +185,12 @@ public class SnowboardTests
 
 		Press(KeyCode.Escape);
 		Engine.Run(1f);
-		Assert.Equal(new Vector3(0, 0, 14), Object.FindObjectOfType<PlayerSpawner>().Player.WorldPosition);
-		Assert.Equal("Room2", Object.FindObjectOfType<LevelRoot>().CurrentRoom.RoomName);
-		// The plate, ahead of the player, starts nothing again.
+		Assert.Equal(new Vector3(0, 0, -4), Object.FindObjectOfType<PlayerSpawner>().Player.WorldPosition);
+		// The plate, behind the player, starts nothing again; the door plate ahead opens the door again.
 		Assert.Equal(new List<string> { Scenes.MinigameLoaderScene, Scenes.SnowboardTitle, Scenes.Main }, loaded);
+		RoomAction door = Object.FindObjectOfType<LevelRoot>().CurrentRoom.transform.Find("DoorAction").GetComponent<RoomAction>();
+		Input.SetKey(KeyCode.UpArrow, true);
+		Assert.True(RunUntil(() => door.HasFired, 3f));
+		Input.SetKey(KeyCode.UpArrow, false);
 	}
 }

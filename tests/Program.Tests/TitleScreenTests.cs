@@ -81,28 +81,49 @@ public class TitleScreenTests
             current.SetValue(null, null);
         }
     }
-    [Fact]
-    public void TheStartAnswersATypingSlipWithTheUsageLineAndGoesOnToItsQuitSave()
+    /// <summary>Runs the start with the given commands typed, and returns what it printed.</summary>
+    static string Start(string commands, params string[] args)
     {
-        Engine.Reset();
-        Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
         System.IO.TextReader stdin = System.Console.In;
         System.IO.TextWriter stdout = System.Console.Out;
         StringWriter output = new StringWriter();
         try
         {
-            System.Console.SetIn(new StringReader("press\nrun abc\nhold Return xx\nrun 2\nquit\n"));
+            System.Console.SetIn(new StringReader(commands));
             System.Console.SetOut(output);
-            Host.Main(new string[0]);
+            Host.Main(args);
         }
         finally
         {
             System.Console.SetIn(stdin);
             System.Console.SetOut(stdout);
         }
-        string[] lines = output.ToString().Split('\n');
+        return output.ToString();
+    }
+
+    static string FreshSaves()
+    {
+        Engine.Reset();
+        Statics.Clear(typeof(StartMenu), "isInited");
+        return Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+    }
+
+    [Fact]
+    public void TheStartAnswersATypingSlipWithTheUsageLineAndGoesOnToItsQuitSave()
+    {
+        FreshSaves();
+        string[] lines = Start("press\nrun abc\nhold Return xx\nrun 2\nquit\n").Split('\n');
         Assert.Equal(3, System.Array.FindAll(lines, l => l.StartsWith("commands: press KEY")).Length);
         Assert.Contains(lines, l => l.StartsWith("[scene Title | frame 3"));
         Assert.Contains(lines, l => l.Contains("Global data saved successfully"));
+    }
+
+    [Fact]
+    public void AStartAtANamedSceneReadsTheSavesSoItsQuitKeepsThem()
+    {
+        string saves = FreshSaves();
+        File.WriteAllText(Path.Combine(saves, "global.id2"), "id2\n2\nglobal\n\n{\n  buttonMap {\n    Up {\n      keys: I;\n    }\n  }\n}\n");
+        Start("run 2\nquit\n", Scenes.KeyTest);
+        Assert.Contains("keys: I;", File.ReadAllText(Path.Combine(saves, "global.id2")));
     }
 }

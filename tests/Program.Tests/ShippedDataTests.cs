@@ -10,13 +10,19 @@ public class ShippedDataTests
 		for (int i = 0; i < n; i++) Engine.Step();
 	}
 
-	/// <summary>Starts the game afresh at the title, with its saves in the current data folder, and confirms into the main scene.</summary>
-	internal static Entity Start()
+	/// <summary>Clears the engine, the loaded assets and the game's once-a-process setup, so the next start reads the current data folder.</summary>
+	internal static void Restart()
 	{
 		Engine.Reset();
 		Resources.ClearCache();
 		Statics.Clear(typeof(DataFileIO), "current");
 		Statics.Clear(typeof(StartMenu), "isInited");
+	}
+
+	/// <summary>Starts the game afresh at the title, with its saves in the current data folder, and confirms into the main scene.</summary>
+	internal static Entity Start()
+	{
+		Restart();
 		Engine.SceneLoader = Scenes.Load;
 		Application.LoadLevel(Scenes.Title);
 		Steps(2);

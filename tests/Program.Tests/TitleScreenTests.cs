@@ -103,8 +103,7 @@ public class TitleScreenTests
 
     static string FreshSaves()
     {
-        Engine.Reset();
-        Statics.Clear(typeof(StartMenu), "isInited");
+        ShippedDataTests.Restart();
         return Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
     }
 

@@ -293,7 +293,7 @@ public class AIController : ControllerBase, IUpdatable {
                 usethis.ClearNextState();
                 SwitchToState(nextState, ent, usethis);
             } else {
-                sd.stateData = AIState.StateData.FinalCombine(usethis, sd.stateData);
+                sd.stateData = AIState.StateData.FinalCombine(sd.stateData, usethis);
             }
         }
     }

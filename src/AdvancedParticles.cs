@@ -118,7 +118,7 @@ public class AdvancedParticles : MonoBehaviour {
 		Particles.Play();
 		// start with emission off
 		var emit = GetEmitter();
-		if (emit != null) {
+		if (emit != null && OverridesEmit) {
 			// Built-in emission is turned off so that only Emit adds particles.
 			Particles.enableEmission = false;
 		}

@@ -42,8 +42,8 @@ public class AnimationEventObserver : RoomEventObserver, IUpdatable
 
 	protected override void OnDisable()
 	{
-		// Disabled mid-clip: samples currAnim at time 1.0 so the pose is not left half-played.
-		// state.time here is in seconds, unlike the normalizedTime used by a fast fire.
+		// Disabled mid-clip: samples currAnim at normalized time 1.0 so the pose is not left half-played.
+		// SampleAnim uses normalizedTime here, like a fast fire.
 		if (!string.IsNullOrEmpty( currAnim ))
 		{
 			SampleAnim( currAnim, 1.0F );
@@ -96,7 +96,7 @@ public class AnimationEventObserver : RoomEventObserver, IUpdatable
 		{
 			_animator.Play(anim);
 			AnimationState state = _animator[anim];
-			state.time = time;
+			state.normalizedTime = time;
 			_animator.Sample();
 			_animator.Stop();
 		}

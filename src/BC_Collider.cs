@@ -274,7 +274,7 @@ public abstract class BC_Collider : MonoBehaviour
 
             _isStatic = value;
 
-            if (savedHolder != null)
+            if (savedHolder != null && isActiveAndEnabled)
             {
                 savedHolder.AddCollider(this);
             }
@@ -298,7 +298,7 @@ public abstract class BC_Collider : MonoBehaviour
 
             _isTrigger = value;
 
-            if (savedHolder != null)
+            if (savedHolder != null && isActiveAndEnabled)
             {
                 savedHolder.AddCollider(this);
             }
@@ -354,6 +354,7 @@ public abstract class BC_Collider : MonoBehaviour
         // Starts again from the own mask, so bits from an earlier shared mask drop out of the
         // collides-with mask.
         savedLayer = (int)_collidesWith;
+        savedAddLayer = 0;
         if (_sharedData != null)
         {
             savedLayer |= _sharedData.CollidesLayer;
@@ -392,7 +393,8 @@ public abstract class BC_Collider : MonoBehaviour
         if (savedHolder != null)
 		{
             savedHolder.RemoveCollider(this);
-			savedHolder.AddCollider(this);
+			if (isActiveAndEnabled)
+				savedHolder.AddCollider(this);
 		}
     }
 #endregion

@@ -97,8 +97,13 @@ public class BC_ColliderOBB : BC_Collider {
   public bool Overlaps(BC_Sphere sphere) {
     // The sphere is moved into a frame that removes only rotation and translation, so the AABB has
     // to use the scaled center and extents.
+    var originalP = sphere.P;
     sphere.P = Quaternion.Inverse(transform.rotation) * (sphere.P - transform.position);
-    return BC_Intersections.Sphere_AABB(sphere, new BC_AABB(BC_Utils.Math.CompMul(_center, transform.lossyScale), BC_Utils.Math.CompMul(_extents, transform.lossyScale)));
+    try {
+      return BC_Intersections.Sphere_AABB(sphere, new BC_AABB(BC_Utils.Math.CompMul(_center, transform.lossyScale), BC_Utils.Math.CompMul(_extents, transform.lossyScale)));
+    } finally {
+      sphere.P = originalP;
+    }
   }
 
   // draw miscellaneous

@@ -14,7 +14,7 @@ public class BC_ColliderPlane : BC_Collider {
     get {
       // up is the normal, while right and forward span the plane with half-sizes _extents.x and
       // _extents.y.
-      return new BC_Plane(transform.TransformPoint(_center), transform.up, transform.right, transform.forward, BC_Utils.Math.CompMul(_extents, transform.lossyScale));
+      return new BC_Plane(transform.TransformPoint(_center), transform.up, transform.right, transform.forward, BC_Utils.Math.CompMul(_extents, new Vector2(transform.lossyScale.x, transform.lossyScale.z)));
     }
   }
   public override BC_Shape Shape {
@@ -28,7 +28,7 @@ public class BC_ColliderPlane : BC_Collider {
   }
   public override void ResetShape() {
     if(savedShape != null){
-      savedShape.Update(transform.TransformPoint(_center), transform.up, transform.right, transform.forward, BC_Utils.Math.CompMul(_extents, transform.lossyScale));
+      savedShape.Update(transform.TransformPoint(_center), transform.up, transform.right, transform.forward, BC_Utils.Math.CompMul(_extents, new Vector2(transform.lossyScale.x, transform.lossyScale.z)));
     }
   }
   

@@ -303,8 +303,8 @@ public class BC_CylinderN : BC_Shape
     public int NumFaceDirs { get { return Axes.Length; } }
     public Vector3 GetFaceDir(int i) { return Axes[i]; }
 
-    public int NumEdgeDirs { get { return Axes.Length; } }
-    public Vector3 GetEdgeDir(int i) { return Axes[i]; }
+    public int NumEdgeDirs { get { return Edges.Length; } }
+    public Vector3 GetEdgeDir(int i) { return Edges[i]; }
 
     public int GetSupportVerts(Vector3 X, Vector3[] verts)
     {

@@ -143,7 +143,8 @@ public static class BC_Intersections
 			float diffMag = diff.magnitude;
 			// Example: centres (0,0,0) and (3,0,0), radii 2 and 2: dist 4, length 3, MTD = (3,0,0)
 			// * (3 - 4) / 3 = (-1,0,0). Exactly touching returns false.
-			MTD = diff * (diffMag - dist) / diffMag;
+			// Coincident centres have no direction between them, so the first axis is used.
+			MTD = diffMag > 0.0f ? diff * (diffMag - dist) / diffMag : Axes[0] * -dist;
 			return true;
 		}
 		return false;

@@ -168,9 +168,10 @@ public class BC_Prism : BC_Shape {
   public Vector3 GetClosestPoint(Vector3 point) {
     Vector3 diff = point - P;
     float xDist = Vector3.Dot(diff, Axes[0]) - extents.x, zDist = Vector3.Dot(diff, Axes[2]) + extents.z;
-    // When diff·X < x and diff·Z > -z, the point is projected onto the slanted face through P and
-    // clamped to ±y and ±w. Otherwise it is clamped to the enclosing box.
-    if (xDist < 0f && zDist > 0f) {
+    // When diff·X < x, diff·Z > -z and the point lies outside the slanted face, it is projected onto
+    // the slanted face through P and clamped to ±y and ±w. Otherwise it is clamped to the enclosing box.
+    float slantDist = Vector3.Dot(diff, Axes[2]) * extents.x - Vector3.Dot(diff, Axes[0]) * extents.z;
+    if (xDist < 0f && zDist > 0f && slantDist > 0f) {
       Vector3 closestPoint = P;
       closestPoint += Axes[1] * Mathf.Clamp(Vector3.Dot(Axes[1], diff), -extents[1], extents[1]);
       closestPoint += Axes[4] * Mathf.Clamp(Vector3.Dot(Axes[4], diff), -extents[3], extents[3]);

@@ -138,7 +138,7 @@ public class BC_Tracing
             if (BC_Sweeps.GenericSATSweep(s0, C.shape, V0, 1, out hit))
             {
                 collided = true;
-                if (onHit.HandleHit(new BC_TraceHit(C.shape.GetClosestPoint(s0.Center + V0 * hit.t), hit.N.normalized, hit.t, C.collider)))
+                if (onHit.HandleHit(new BC_TraceHit(C.shape.GetClosestPoint(s0.Center - V0 * hit.t), hit.N.normalized, hit.t, C.collider)))
                     return -1;
                 // Added only after the callback declined to stop. The set is cleared at the start
                 // of the next query either way.
@@ -245,7 +245,7 @@ public class BC_Tracing
             if (BC_Sweeps.GenericSATSweep(s0, shape, V0, 1, out hit))
             {
                 collided = true;
-                if (onHit.HandleHit(new BC_TraceHit(shape.GetClosestPoint(s0.Center + V0 * hit.t), hit.N.normalized, hit.t, C)))
+                if (onHit.HandleHit(new BC_TraceHit(shape.GetClosestPoint(s0.Center - V0 * hit.t), hit.N.normalized, hit.t, C)))
                     return -1;
                 ignore.Add(C);
             }

@@ -355,8 +355,10 @@ public class BetterTextMesh : MonoBehaviour {
     private void UpdateText(bool requestChars = true) {
         if(_font == null)
             return;
-        if(requestChars)
+        if(requestChars) {
             RequestFontChars(_font);
+            _font.RequestCharactersInTexture(_text);
+        }
         Vector2 size = TextSize;
         float alignX = -size.x * _anchor.x, alignY = size.y * _anchor.y;
         BetterList<Vector3> verts = saveVerts;
@@ -409,8 +411,8 @@ public class BetterTextMesh : MonoBehaviour {
                 float charLeft = currX + currChar.minX * scale;
                 float charRight = currX + currChar.maxX * scale;
 
-                float charTop = currY + (currChar.maxY + currChar.bearing - shiftY) * scale;
-                float charBottom = currY + (currChar.minY + currChar.bearing - shiftY) * scale;
+                float charTop = currY + (currChar.maxY - shiftY) * scale;
+                float charBottom = currY + (currChar.minY - shiftY) * scale;
 
                 // Vertices go in the order top-left, top-right, bottom-left, bottom-right. The
                 // triangles (0,1,2) and (2,1,3) below depend on this order.

@@ -140,7 +140,7 @@ public class BetterTrailRenderer : UpdateBehaviour, IBaseUpdateable, IUpdatable,
             lastP = thirdLastP = p;
         }
         var delta = thirdLastP.P - lastP.P;
-        var delta2 = lastP.P - P;
+        var delta2 = lastP.P - p.P;
         // True when the new step runs against the previous step. On such a reversal the history
         // advances but no point is added.
         bool deltaDot = Vector3.Dot(delta, delta2) < 0;
@@ -157,8 +157,8 @@ public class BetterTrailRenderer : UpdateBehaviour, IBaseUpdateable, IUpdatable,
                 // spline points.
                 if (dist > minDist * 4)
                 {
-                    Vector3 P0 = lastP.P;
-                    Vector3 P1 = p.P;
+                    Vector3 P0 = lastP.P - lastP.N * _offset;
+                    Vector3 P1 = P;
                     Vector3 m0 = (thirdLastP.R * _up * 0.75f + thirdLastP.R * _forward * 0.25f) * _minDist;
                     Vector3 m1 = (p.R * _up * 0.75f - p.R * _forward * 0.25f) * _minDist;
                     float step = _minDist / Mathf.Sqrt(dist);

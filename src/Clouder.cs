@@ -108,7 +108,7 @@ public class Clouder : MonoBehaviour {
         if (isAdding) {
             lock (addNewJobs) {
                 addNewJobs.Enqueue(j);
-                // Keeps IsReady false until an Update has tried to start the job.
+                // Keeps IsReady false until an Update has started the job.
                 gotNewStuff = true;
             }
 
@@ -161,7 +161,7 @@ public class Clouder : MonoBehaviour {
     }
 
     /// <summary>
-    /// Ready means no job is in flight and nothing has been queued since the last Update.
+    /// Ready means no job is in flight and no queued job waits to start.
     /// </summary>
     private bool CheckIfReady() {
         return (activeJobs.Count == 0 && !gotNewStuff);
@@ -181,15 +181,18 @@ public class Clouder : MonoBehaviour {
                 activeJobs.Add(newJobs.Dequeue());
             }
 
-            gotNewStuff = false;
+            gotNewStuff = newJobs.Count > 0;
         }
 
         isAdding = false;
 
         // Jobs added during the pass above are started on the next Update.
         lock(addNewJobs) {
-            while (addNewJobs.Count > 0) {
-                newJobs.Enqueue(addNewJobs.Dequeue());
+            lock(newJobs) {
+                while (addNewJobs.Count > 0) {
+                    newJobs.Enqueue(addNewJobs.Dequeue());
+                    gotNewStuff = true;
+                }
             }
         }
         

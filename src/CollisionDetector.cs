@@ -107,7 +107,9 @@ public class CollisionDetector : MonoBehaviour, IBC_CollisionEventListener, IBC_
     {
         // Drops state left over from before the component was disabled.
         IsColliding = false;
+        nextColliding = false;
         collisions.Clear();
+        nextCollisions.Clear();
         // Overwrites the collider found in Awake with the one registration returns.
         betterCollider = PhysicsUtility.RegisterColliderEvents(gameObject, this);
     }

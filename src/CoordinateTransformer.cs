@@ -22,7 +22,8 @@ public class CoordinateTransformer : MonoBehaviour
 	
 	void OnDestroy()
 	{
-		transformers.Remove( _name );
+		CoordinateTransformer cur;
+		if ( transformers.TryGetValue( _name, out cur ) && ReferenceEquals( cur, this ) ) transformers.Remove( _name );
 	}
 
 	public Vector3 TransformWorldPos( Vector3 pos )

@@ -155,6 +155,10 @@ public class CutsceneBase : MonoBehaviour {
     /// Disabling the component stops Update, so no further frames are played after the end event.
     /// </summary>
     protected void endCutscene() {
+        if(skipListener != null) {
+            skipListener.Stop();
+        }
+        skipListener = null;
         if(!string.IsNullOrEmpty(_endEvent)) {
             fireEvent(_endEvent);
         }

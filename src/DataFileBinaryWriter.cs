@@ -32,7 +32,7 @@ public class DataFileBinaryWriter
 
 	private static void Write( RealDataSaver.Data top, BinaryWriter writer )
 	{
-		writer.Write( top.name );
+		writer.Write( top.name == null ? String.Empty : top.name );
 		
 		WriteLength( writer, top.values.Count );
 		WriteLength( writer, top.frames.Count );

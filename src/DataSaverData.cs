@@ -49,7 +49,6 @@ public class DataSaverData : ScriptableObject {
 
     private bool DisableSaving {
         get {
-            _disableSaving = false;
             return _disableSaving;
         }
     }

@@ -443,6 +443,9 @@ public class EntityAnimator : UpdateBehaviour, IBaseUpdateable, IUpdatable, IPau
 		if (found && prevStates.Count > 0) {
 			AnimatorState state = prevStates[prevStates.Count - 1];
 			prevStates.RemoveAt(prevStates.Count - 1);
+			if (state == null) {
+				return null;
+			}
 			
 			AnimationData data = (AnimationData)state.PrivData;
 			StartState(data, state);

@@ -64,7 +64,7 @@ public class HittableObjectData {
     get { return mainDisable || disableTags.Count > 0; }
     set {
       mainDisable = value;
-      if (!value && disableTags.Count == 0) hittable.Disable = false;
+      if (disableTags.Count == 0) hittable.Disable = value;
     }
   }
   

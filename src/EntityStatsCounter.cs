@@ -61,6 +61,9 @@ public class EntityStatsCounter : EntityComponent, IUpdatable
 	{
 		// Deactivation and destruction both send. The second adds nothing once the timer was
 		// reset, unless time has built up since.
+		owner.LocalEvents.RoomChangeListener -= ChangedRoom;
+		owner.LocalEvents.DeathListener -= EntityDied;
+
 		if(!StatsSystem.IsActive()) return;
 
 		SendRoomTime(lastRoom);

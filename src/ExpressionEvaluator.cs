@@ -111,7 +111,7 @@ public static class ExpressionEvaluator {
 			var b = stack.Pop();
 			if (!a.isBool) a.str = IntToBool(a.str);
 			if (!b.isBool) b.str = IntToBool(b.str);
-			var str = DoGenerateCode(b.str, a.str);
+			var str = "(" + DoGenerateCode(b.str, a.str) + ")";
 			stack.Push(str, true);
 		}
 	}
@@ -132,7 +132,7 @@ public static class ExpressionEvaluator {
 		public override void GenerateCode(SymbolStack stack) {
 			var a = stack.Pop();
 			if (!a.isBool) a.str = IntToBool(a.str);
-			var str = BoolToInt(DoGenerateCode(a.str));
+			var str = "(" + DoGenerateCode(a.str) + ")";
 			stack.Push(str, true);
 		}
 	}

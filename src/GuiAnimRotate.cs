@@ -57,7 +57,8 @@ public class GuiAnimRotate : GuiAnimTransform
 		
 		// Quaternion.Slerp clamps its factor to [0,1], so curve values outside that range do not
 		// overshoot.
-		SetRotation(Quaternion.Slerp(S.startRot, S.endRot, _curve.Evaluate(t)), S); 
+		float k = (_curve != null && _curve.length > 1) ? _curve.Evaluate(t) : t;
+		SetRotation(Quaternion.Slerp(S.startRot, S.endRot, k), S); 
 	}
 	
 }

@@ -12,7 +12,7 @@ public class GuiAnimSound : GuiAnimNode
 	private float _time;
 	
 	/// <summary>
-	/// The played flag makes each state sound at most once per state object.
+	/// The played flag makes each state sound at most once per run of the animation.
 	/// </summary>
 	class State
 	{
@@ -75,6 +75,7 @@ public class GuiAnimSound : GuiAnimNode
 	protected override void DoStartAnim (object state)
 	{
 		State S = (State)state;
+		S.played = false;
 		// Only a zero time plays at start; other times wait for updates.
 		if(S.time == 0)
 		{

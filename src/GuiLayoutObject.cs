@@ -18,7 +18,7 @@ public class GuiLayoutObject : MonoBehaviour {
 		AddToList(oldParent);
 	}
 	void OnDisable() {
-		RemoveFromList(transform.parent);
+		RemoveFromList(oldParent);
 	}
 	void AddToList(Transform root) {
 		GuiLayoutGroup group = Group;
@@ -27,7 +27,7 @@ public class GuiLayoutObject : MonoBehaviour {
 		}
 	}
 	void RemoveFromList(Transform root) {
-		GuiLayoutGroup group = Group;
+		GuiLayoutGroup group = root != null ? root.FindInParents<GuiLayoutGroup>() : null;
 		if (group != null) {
 			group.RemoveObject(this);
 		}

@@ -83,12 +83,12 @@ public class GuiPartialListApplier : GuiListApplier {
 						displayList[i].SetValue("pusherState", GuiSliderPusherObject.EStates.Down);
 					}
 				}
-			} else {
+			} else if (displayList.Count > 0) {
 				displayList[0].SetValue("pusherState", GuiSliderPusherObject.EStates.Up);
 				// With a single displayed item, Down overwrites Up.
 				displayList[displayList.Count-1].SetValue("pusherState", GuiSliderPusherObject.EStates.Down);
 			}
-		} else {
+		} else if (displayList.Count > 0) {
 			displayList[0].SetValue("pusherState", GuiSliderPusherObject.EStates.Both);
 		}
 		ApplyList(displayList);

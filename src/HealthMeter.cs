@@ -204,8 +204,8 @@ public partial class HealthMeter : HealthMeterBase
 		{
 			//did we change x or y?
 			int maxNumGrid = Mathf.CeilToInt(maxHp / _hpPerGrid);
-			int maxNumGridX = maxNumGrid % _gridPerLine;
-			int maxNumGridY = (maxNumGrid / _gridPerLine) + 1;
+			int maxNumGridX = Mathf.Min(maxNumGrid, _gridPerLine);
+			int maxNumGridY = ((maxNumGrid - 1) / _gridPerLine) + 1;
 
 			//this way we dont have to rebuild early ;)
 			//the vectors are the same as gridX and gridY in Rebuild()
@@ -282,8 +282,8 @@ public partial class HealthMeter : HealthMeterBase
 		shouldRebuild = false;
 		// Each slot holds _hpPerGrid health: 10 health with 4 per slot gives 3 slots.
 		int numGrid = Mathf.CeilToInt(maxHp / _hpPerGrid);
-		int numGridX = numGrid % _gridPerLine;
-		int numGridY = (numGrid / _gridPerLine) + 1;
+		int numGridX = Mathf.Min(numGrid, _gridPerLine);
+		int numGridY = ((numGrid - 1) / _gridPerLine) + 1;
 		
 		float worldSizeX = numGridX * _gridSize.x + (numGridX - 1) * _gridBorder.x * _gridSize.x;
 		float worldSizeY = numGridY * _gridSize.y + (numGridY - 1) * _gridBorder.y * _gridSize.y;

@@ -41,7 +41,9 @@ public class HintEffectOwner : UpdateBehaviour, IUpdatable
 		}
 
 		if (timer <= 0 && !AreEffectsActive()) {
-			Destroy(gameObject);
+			// Trails are left to the pool, which fades and recycles them once they stop moving.
+			trails.Clear();
+			Stop();
 		}
 	}
 
@@ -160,7 +162,7 @@ public class HintEffectOwner : UpdateBehaviour, IUpdatable
 	private void CreateEffect(Transform target)
 	{
 		// Targets that are inactive when the trail arrives get no hint effect.
-		if (target.gameObject.activeInHierarchy) {
+		if (target != null && target.gameObject.activeInHierarchy) {
 			BaseEffect.EffectData d = new BaseEffect.EffectData();
 			d.target = target;
 			effects.Add(EffectFactory.Instance.CreateEffect(_hintEffect, d));
@@ -234,7 +236,7 @@ public class HintEffectOwner : UpdateBehaviour, IUpdatable
 			}
 
 			if (trails[i] != null) {
-				Quaternion trailRot = Quaternion.LookRotation(rp - startPos, Vector3.up);
+				Quaternion trailRot = Quaternion.LookRotation(startPos - rp, Vector3.up);
 				trails [i].SetTransform (p + _trailOffset + trailRot * Vector3.right * _hintTrail.Length * 0.5f, trailRot);
 			}
 			if (trailEffects [i] != null && trailEffects [i].IsValid) {

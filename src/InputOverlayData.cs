@@ -204,12 +204,12 @@ public class InputOverlayData : ScriptableObject
 		{
 			KeyCode key = buttons[0];
 			// Index 0 is the default. With joypad preferred, the first later binding at or above
-			// Joystick1Button0 wins, since joystick codes sort after keyboard codes.
+			// JoystickButton0 wins, since joystick codes sort after keyboard codes.
 			if (this.preferJoypad)
 			{
 				for (int i = 1; i < buttons.Length; i++)
 				{
-					if (buttons[i] >= KeyCode.Joystick1Button0)
+					if (buttons[i] >= KeyCode.JoystickButton0)
 					{
 						key = buttons[i];
 						break;

@@ -53,6 +53,8 @@ public class JumpState : AIState
 
 		bool actionStopped;
 
+		bool actionStarted;
+
 		string actionName;
 
 		public State(Entity entity, JumpState state, Entity ittle)
@@ -149,12 +151,13 @@ public class JumpState : AIState
 				return false;
 			}
 
-			if ( startup > 0 )
+			if ( !actionStarted )
 			{
 				startup -= Time.deltaTime;
 				entity.TurnTo(data.dir, turnSpeed);
 				if ( startup <= 0 )
 				{
+					actionStarted = true;
 					// If DoAction returns false, the state ends without waiting for recovery.
 					return entity.DoAction(actionName, data);
 				}

@@ -96,9 +96,12 @@ public class KeyConfigMenu : MonoBehaviour {
         var all = _input.GetAllButtons();
         foreach (var inputButton in all) {
             List<KeyCode> li;
-            // A missing or null entry falls back to the button's current keys, not its defaults.
-            if (!gathered.TryGetValue(inputButton, out li) || li == null) {
+            // A missing entry falls back to the button's current keys; a null entry (reset
+            // requested) falls back to its defaults.
+            if (!gathered.TryGetValue(inputButton, out li)) {
                 gathered[inputButton] = new List<KeyCode>(inputButton.Data.buttons);
+            } else if (li == null) {
+                gathered[inputButton] = new List<KeyCode>(inputButton.DefaultData.buttons);
             }
         }
         return gathered;

@@ -166,8 +166,8 @@ public class LevelEventMotivator : UpdateBehaviour, IUpdatable
     }
 
     /// <summary>
-    /// Matches by delegate equality, so every real event registered with the same callback loses
-    /// it.
+    /// Matches by delegate equality, so every real or local event registered with the same callback
+    /// loses it.
     /// </summary>
     private void ClearListener(OnDoneFunc func)
     {
@@ -176,6 +176,14 @@ public class LevelEventMotivator : UpdateBehaviour, IUpdatable
             if (realEvents[i].onDone == func)
             {
                 realEvents[i].onDone = null;
+            }
+        }
+
+        for (int i = localEvents.Count - 1; i >= 0; --i)
+        {
+            if (localEvents[i].onDone == func)
+            {
+                localEvents[i].onDone = null;
             }
         }
     }
@@ -302,7 +310,7 @@ public class LevelEventMotivator : UpdateBehaviour, IUpdatable
         for (int i = realEvents.Count - 1; i >= 0; --i)
         {
             RealEventData rdat = realEvents[i];
-            if (!ContainsEvent(events, rdat.ev))
+            if (rdat.ev != null && !ContainsEvent(events, rdat.ev))
             {
                 // Timer and start time are read before Stop ends the event.
                 float timer = rdat.ev.Timer;
@@ -341,6 +349,10 @@ public class LevelEventMotivator : UpdateBehaviour, IUpdatable
         for (int i = 0; i < realEvents.Count; ++i)
         {
             LevelEvent realData = realEvents[i].ev;
+            if (realData == null)
+            {
+                continue;
+            }
             IDataSaver currSave = saver.GetLocalSaver((realData).name);
             currSave.SaveFloat("time", realData.Timer);
             currSave.SaveFloat("startTime", realData.StartTime);

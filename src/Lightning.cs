@@ -120,11 +120,11 @@ public class Lightning : UpdateBehaviour, IUpdatable
 		// select a frame based off xFrames and yFrames
 		int i = UnityEngine.Random.Range(0, _xFrames * _yFrames);
 		
-		// divide that by xFrames and take the floor
-		float x = Mathf.Floor((float) (i / _xFrames)) / _xFrames;
+		// divide i by xFrames and take the remainder
+		float x = (float) (i % _xFrames) / _xFrames;
 		
-		// divide i by yFrames and take the remainder;
-		float y = (float) (i % _yFrames) / _yFrames;
+		// divide i by xFrames and take the floor
+		float y = Mathf.Floor((float) (i / _xFrames)) / _yFrames;
 		
 		return new Vector2(x, y);
 	}

@@ -63,7 +63,7 @@ public class MirrorCam : MonoBehaviour
             var m = Matrix4x4.identity;
             var n = _plane;
             Vector3 nProd = new Vector3(n.x * n.x, n.y * n.y, n.z * n.z);
-            var d = _plane.w * 2f;
+            var d = -_plane.w * 2f;
             m.m00 = 1f - 2f * nProd.x;
             m.m01 = -2f * n.x * n.y;
             m.m02 = -2f * n.x * n.z;

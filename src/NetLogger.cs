@@ -48,6 +48,11 @@ public class NetLogger : MonoBehaviour
             this.client = client;
         }
 
+        public bool Connected
+        {
+            get { return client.Connected; }
+        }
+
         private void SendDone(TcpClient client)
         {
             SendNext();
@@ -191,7 +196,14 @@ public class NetLogger : MonoBehaviour
 
         WriteJobState state = new WriteJobState(job, client);
 
-        client.Client.BeginSend(byteData, 0, byteData.Length, SocketFlags.None, new AsyncCallback(SendDataCallback), state);
+        try
+        {
+            client.Client.BeginSend(byteData, 0, byteData.Length, SocketFlags.None, new AsyncCallback(SendDataCallback), state);
+        }
+        catch (Exception)
+        {
+            client.Close();
+        }
 
         return job;
     }
@@ -200,7 +212,15 @@ public class NetLogger : MonoBehaviour
     {
         var state = (WriteJobState)ar.AsyncState;
 
-        state.client.Client.EndSend(ar);
+        try
+        {
+            state.client.Client.EndSend(ar);
+        }
+        catch (Exception)
+        {
+            state.client.Close();
+            return;
+        }
         state.job.SendResult(state.client);
         state.job.Poll();
     }
@@ -271,7 +291,7 @@ public class NetLogger : MonoBehaviour
             Debug.Log("A NetLogger request!");
             TcpClient client = listener.AcceptTcpClient();
 
-            if (currentSink == null)
+            if (currentSink == null || !currentSink.Connected)
             {
                 GotClient(client);
             }

@@ -40,12 +40,17 @@ public class ObjectCurveMover : UpdateBehaviour, IUpdatable
 			return 0;
 		}
 
-		float max = _axes[_axes.Length-1].curve.length;
+		float max = CurveDuration(_axes[_axes.Length-1].curve);
 		for (int i = _axes.Length-2; i >= 0; i--)
 		{
-			max = Mathf.Max(max, _axes[i].curve.length);
+			max = Mathf.Max(max, CurveDuration(_axes[i].curve));
 		}
 		return max;
+	}
+
+	private static float CurveDuration(AnimationCurve curve)
+	{
+		return curve.length == 0 ? 0f : curve[curve.length-1].time;
 	}
 	private void DoUpdate()
 	{
@@ -57,7 +62,7 @@ public class ObjectCurveMover : UpdateBehaviour, IUpdatable
 		}
 		Vector3 pos = basePos;
 
-		// Wraps at the largest curve.length. With max 3, a timer of 2.9 plus 0.2 becomes 0.1.
+		// Wraps at the largest curve duration. With max 3, a timer of 2.9 plus 0.2 becomes 0.1.
 		timer = Mathf.Repeat(timer + Time.deltaTime * _speed, GetMaxLength());
 		for (int i = _axes.Length-1; i >= 0; i--)
 		{

@@ -32,7 +32,7 @@ public class ObjectTransformerRotate : ObjectTransformerBase
 		}
 
 		realAxis = axis;
-		endRot = startRot * Quaternion.AngleAxis(angle, axis);
+		endRot = Quaternion.AngleAxis(angle, axis) * startRot;
 		realAng = angle;
 	}
 	public override void ApplyState(Transform target, bool endState)
@@ -48,6 +48,6 @@ public class ObjectTransformerRotate : ObjectTransformerBase
 		// Rebuilt from the start rotation each frame rather than accumulated. 90 degrees at t 0.5
 		// gives 45.
 		float newAng = realAng * t;
-		target.rotation = startRot * Quaternion.AngleAxis(newAng, realAxis);
+		target.rotation = Quaternion.AngleAxis(newAng, realAxis) * startRot;
 	}
 }

@@ -505,9 +505,9 @@ public class ObjectUpdater : MonoBehaviour {
 				newPause.Clear();
 			}
 			
-			// Entering a pause runs one forced late update on this layer. Its child layers run too
-			// unless they are paused themselves.
-			if(pause) {
+			// Entering a pause outside a late pass runs one forced late update on this layer. Its
+			// child layers run too unless they are paused themselves.
+			if(pause && !inLate) {
 				LateUpdate(true);
 			}
 		}

@@ -93,7 +93,12 @@ public class OverlayBlinker : UpdateBehaviour, IBaseUpdateable, IUpdatable
 
 	private void Check()
 	{
-		this.blink = this.CheckShouldBlink();
+		bool flag = this.CheckShouldBlink();
+		if (flag && !this.blink)
+		{
+			this.timer = 0f;
+		}
+		this.blink = flag;
 	}
 
 	protected override void OnEnable()

@@ -113,8 +113,9 @@ public class OverlayPositioner : Positioner {
         // Turns the size into a viewport fraction. For example, size (2,1) with orthographic size
         // 5 and aspect 16/9 gives roughly (0.1, 0.089).
         screenSize *= 0.25f * 16.0f / 9.0f;
-        screenSize.x /= overlayCam.orthographicSize * overlayCam.aspect;
-        screenSize.y /= overlayCam.orthographicSize;
+        Camera sizeCam = overlayCam != null ? overlayCam : mainCam;
+        screenSize.x /= sizeCam.orthographicSize * sizeCam.aspect;
+        screenSize.y /= sizeCam.orthographicSize;
         this.screenSize = screenSize;
         FaceCamera();
     }

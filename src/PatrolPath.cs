@@ -83,7 +83,7 @@ public class PatrolPath : MonoBehaviour {
         // returned.
         if (BestIndex+1 >= P1P2.Count && !_loop)
         {
-            return new WayPoint(P1, BestIndex);
+            return new WayPoint(P1, BestIndex, true);
         }
 
         int nextIndex = BestIndex + 1;

@@ -200,8 +200,8 @@ public class AITests
 		Assert.InRange(npc.WorldPosition.x, 3.4f, 4f);
 		Assert.InRange(npc.WorldPosition.z, 0.7f, 2.5f);
 		Steps(60);
-		Assert.Equal(4f, npc.WorldPosition.x, 1);
-		Assert.Equal(4f, npc.WorldPosition.z, 1);
+		Assert.Equal(3.9f, npc.WorldPosition.x, 1);
+		Assert.Equal(3.4f, npc.WorldPosition.z, 1);
 	}
 
 	[Fact]

@@ -98,9 +98,9 @@ public class ProjVelArc : ProjectileVelocityUpdater
 			}
 		}
 
-		// Without a target, ScaleToTarget scales _startVel by launch speed: speed 5 with the
+		// Without a target, ScaleUpSpeed scales _startVel by launch speed: speed 5 with the
 		// default gives an upward 15.
-		if ((_mode & Mode.ScaleToTarget) != 0)
+		if ((_mode & Mode.ScaleUpSpeed) != 0)
 			return inVel + _startVel * inVel.magnitude;
 		else
 			return inVel + _startVel;

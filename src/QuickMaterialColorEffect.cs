@@ -57,6 +57,9 @@ public class QuickMaterialColorEffect : BaseQuickEffect, IUpdatable {
 	}
 
 	protected override void DoDisable() {
-		colorer.Stop();
+		if (colorer != null) {
+			colorer.Stop();
+			colorer = null;
+		}
 	}
 }

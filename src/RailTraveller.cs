@@ -37,9 +37,9 @@ public class RailTraveller : UpdateBehaviour, RailPiece.IEventListener, IBaseUpd
 				transform.position = nextP;
 
 				if( _rotate ) {
-					// The flip follows the configured _speed sign, not the current speed, which
-					// changes sign at each reversal.
-					if( _rotateToDir && _speed < 0 )
+					// The flip follows the current speed sign, which changes at each reversal,
+					// so the object faces its travel direction.
+					if( _rotateToDir && speed < 0 )
 						nextD = -nextD;
 
 					transform.localRotation = Quaternion.LookRotation( nextD, Vector3.up );

@@ -82,7 +82,7 @@ public class RailTests
 		Steps(15);
 		Assert.Equal(new[] { "half", "end", "end" }, bell.rung);
 		Assert.InRange(cart.transform.position.z, 0.2f, 0.8f);
-		Assert.Equal(1f, cart.transform.forward.z, 3);
+		Assert.Equal(-1f, cart.transform.forward.z, 3);
 	}
 
 	[Fact]

@@ -22,8 +22,8 @@ public class RoomHider : MonoBehaviour {
 			var b = owner.Bounds;
 			transform.position = b.center;
 
-			var localSize = transform.TransformDirection(b.size);
-			transform.localScale = localSize;
+			var localSize = transform.InverseTransformDirection(b.size);
+			transform.localScale = new Vector3(Mathf.Abs(localSize.x), Mathf.Abs(localSize.y), Mathf.Abs(localSize.z));
 		}
 	}
 

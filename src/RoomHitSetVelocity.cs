@@ -55,9 +55,9 @@ public class RoomHitSetVelocity : RoomHitListener
 			}
 		}
 
-		// With _invertDmg the type list is never consulted, and the first damage entry drives the
-		// push.
-		if (_invertDmg && dData.Length > 0)
+		// With _invertDmg the first damage entry drives the push, unless its type is in the
+		// list.
+		if (_invertDmg && dData.Length > 0 && !ContainsType(dData[0].type, _dmgTypes))
 			HandleDmg(data.Point, dData[0].damage);
 
 		return true;

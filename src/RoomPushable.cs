@@ -364,6 +364,11 @@ public class RoomPushable : RoomObjectComponent, IPushable, ITeleportable, IBase
 			SendMoveEvents();
 			return true;
 		}
+		if(floatEffect != null && floatEffect.IsValid)
+		{
+			floatEffect.Object.Stop();
+		}
+		floatEffect = null;
 		return false;
 	}
 	

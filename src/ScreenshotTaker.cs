@@ -75,6 +75,7 @@ public class ScreenshotTaker : MonoBehaviour
 		screenShot.Apply();
 		RenderTexture.active = null;
 		_screenCam.targetTexture = old2;
+		Destroy(old);
 
 		for (int i = hides.Count-1; i >= 0; i--)
 		{
@@ -92,7 +93,9 @@ public class ScreenshotTaker : MonoBehaviour
 	public byte[] TakeByteScreenshot(int width, int height)
 	{
 		Texture2D tex = TakeScreenshot(width, height);
-		return tex.EncodeToPNG();
+		byte[] pngShot = tex.EncodeToPNG();
+		Destroy(tex);
+		return pngShot;
 	}
 
 	private void Update()
@@ -113,7 +116,7 @@ public class ScreenshotTaker : MonoBehaviour
 			// Keeps the remainder, so with a 0.0333 interval a 0.05 frame writes one file and
 			// carries 0.0167.
 			seqTimer -= _interval;
-			TakeScreenshot(512, 384, "screenseq_"+seqNum+".png");
+			Destroy(TakeScreenshot(512, 384, "screenseq_"+seqNum+".png"));
 		}
 	}
 }

@@ -118,7 +118,7 @@ public class SlimeSimulator : MonoBehaviour {
                 Vector3 tanV = partialMove - normalV;
 
                 //feed the remaining vel back in
-                pos += travel * frac + tanV * _fric - normalV * _bounce;
+                pos = old + travel * frac + tanV * _fric - normalV * _bounce;
 
                 //adjust velocity too
                 Vector3 vNormal = Vector3.Project(vel, plane.normal);

@@ -100,7 +100,7 @@ namespace SmallJson
 				if (indent) {
 					JsonBase.PrintIndent(string.Empty,level+1,buf);
 				}
-				buf.Append (child.Print (indent,level+1));
+				buf.Append (child == null ? "null" : child.Print (indent,level+1));
 				index--;
 				if (index > 0) {
 					buf.Append (',');

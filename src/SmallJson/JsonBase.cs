@@ -155,7 +155,7 @@ namespace SmallJson {
                     stream.Read();
                     break;
                 }
-                // After a backslash the next character is kept as is, except n and t. So a
+                // After a backslash the next character is kept as is, except n, t, r and u. So a
                 // backslash before a quote gives a quote, and a doubled backslash gives one
                 // backslash. Other escapes keep only the bare letter.
                 if (ch == '\\') {
@@ -166,6 +166,16 @@ namespace SmallJson {
                     }
                     else if (ch == 't') {
                         ch = '\t';
+                    }
+                    else if (ch == 'r') {
+                        ch = '\r';
+                    }
+                    else if (ch == 'u') {
+                        stream.Read();
+                        char[] hex = new char[4];
+                        stream.ReadBlock(hex, 0, 3);
+                        hex[3] = (char)stream.Peek();
+                        ch = (char)Convert.ToInt32(new string(hex), 16);
                     }
                 }
                 builder.Append(ch);

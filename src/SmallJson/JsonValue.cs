@@ -56,7 +56,8 @@ namespace SmallJson
 		private static bool IsNumeric (string str)
 		{
 			double v;
-			return double.TryParse (str, NumberStyles.Any, CultureInfo.InvariantCulture, out v);
+			return double.TryParse (str, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out v)
+				&& str[str.Length - 1] >= '0' && str[str.Length - 1] <= '9';
 		}
 
 		public override string Print (bool indent,int level)

@@ -175,6 +175,7 @@ public class SpeechBubble : OverlayWindow {
         if(_mesh != null) {
             if(textRenderer == null) {
                 textRenderer = _mesh.GetComponent<Renderer>();
+                baseMat = textRenderer.sharedMaterial;
             }
             _mesh.text = _text;
 

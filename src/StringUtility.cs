@@ -113,7 +113,7 @@ public static class StringUtility {
                 case 'F':
                     lastValue = f;
                     if (showWhenZero || lastValue != 0) {
-                        str += MakeStr(f, 1000);
+                        str += MakeStr(f, 100);
                     }
                     break;
                 default:

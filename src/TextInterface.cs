@@ -134,6 +134,7 @@ public class TextInterface : MonoBehaviour
 				{
 					for ( int i = 0; i < _moreTexts.Length; i++ )
 					{
+						if ( _moreTexts[i] == null ) continue;
 						int ind = i+1;
 						Apply( value, _moreTexts[i], baseScales[ind], baseRenderers[ind], newFont, newMat );
 					}

@@ -165,7 +165,7 @@ public class TileBrushTile : ScriptableObject
 	{
 		for (int i = 0; i < tiles.Length && i < _neighbors.Length; i++)
 		{
-			if (!TileBrushTile.Neighbor.Match (_neighbors [i], tiles [i], forBrush))
+			if (_neighbors [i] != null && !TileBrushTile.Neighbor.Match (_neighbors [i], tiles [i], forBrush))
 				return false;
 		}
 		return true;
@@ -195,7 +195,7 @@ public class TileBrushTile : ScriptableObject
 			TileBrushTile.Neighbor[] ns = GetNeighbors();
 			for(int i = 0; i < ns.Length; i++)
 			{
-				if(ns[i].mode != TileBrushTile.Mode.Any && ns[i].mode != TileBrushTile.Mode.AnyNotNull) n++;
+				if(ns[i] != null && ns[i].mode != TileBrushTile.Mode.Any && ns[i].mode != TileBrushTile.Mode.AnyNotNull) n++;
 			}
 			return n * 10 + _addPrio;
 		}

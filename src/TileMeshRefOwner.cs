@@ -78,14 +78,16 @@ public class TileMeshRefOwner : MonoBehaviour
 		private static void ThreadFunc(Stopwatch clock, List<TileMeshReference.PrepareMeshFunc> inRefs, TileBaking.OutMesh[] outMeshes)
 		{
 			clock.Start ();
+			int i = 0;
 			try {
-				for (int i = 0; i < inRefs.Count; i++) {
+				for (; i < inRefs.Count; i++) {
 					TileBaking.OutMesh om = inRefs [i] ();
 					outMeshes [i] = om;
 				}
 			} catch(System.Exception ex)
 			{
 				Debug.LogError (ex.Message + "\n" + ex.StackTrace);
+				lock(failedSlots) failedSlots[outMeshes] = inRefs.Count - i;
 			}
 			clock.Stop ();
 		}
@@ -93,6 +95,17 @@ public class TileMeshRefOwner : MonoBehaviour
 		public void Stop()
 		{
 			thread.Abort ();
+		}
+	}
+
+	private static readonly Dictionary<TileBaking.OutMesh[], int> failedSlots = new Dictionary<TileBaking.OutMesh[], int>();
+
+	private static int FailedSlots(TileBaking.OutMesh[] meshes)
+	{
+		lock(failedSlots)
+		{
+			int n;
+			return failedSlots.TryGetValue(meshes, out n) ? n : 0;
 		}
 	}
 
@@ -111,7 +124,7 @@ public class TileMeshRefOwner : MonoBehaviour
 	private static IEnumerator ApplyMeshes(Stopwatch clock, List<TileMeshReference> refs, TileBaking.OutMesh[] meshes, int frameTime)
 	{
 		int refCounter = refs.Count;
-		while(refCounter > 0)
+		while(refCounter > FailedSlots(meshes))
 		{
 			// Skips a frame when no result is ready, instead of spinning the loop.
 			if (!AnyDone (meshes)) {
@@ -136,6 +149,7 @@ public class TileMeshRefOwner : MonoBehaviour
 				}
 			}
 		}
+		lock(failedSlots) failedSlots.Remove(meshes);
 	}
 
 	public delegate void OnEventFunc();

@@ -37,7 +37,7 @@ public class VertListMesh : MonoBehaviour, IMeshCreator
 	private Mesh savedMesh;
 	/// <summary>
 	/// With _reuseMesh the filter's existing mesh is adopted. A new mesh is created only when none
-	/// was adopted, and _ownsMesh is set only when reuse found the filter empty.
+	/// was adopted, and _ownsMesh is set whenever a new mesh is created.
 	/// </summary>
 	private Mesh Mesh {
 		get {
@@ -52,7 +52,7 @@ public class VertListMesh : MonoBehaviour, IMeshCreator
 				if(savedMesh == null)
 				{
 					savedMesh = new Mesh();
-					if(freshMesh)
+					if(freshMesh || !_reuseMesh)
 					{
 						_ownsMesh = true;
 					}
@@ -63,12 +63,12 @@ public class VertListMesh : MonoBehaviour, IMeshCreator
 		}
 	}
 	/// <summary>
-	/// A mesh fetched through Mesh is always destroyed. Otherwise the filter's mesh is destroyed
+	/// A mesh fetched through Mesh, or otherwise the filter's mesh, is destroyed
 	/// only when _ownsMesh is set.
 	/// </summary>
 	void OnDestroy()
 	{
-		if(savedMesh != null)
+		if(savedMesh != null && _ownsMesh)
 		{
 			DestroyImmediate(savedMesh);
 		}

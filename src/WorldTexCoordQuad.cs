@@ -65,7 +65,7 @@ public class WorldTexCoordQuad : MonoBehaviour, IMeshCreator
 	{
 		
 		Mesh M = MeshFilter.sharedMesh;
-		// With no mesh on the filter, a four-vertex quad is built with normal Cross(_X,_Y) and
+		// With no mesh on the filter, a four-vertex quad is built with normal Cross(_Y,_X) and
 		// triangles (0,1,2) and (3,0,2).
 		if(M == null)
 		{
@@ -74,7 +74,7 @@ public class WorldTexCoordQuad : MonoBehaviour, IMeshCreator
 			Vector3[] FreshVerts = new Vector3[4];
 			Vector2[] FreshCoords = new Vector2[4];
 			Vector3[] Normals = new Vector3[4];
-			Vector3 N = Vector3.Cross(_X, _Y); 
+			Vector3 N = Vector3.Cross(_Y, _X); 
 			N.Normalize(); 
 			Normals[0] = Normals[1] = Normals[2] = Normals[3] = N; 
 			int[] Tris = new int[6];

@@ -78,7 +78,7 @@ public class ShootState : AIState
                 direction = target.WorldPosition - entity.WorldPosition;
                 entity.TurnTo(direction, turnSpeed);
             }
-            else if(startup > 0)
+            else if(mode != Mode.Shoot)
             {
                 startup -= Time.deltaTime;
 

@@ -368,6 +368,52 @@ public class AITests
 	}
 
 	[Fact]
+	public void AnOnHitActionThatPicksNoStateReplacesTheStoredTargetWithTheLatestAttacker()
+	{
+		TestScene.Fresh();
+		Room();
+		Entity first = Make("First", new Vector3(-4, 0, 0), 0), second = Make("Second", new Vector3(4, 0, 0), 0);
+		Entity npc = Make("Npc", Vector3.zero, 10, go =>
+		{
+			IdleState wait = Idle(go, "Wait", 0.5f, null);
+			TestScene.Set(wait, "_nextState", Part<ChaseState>(go, "Pursue", "_navPrefab", NavPrefab()));
+			Add<AIController>(go, "_onHit", Part<HitDataSelectAction>(go, "OnHit"));
+		});
+
+		Steps(2);
+		HitBy(npc, first, Melee);
+		HitBy(npc, second, Melee);
+		Steps(60);
+		Assert.True(npc.WorldPosition.x > 1f, "chases the latest attacker");
+	}
+
+	[Fact]
+	public void AShotWithoutStartupFiresAfterAimingAndAJumpWithoutBeforeTimeStartsAndEnds()
+	{
+		TestScene.Fresh();
+		Room();
+		Entity hero = Make("Hero", new Vector3(0.6f, 0, 1.2f), 3);
+		Make("Guard", Vector3.zero, 0, go => Attacker(go, 1), go =>
+		{
+			GuardState guard = Part<GuardState>(go, "Guard", "_angle", 90f, "_distance", 2f, "_traceLayer", (LayerMask)(1 << BCScene.BodyLayer));
+			ShootState shoot = Part<ShootState>(go, "Shoot", "_attackName", "attack", "_turnSpeed", 720f, "_aim", 0.2f, "_startup", 0f);
+			TestScene.Set(guard, "_nextState", shoot);
+			TestScene.Set(shoot, "_nextState", Idle(go, "Done", -1, null));
+			Add<AIController>(go);
+		});
+		Entity jumper = Make("Jumper", new Vector3(-5, 0, -5), 0, go => Animated(go, "idle", "landed"), go =>
+		{
+			Jump(go, "jump", 1);
+			TestScene.Set(Part<JumpState>(go, "Jump", "_beforeTime", 0f, "_afterTime", 0f), "_nextState", Idle(go, "Landed", -1, "landed"));
+			Add<AIController>(go);
+		});
+
+		Steps(60);
+		Assert.Equal(2f, Hp(hero));
+		Assert.Equal("landed", Playing(jumper));
+	}
+
+	[Fact]
 	public void StartActionsUpdateVariablesPickByExpressionSendGameActionsAndRemoveTheEntity()
 	{
 		TestScene.Fresh();

@@ -91,7 +91,8 @@ public class CutsceneTests
 		fader.name = "ScreenFader";
 		// 50 frames a second; the intro ends at frame 1300.
 		GameObject scene = GuiWidgetTests.Spawn(Scene("CutsceneIntro", 26, 1300, """
-		  "_endEvent": "ToLevel", "cam": {"ref": "Camera"}, "seaSound": {"ref": "Sea"}
+		  "_endEvent": "ToLevel", "cam": {"ref": "Camera"}, "seaSound": {"ref": "Sea"},
+		  "_input": {"asset": "Input/Main"}, "_skipButtons": [{"asset": "Input/Cancel"}]
 		""", """
 		  {"name": "Camera", "components": [{"type": "Camera"}]},
 		  {"name": "Sea", "components": [{"type": "AudioSource", "fields": {"clip": {"type": "AudioClip", "fields": {"_samples": 2646000}}}}]},
@@ -114,6 +115,11 @@ public class CutsceneTests
 
 		Engine.Run(10.5f, 0.25f); // to frame 1300
 		Assert.Empty(loaded); // the screen fades out first
+		Material screen = fader.transform.Find("screen").GetComponent<Renderer>().material;
+		Engine.Step(0.1f);
+		float dark = screen.color.a;
+		TestScene.Press(KeyCode.Escape); // a skip press after the end changes nothing
+		Assert.True(screen.color.a > dark, "the fade goes on instead of starting again");
 		Engine.Run(1f, 0.25f);
 		Assert.Equal(new[] { "Main" }, loaded);
 	}

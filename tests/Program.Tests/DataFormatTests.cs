@@ -52,6 +52,11 @@ public class DataFormatTests
 		list.Add("x");
 		built.Add("c", list);
 		Assert.Equal("{\"a\": 1,\"b\": \"say \\\"hi\\\"\\\\now\",\"c\": [2.5,\"x\"]}", JsonBase.Encode(built));
+
+		// Setting past the end pads with nulls.
+		var padded = new JsonArray();
+		padded[2] = new JsonValue(7);
+		Assert.Equal("[null,null,7]", JsonBase.Encode(padded));
 	}
 
 	[Fact]

@@ -193,5 +193,12 @@ public class GuiWidgetTests
 		Press(KeyCode.UpArrow);
 		Press(KeyCode.UpArrow);
 		Assert.Equal("two", Text(root, "list/Row"));
+
+		// An empty list hides every row, with several items per view or one.
+		GuiNode.ApplyData(root, Content("items", new List<GuiContentData>()));
+		Assert.False(root.transform.Find("list/Row").gameObject.activeSelf);
+		GameObject single = Spawn(Scroller.Replace("\"_itemsPerView\": 2", "\"_itemsPerView\": 1"));
+		GuiNode.ApplyData(single, Content("items", new List<GuiContentData>()));
+		Assert.False(single.transform.Find("list/Row").gameObject.activeSelf);
 	}
 }

@@ -91,6 +91,29 @@ public class MeshTests
 		Assert.Null(GameObject.Find("DUMMYMESH"));
 	}
 
+	[Fact]
+	public void ABakeWhoseMeshBuilderFailsStillFinishes()
+	{
+		TestScene.Fresh();
+		new GameObject("Main Camera").AddComponent<Camera>();
+		GameObject level = new GameObject("Level");
+		level.SetActive(false);
+		TileMeshReference broken = Tiles("Broken", level.transform, null, null);
+		TestScene.Set(broken, "_data", new byte[] { 1, 0, 0, 0 }); // one placement promised, none written
+		level.AddComponent<TileMeshRefOwner>().AddReferences(new System.Collections.Generic.List<TileMeshReference> { broken });
+		var log = BCScene.Logged(0, () =>
+		{
+			level.SetActive(true);
+			for (int i = 0; i < 200 && GameObject.Find("DUMMYMESH") != null; i++)
+			{
+				System.Threading.Thread.Sleep(1);
+				Engine.Step();
+			}
+		});
+		Assert.Null(GameObject.Find("DUMMYMESH"));
+		Assert.Contains(log, line => line.StartsWith("setup of 1 meshes"));
+	}
+
 	static TileBrushTile Tile(string name, params TileBrushTile.Mode[] modes)
 	{
 		TileBrushTile tile = TestScene.Asset<TileBrushTile>(name);
@@ -124,6 +147,14 @@ public class MeshTests
 		TileBrushTile.Neighbor[] turned = edge.GetRotatedNeighbors(2);
 		Assert.Equal(N, turned[3].mode);
 		Assert.Equal(A, turned[1].mode);
+
+		// A tile with fewer than eight rules, or none, leaves the rest open.
+		TileBrushTile top = Tile("Top", N), bare = TestScene.Asset<TileBrushTile>("Bare");
+		TileBrush sand = TestScene.Asset<TileBrush>("Sand", "_tiles", new[] { bare, top });
+		sand.PrioritizeTiles();
+		Assert.Equal(new[] { top, bare }, sand.GetTiles());
+		Assert.Same(top, sand.GetMatchingTile(Around(null, sand, sand, sand, sand, sand, sand, sand)));
+		Assert.Same(bare, sand.GetMatchingTile(Around(sand, sand, sand, sand, sand, sand, sand, sand)));
 	}
 
 	[Fact]

@@ -209,4 +209,30 @@ public class NetworkTests
 			Assert.Contains("<!Stop listening\n!>", ReadUntil(stream, text, "<!Stop listening\n!>"));
 		}
 	}
+
+	[Fact]
+	public void TheRemoteLogTakesANewClientOnceTheFirstHasGone()
+	{
+		TestScene.Fresh();
+		NetLogger.Init();
+		using (var first = new TcpClient())
+		{
+			first.Connect(IPAddress.Loopback, 11001);
+			ReadUntil(first.GetStream(), new StringBuilder(), "<!Log sink accepted, captain Needa\n!>");
+		}
+		for (int i = 0; i < 20; i++)
+		{
+			Debug.Log("nobody listens " + i);
+			Engine.Step();
+			Thread.Sleep(2);
+		}
+
+		using (var second = new TcpClient())
+		{
+			second.Connect(IPAddress.Loopback, 11001);
+			var text = new StringBuilder();
+			Assert.Contains("<!Log sink accepted, captain Needa\n!>", ReadUntil(second.GetStream(), text, "<!Log sink accepted, captain Needa\n!>"));
+		}
+		Engine.Reset();
+	}
 }

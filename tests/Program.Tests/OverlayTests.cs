@@ -19,7 +19,8 @@ public class OverlayTests
 		{"type": "GameObject", "name": "Title",
 		 "components": [{"type": "TitleOverlay", "fields": {"_textLoader": {"asset": "Texts/Main"}, "_text": {"ref": "", "component": "TextInterface"},
 		   "_showTime": 1, "_anchor": [0, 1]}},
-		   {"type": "MeshRenderer"}, {"type": "TextMesh"}, {"type": "TextInterface", "fields": {"_text": {"ref": ""}}}]}
+		   {"type": "MeshRenderer"}, {"type": "TextMesh"}, {"type": "TextInterface", "fields": {"_text": {"ref": ""}, "_moreTexts": [null, {"ref": "shadow"}]}}],
+		 "children": [{"name": "shadow", "components": [{"type": "MeshRenderer"}, {"type": "TextMesh"}]}]}
 		""").GetComponent<TitleOverlay>();
 		prefab.gameObject.SetActive(false);
 
@@ -27,6 +28,7 @@ public class OverlayTests
 		title.Show("title.village");
 		Engine.Step(0.1f);
 		Assert.Equal("Old Village", title.GetComponent<TextMesh>().text);
+		Assert.Equal("Old Village", title.transform.Find("shadow").GetComponent<TextMesh>().text); // an empty extra slot is skipped
 		Assert.Same(cam.transform, title.transform.parent.parent);
 		Assert.Equal(new Vector3(0, 5, 0), title.transform.parent.localPosition);
 		Steps(8);

@@ -111,6 +111,12 @@ public class SaveTests
 			: DataFileBinaryReader.Read(DataFileBinaryWriter.Write(data));
 
 		AssertSameData(data, read);
+
+		data.name = null; // a nameless root is written with an empty name
+		read = format == "text"
+			? DataFileReader.Read(DataFileWriter.Write(data))
+			: DataFileBinaryReader.Read(DataFileBinaryWriter.Write(data));
+		Assert.Equal("", read.name);
 	}
 
 	[Fact]

@@ -15,8 +15,8 @@ public class AnimationRandomizer : MonoBehaviour {
         // With a position scale, the phase follows world position. For example, x 2.3 with scale
         // (1,0,0) gives a time of 0.3.
         if (this._posScale.sqrMagnitude > 0.00001f) {
-            var vector3 = base.transform.position;
-            time = Mathf.Repeat(vector3.x * this._posScale.x + vector3.y * this._posScale.y + vector3.z * this._posScale.z, 1f);
+            var position = base.transform.position;
+            time = Mathf.Repeat(position.x * this._posScale.x + position.y * this._posScale.y + position.z * this._posScale.z, 1f);
         } else {
             time = UnityEngine.Random.value;
         }

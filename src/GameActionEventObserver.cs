@@ -33,15 +33,15 @@ public class GameActionEventObserver : RoomEventObserver
 		{
 			owner = null;
 		}
-		float num = 1f;
+		float multiplier = 1f;
 		object obj;
 		// The multiplier applies only when the state value is a boxed float; any other type leaves
 		// it at 1. Example: _power 2 with a stored 1.5 executes at power 3.
 		if (!string.IsNullOrEmpty(this._powerMultiplier) && this._owner != null && this._owner.GetStateData(this._powerMultiplier, out obj) && obj is float)
 		{
-			num *= (float)obj;
+			multiplier *= (float)obj;
 		}
-		GameAction.ActionData context = new GameAction.ActionData(base.transform.position, this._power * num, null, owner);
+		GameAction.ActionData context = new GameAction.ActionData(base.transform.position, this._power * multiplier, null, owner);
 		this._gameAction.Execute(context);
 	}
 		

@@ -9,7 +9,7 @@ namespace Stats
 	public class CalderenUplink : StatsSystem.IUplink
 	{
 		// The service address comes from the STATS_URL setting, defaulting to the one named here.
-		private static string ObvaDex { get { return System.Environment.GetEnvironmentVariable("STATS_URL") ?? "http://stats.example/api/stats"; } }
+		private static string ServiceAddress { get { return System.Environment.GetEnvironmentVariable("STATS_URL") ?? "http://stats.example/api/stats"; } }
 		private static readonly string GameTag = "dew2";
 
 		private CalderenLink link;
@@ -43,7 +43,7 @@ namespace Stats
 		{
 			GameObject obj = new GameObject("CaldeRen_Uplink");
 			link = obj.AddComponent<CalderenLink>();
-			link.Startup(ObvaDex, GameTag);
+			link.Startup(ServiceAddress, GameTag);
 		}
 
 		#endregion

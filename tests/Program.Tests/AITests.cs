@@ -4,15 +4,11 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static EntityScene;
+using static TestScene;
 
 [Collection("engine")]
 public class AITests
 {
-	static void Steps(int n)
-	{
-		for (int i = 0; i < n; i++) Engine.Step();
-	}
-
 	/// <summary>A child of the NPC holding one AI component, its fields set before it wakes.</summary>
 	static T Part<T>(GameObject parent, string name, params object[] fields) where T : Component
 	{

@@ -3,15 +3,11 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 using static EntityScene;
+using static TestScene;
 
 [Collection("engine")]
 public class EntityDropTests
 {
-	static void Steps(int n)
-	{
-		for (int i = 0; i < n; i++) Engine.Step();
-	}
-
 	/// <summary>An item prefab: a static trigger sphere that adds to a state variable when picked up.</summary>
 	internal static Item ItemPrefab(string name, string var, int add)
 	{

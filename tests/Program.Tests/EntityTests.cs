@@ -1,17 +1,12 @@
-using static TestScene;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using static EntityScene;
+using static TestScene;
 
 [Collection("engine")]
 public class EntityTests
 {
-	static void Steps(int n)
-	{
-		for (int i = 0; i < n; i++) Engine.Step();
-	}
-
 	static string Playing(Entity ent)
 	{
 		foreach (AnimationState s in ent.GetComponentInChildren<Animation>()) if (s.enabled) return s.name;

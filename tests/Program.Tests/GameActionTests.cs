@@ -2,15 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using static EntityScene;
+using static TestScene;
 
 [Collection("engine")]
 public class GameActionTests
 {
-	static void Steps(int n)
-	{
-		for (int i = 0; i < n; i++) Engine.Step();
-	}
-
 	static T Action<T>(string name, params object[] fields) where T : GameAction
 	{
 		return Add<T>(new GameObject(name), fields);

@@ -2,15 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using static EntityScene;
+using static TestScene;
 
 [Collection("engine")]
 public class HazardTests
 {
-	static void Steps(int n)
-	{
-		for (int i = 0; i < n; i++) Engine.Step();
-	}
-
 	/// <summary>A pit: a trigger box on the trigger layer that kills by the "pit" mode.</summary>
 	static GameObject Pit(Vector3 pos)
 	{

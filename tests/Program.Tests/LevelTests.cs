@@ -4,6 +4,7 @@ using UnityEngine;
 using Xunit;
 using static EntityScene;
 using static RoomScene;
+using static TestScene;
 
 [Collection("engine")]
 public class LevelTests

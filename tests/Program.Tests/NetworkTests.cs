@@ -122,7 +122,7 @@ public class NetworkTests
 		{
 			ShippedDataTests.Start();
 			TestScene.Press(KeyCode.UpArrow, 60);
-			RoomScene.Steps(60); // the intro dialogue the door plate plays, to its end
+			TestScene.Steps(60); // the intro dialogue the door plate plays, to its end
 			for (int i = 0; i < 3; i++) TestScene.Press(KeyCode.Return);
 			TestScene.Press(KeyCode.UpArrow, 120);
 			Assert.Equal("Room2", UnityEngine.Object.FindObjectOfType<LevelRoot>().CurrentRoom.RoomName);

@@ -2,15 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using static EntityScene;
+using static TestScene;
 
 [Collection("engine")]
 public class ProjectileTests
 {
-	static void Steps(int n)
-	{
-		for (int i = 0; i < n; i++) Engine.Step();
-	}
-
 	/// <summary>A projectile prefab as the game holds it: the projectile, a tracer and the given parts.</summary>
 	static Projectile Prefab(string name, float speed, float lifetime, params System.Action<GameObject>[] parts)
 	{

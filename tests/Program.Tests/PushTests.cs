@@ -2,15 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using static EntityScene;
+using static TestScene;
 
 [Collection("engine")]
 public class PushTests
 {
-	static void Steps(int n)
-	{
-		for (int i = 0; i < n; i++) Engine.Step();
-	}
-
 	static PushActionData Data()
 	{
 		return TestScene.Asset<PushActionData>("Push", "_pushTime", 0.5f, "_floatTime", 1f,

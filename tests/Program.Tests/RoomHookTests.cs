@@ -2,15 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using static EntityScene;
+using static TestScene;
 
 [Collection("engine")]
 public class RoomHookTests
 {
-	static void Steps(int n)
-	{
-		for (int i = 0; i < n; i++) Engine.Step();
-	}
-
 	/// <summary>An enemy prefab: an entity with one hit point, standing on the floor.</summary>
 	static Entity Slime()
 	{

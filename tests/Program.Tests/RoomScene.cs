@@ -72,12 +72,7 @@ public static class RoomScene
 		TestScene.Fresh();
 		Engine.SceneLoader = Scenes.Load;
 		Application.LoadLevel(Scenes.Main);
-		Steps(2);
+		TestScene.Steps(2);
 		return Object.FindObjectOfType<PlayerSpawner>().Player;
-	}
-
-	public static void Steps(int n)
-	{
-		for (int i = 0; i < n; i++) Engine.Step();
 	}
 }

@@ -1,15 +1,11 @@
 using UnityEngine;
 using Xunit;
+using static TestScene;
 
 /// <summary>The jobs the shipped data gives the main scene, reached from the title as a player reaches them.</summary>
 [Collection("engine")]
 public class ShippedDataTests
 {
-	static void Steps(int n)
-	{
-		for (int i = 0; i < n; i++) Engine.Step();
-	}
-
 	/// <summary>Clears the engine, the loaded assets and the game's once-a-process setup, so the next start reads the current data folder.</summary>
 	internal static void Restart()
 	{

@@ -2,15 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using static EntityScene;
+using static TestScene;
 
 [Collection("engine")]
 public class StatusTests
 {
-	static void Steps(int n)
-	{
-		for (int i = 0; i < n; i++) Engine.Step();
-	}
-
 	/// <summary>A status object as its prefab holds it: the given status components on one object.</summary>
 	static StatusObject Object(string name, params System.Action<GameObject>[] parts)
 	{

@@ -46,6 +46,12 @@ public static class TestScene
 		Engine.Step();
 	}
 
+	/// <summary>Runs the given number of frames.</summary>
+	public static void Steps(int n)
+	{
+		for (int i = 0; i < n; i++) Engine.Step();
+	}
+
 	/// <summary>A ScriptableObject asset with the given name and serialized fields (name, value pairs).</summary>
 	public static T Asset<T>(string name, params object[] fields) where T : ScriptableObject
 	{

@@ -33,12 +33,6 @@ public class AITests
 		return idle;
 	}
 
-	static string Playing(Entity ent)
-	{
-		foreach (AnimationState s in ent.GetComponentInChildren<Animation>()) if (s.enabled) return s.name;
-		return null;
-	}
-
 	/// <summary>Runs frames, noting each new animation the entity plays.</summary>
 	static void Follow(Entity ent, int frames, List<string> seen)
 	{

@@ -7,12 +7,6 @@ using static TestScene;
 [Collection("engine")]
 public class EntityGraphicsTests
 {
-	static string Playing(Entity ent)
-	{
-		foreach (AnimationState s in ent.GetComponentInChildren<Animation>()) if (s.enabled) return s.name;
-		return null;
-	}
-
 	static EntityAnimator.AnimationData Anim(string name, string next, params EntityAnimator.EffectData[] effects)
 	{
 		var data = new EntityAnimator.AnimationData();

@@ -98,4 +98,11 @@ public static class EntityScene
 	{
 		return ent.GetComponent<Hittable>().DoHit(new HitData(ent.WorldPosition, Vector3.forward, attacker, Damage(damage)));
 	}
+
+	/// <summary>The name of the animation the entity's Animation plays, or null.</summary>
+	public static string Playing(Entity ent)
+	{
+		foreach (AnimationState s in ent.GetComponentInChildren<Animation>()) if (s.enabled) return s.name;
+		return null;
+	}
 }

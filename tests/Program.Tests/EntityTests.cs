@@ -7,12 +7,6 @@ using static TestScene;
 [Collection("engine")]
 public class EntityTests
 {
-	static string Playing(Entity ent)
-	{
-		foreach (AnimationState s in ent.GetComponentInChildren<Animation>()) if (s.enabled) return s.name;
-		return null;
-	}
-
 	[Fact]
 	public void ThePlayerSpawnsInTheMainSceneAndIsDrivenByTheKeyboard()
 	{

@@ -3,20 +3,11 @@ using System.IO;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static TestScene;
 
 [Collection("engine")]
 public class PlatformTests
 {
-	static void StepUntil(Func<bool> done)
-	{
-		var watch = System.Diagnostics.Stopwatch.StartNew();
-		while (!done() && watch.ElapsedMilliseconds < 5000)
-		{
-			Engine.Step();
-			Thread.Sleep(2);
-		}
-	}
-
 	[Fact]
 	public void AnAchievementUnlocksOnceThroughThePlatformSink()
 	{

@@ -8,14 +8,6 @@ using static TestScene;
 [Collection("engine")]
 public class RoomTests
 {
-	static void Hold(KeyCode key, int frames)
-	{
-		Input.SetKey(key, true);
-		Steps(frames);
-		Input.SetKey(key, false);
-		Engine.Step();
-	}
-
 	static GameObject Find(LevelRoom room, string name)
 	{
 		return room.transform.Find(name).gameObject;
@@ -35,13 +27,13 @@ public class RoomTests
 		Assert.True(plate.activeSelf);
 		Assert.True(door.activeSelf);
 
-		Hold(KeyCode.UpArrow, 60);
+		Press(KeyCode.UpArrow, 60);
 		Assert.False(door.activeSelf);
 		Assert.True(Find(first, "DoorAction").GetComponent<RoomAction>().HasFired);
 		Steps(60); // the intro dialogue the plate plays, to its end
 		for (int i = 0; i < 3; i++) TestScene.Press(KeyCode.Return);
 
-		Hold(KeyCode.UpArrow, 120);
+		Press(KeyCode.UpArrow, 120);
 		Assert.True(player.WorldPosition.z > 10f);
 		Assert.Same(second, root.CurrentRoom);
 		Assert.True(second.IsActive);
@@ -49,7 +41,7 @@ public class RoomTests
 		Assert.False(plate.activeSelf);
 		Assert.Empty(Object.FindObjectsOfType<AIController>()); // the first room's enemy went with it
 
-		Hold(KeyCode.DownArrow, 120);
+		Press(KeyCode.DownArrow, 120);
 		Assert.Same(first, root.CurrentRoom);
 		Assert.True(plate.activeSelf);
 		Assert.False(door.activeSelf);

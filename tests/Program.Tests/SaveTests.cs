@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static TestScene;
 
 [Collection("engine")]
 public class SaveTests
@@ -64,16 +65,6 @@ public class SaveTests
 		Assert.Equal(new SortedSet<string>(expected.frames.Keys), new SortedSet<string>(actual.frames.Keys));
 		foreach (var frame in expected.frames)
 			AssertSameData(frame.Value, actual.frames[frame.Key]);
-	}
-
-	static void StepUntil(Func<bool> done)
-	{
-		var watch = System.Diagnostics.Stopwatch.StartNew();
-		while (!done() && watch.ElapsedMilliseconds < 5000)
-		{
-			Engine.Step();
-			Thread.Sleep(1);
-		}
 	}
 
 	[Fact]

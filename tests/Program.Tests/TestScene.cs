@@ -52,6 +52,17 @@ public static class TestScene
 		for (int i = 0; i < n; i++) Engine.Step();
 	}
 
+	/// <summary>Runs frames until done answers true, for at most five seconds, giving worker threads time between frames.</summary>
+	public static void StepUntil(Func<bool> done)
+	{
+		var watch = System.Diagnostics.Stopwatch.StartNew();
+		while (!done() && watch.ElapsedMilliseconds < 5000)
+		{
+			Engine.Step();
+			System.Threading.Thread.Sleep(1);
+		}
+	}
+
 	/// <summary>A ScriptableObject asset with the given name and serialized fields (name, value pairs).</summary>
 	public static T Asset<T>(string name, params object[] fields) where T : ScriptableObject
 	{

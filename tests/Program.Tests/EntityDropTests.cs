@@ -95,13 +95,6 @@ public class EntityDropTests
 		Assert.Equal(new Vector3(4, 0, 0), Assert.Single(Spawned(key)).transform.position);
 	}
 
-	static SaverOwner Saver(string dir)
-	{
-		var local = TestScene.Asset<DataSaverData>("LocalSaves", "_saverName", "local", "_defaultSaveFile", Path.Combine(dir, "slot.id2"));
-		var global = TestScene.Asset<DataSaverData>("GlobalSaves", "_saverName", "global", "_defaultSaveFile", Path.Combine(dir, "global.id2"));
-		return TestScene.Asset<SaverOwner>("Saves", "_localStorage", local, "_globalStorage", global);
-	}
-
 	static Entity Saved(SaverOwner saver)
 	{
 		return Make("Player", Vector3.zero, 0, go => TestScene.Set(go.GetComponent<Entity>(), "_saver", saver),

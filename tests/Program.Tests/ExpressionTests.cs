@@ -47,9 +47,7 @@ public class ExpressionTests
 	public void SetValueOnASavedHolderWritesItsSaverAndTheSavedValueWins()
 	{
 		string dir = TestScene.Fresh();
-		var local = TestScene.Asset<DataSaverData>("Local", "_saverName", "local", "_defaultSaveFile", Path.Combine(dir, "slot.id2"));
-		var global = TestScene.Asset<DataSaverData>("Global", "_saverName", "global", "_defaultSaveFile", Path.Combine(dir, "global.id2"));
-		var owner = TestScene.Asset<SaverOwner>("Saves", "_localStorage", local, "_globalStorage", global);
+		var owner = TestScene.Saver(dir);
 
 		var vars = Holder<ExprVarHolder>("vars", "_startValues", new[] { Var("keys", 1) }, "_saver", owner, "_savePath", "/local/dungeon");
 		Assert.Equal(1, Eval("keys", vars));

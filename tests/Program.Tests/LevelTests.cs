@@ -10,13 +10,6 @@ using static TestScene;
 public class LevelTests
 {
 	/// <summary>A saver whose files lie in dir, as the game's save asset names them.</summary>
-	static SaverOwner Saver(string dir)
-	{
-		var local = TestScene.Asset<DataSaverData>("LocalSaves", "_saverName", "local", "_defaultSaveFile", Path.Combine(dir, "slot.id2"));
-		var global = TestScene.Asset<DataSaverData>("GlobalSaves", "_saverName", "global", "_defaultSaveFile", Path.Combine(dir, "global.id2"));
-		return TestScene.Asset<SaverOwner>("Saves", "_localStorage", local, "_globalStorage", global);
-	}
-
 	static T Part<T>(string name, params object[] fields) where T : Component
 	{
 		GameObject go = new GameObject(name);

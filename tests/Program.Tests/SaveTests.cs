@@ -9,15 +9,6 @@ using static TestScene;
 [Collection("engine")]
 public class SaveTests
 {
-	// The save files are named by absolute paths in the test's folder: DataFileIO keeps the folder
-	// it was first created with for the whole run, and rooted paths pass through it unchanged.
-	static SaverOwner MakeOwner(string dir)
-	{
-		var local = TestScene.Asset<DataSaverData>("LocalSaves", "_saverName", "local", "_defaultSaveFile", Path.Combine(dir, "slot.id2"));
-		var global = TestScene.Asset<DataSaverData>("GlobalSaves", "_saverName", "global", "_defaultSaveFile", Path.Combine(dir, "global.id2"));
-		return TestScene.Asset<SaverOwner>("Saves", "_localStorage", local, "_globalStorage", global);
-	}
-
 	static void Fill(SaverOwner owner)
 	{
 		owner.GetSaver("/global/sound").SaveFloat("volume", 0.75f);
@@ -71,7 +62,7 @@ public class SaveTests
 	public void SavedValuesLoadBackIntoAFreshOwnerFromTheSameFiles()
 	{
 		string dir = TestScene.Fresh();
-		var owner = MakeOwner(dir);
+		var owner = Saver(dir);
 		Fill(owner);
 
 		bool? saved = null;
@@ -81,7 +72,7 @@ public class SaveTests
 		Assert.True(File.Exists(Path.Combine(dir, "slot.id2")));
 		Assert.True(File.Exists(Path.Combine(dir, "global.id2")));
 
-		var fresh = MakeOwner(dir);
+		var fresh = Saver(dir);
 		bool? loaded = null;
 		fresh.LoadAll(true, (ok, msg) => loaded = ok);
 
@@ -115,7 +106,7 @@ public class SaveTests
 	{
 		string dir = TestScene.Fresh();
 		File.WriteAllText(Path.Combine(dir, "global.id2"), "not a save file\n{ a: 1; }");
-		var owner = MakeOwner(dir);
+		var owner = Saver(dir);
 
 		bool? loaded = null;
 		owner.LoadAll(true, (ok, msg) => loaded = ok);
@@ -133,7 +124,7 @@ public class SaveTests
 	{
 		string dir = TestScene.Fresh();
 		int mainThread = Thread.CurrentThread.ManagedThreadId;
-		var owner = MakeOwner(dir);
+		var owner = Saver(dir);
 		Fill(owner);
 
 		bool? saved = null;
@@ -146,7 +137,7 @@ public class SaveTests
 		Assert.Equal(mainThread, savedOn);
 
 		// A ready owner (its savers exist) reads on a thread as well.
-		var fresh = MakeOwner(dir);
+		var fresh = Saver(dir);
 		Assert.Empty(fresh.GetSaver("/global").GetAllDataKeys());
 		int reloads = 0;
 		fresh.OnReloadData += () => reloads++;

@@ -63,6 +63,16 @@ public static class TestScene
 		}
 	}
 
+	/// <summary>A saver asset whose local and global files lie in dir. The files are named by absolute
+	/// paths: DataFileIO keeps the folder it was first created with for the whole run, and rooted paths
+	/// pass through it unchanged.</summary>
+	public static SaverOwner Saver(string dir)
+	{
+		var local = Asset<DataSaverData>("LocalSaves", "_saverName", "local", "_defaultSaveFile", Path.Combine(dir, "slot.id2"));
+		var global = Asset<DataSaverData>("GlobalSaves", "_saverName", "global", "_defaultSaveFile", Path.Combine(dir, "global.id2"));
+		return Asset<SaverOwner>("Saves", "_localStorage", local, "_globalStorage", global);
+	}
+
 	/// <summary>A ScriptableObject asset with the given name and serialized fields (name, value pairs).</summary>
 	public static T Asset<T>(string name, params object[] fields) where T : ScriptableObject
 	{

@@ -53,12 +53,7 @@ public class CameraTests
 	[Fact]
 	public void InTheMainSceneTheCameraFollowsTheSpawnedPlayerAndTheLevelMusicPlays()
 	{
-		TestScene.Fresh();
-		Engine.SceneLoader = Scenes.Load;
-		Application.LoadLevel(Scenes.Main);
-		Engine.Step();
-		Engine.Step();
-		Entity player = Object.FindObjectOfType<PlayerSpawner>().Player;
+		Entity player = RoomScene.MainScene();
 		FollowTransform follow = Object.FindObjectOfType<FollowTransform>();
 		Assert.Same(follow, FollowTransform.GetFollower("Main", true));
 		Assert.Equal("Main Camera", Camera.main.name);

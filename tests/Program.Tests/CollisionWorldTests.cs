@@ -110,6 +110,7 @@ public class CollisionWorldTests
 
 		Assert.Equal("Ball collision enter Floor at (0.0, 1.0, 0.0)", log.Single(l => l.Contains("collision")).Split('\n')[0]);
 		Assert.True(detector.IsColliding);
+		Assert.NotEmpty(ballNormals);
 		Assert.All(ballNormals, n => Assert.Equal(Vector3.up, n));
 		Assert.Equal(ballNormals.Count, floorNormals.Count);
 		Assert.All(floorNormals, n => Assert.Equal(Vector3.down, n));

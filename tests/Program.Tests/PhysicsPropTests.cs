@@ -112,7 +112,7 @@ public class PhysicsPropTests
 
 			// A rigidbody takes the velocity when there is one.
 			Vector3 v = rigid != null ? rigid.velocity : body.Velocity;
-			Assert.Equal(rigid != null ? Vector3.zero : v, body.Velocity);
+			if (rigid != null) Assert.Equal(Vector3.zero, body.Velocity);
 			Assert.True(v.x >= min.x && v.x <= max.x && v.y >= min.y && v.y <= max.y && v.z >= min.z && v.z <= max.z, v.ToString());
 		}
 	}

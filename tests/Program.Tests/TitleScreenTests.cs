@@ -10,8 +10,7 @@ public class TitleScreenTests
 {
     static void StartTitle()
     {
-        Engine.Reset();
-        Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+        TestScene.Fresh();
         Engine.SceneLoader = Scenes.Load;
         Application.LoadLevel(Scenes.Title);
         Engine.Step();
@@ -103,8 +102,9 @@ public class TitleScreenTests
 
     static string FreshSaves()
     {
+        string dir = TestScene.Fresh();
         ShippedDataTests.Restart();
-        return Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+        return dir;
     }
 
     [Fact]

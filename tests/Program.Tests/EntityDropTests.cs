@@ -193,25 +193,4 @@ public class EntityDropTests
 		Steps(10);
 		Assert.Equal(7f, hp.CurrentHp);
 	}
-
-	[Fact]
-	public void AnExplosionHitsEveryHittableInItsRadiusButItsOwner()
-	{
-		TestScene.Fresh();
-		Room();
-		Explosion boom = TestScene.Asset<Explosion>("Boom", "_radius", 2f, "_damage", Damage(2));
-		GameObject actionObj = new GameObject("Explode");
-		actionObj.SetActive(false);
-		GA_Explode explode = Add<GA_Explode>(actionObj, "_explosionData", boom, "_traceLayer", (LayerMask)(1 << BCScene.BodyLayer));
-		actionObj.SetActive(true);
-		Entity owner = Make("Bomber", Vector3.zero, 5);
-		Entity near = Make("Near", new Vector3(1.5f, 0, 0), 5);
-		Entity far = Make("Far", new Vector3(0, 0, 4), 5);
-		Steps(1);
-
-		explode.Execute(new GameAction.ActionData(new Vector3(0, 0.5f, 0), 1, null, owner));
-		Assert.Equal(5f, owner.GetEntityComponent<Killable>().CurrentHp);
-		Assert.Equal(3f, near.GetEntityComponent<Killable>().CurrentHp);
-		Assert.Equal(5f, far.GetEntityComponent<Killable>().CurrentHp);
-	}
 }

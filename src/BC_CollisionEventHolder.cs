@@ -40,7 +40,7 @@ public class BC_CollisionEventHolder
 
     private bool Gone(IBC_CollisionEventListener listener)
     {
-        return changed && !listeners.Contains(listener);
+        return !listeners.Contains(listener);
     }
 
     public void SendCollisionEnter(BC_CollisionData data)

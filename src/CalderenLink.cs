@@ -58,12 +58,14 @@ public class CalderenLink : MonoBehaviour
 	private void Post(string body)
 	{
 		string target = url;
-		posting = client.PostAsync(target, new StringContent(body, Encoding.UTF8, "application/json")).ContinueWith(task => {
+		Task sent = client.PostAsync(target, new StringContent(body, Encoding.UTF8, "application/json")).ContinueWith(task => {
 			if (task.IsFaulted)
 				Debug.LogWarning("Stats upload to " + target + " failed: " + task.Exception.GetBaseException().Message);
 			else if (!task.Result.IsSuccessStatusCode)
 				Debug.LogWarning("Stats upload to " + target + " failed: " + (int)task.Result.StatusCode);
 		});
+		// Posts still in flight are kept together, so quitting waits for all of them.
+		posting = posting == null || posting.IsCompleted ? sent : Task.WhenAll(posting, sent);
 	}
 
 	void Update()
@@ -76,7 +78,7 @@ public class CalderenLink : MonoBehaviour
 	void OnApplicationQuit()
 	{
 		Flush();
-		// The program ends after quit, so the last post is waited for (a few seconds at most).
+		// The program ends after quit, so the posts in flight are waited for (a few seconds at most).
 		if (posting != null)
 			posting.Wait(TimeSpan.FromSeconds(5));
 	}

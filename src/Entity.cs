@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -103,19 +104,10 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
         componentMap = GetComponent<ObjectComponentMap>();
         body = GetComponent<BC_Body>();
 
-        currentRotation = state.targetRotation = YawOf(transform.rotation * Quaternion.Inverse(baseRotation) * Vector3.forward);
+        RegisterBaseRotation(baseRotation);
 
-        List<EntityComponent> found = new List<EntityComponent>(GetComponentsInChildren<EntityComponent>(true));
-        // Stable sort, so equal priorities keep their order in the hierarchy.
-        for (int i = 0; i < found.Count; ++i) {
-            int j = i;
-            EntityComponent c = found[i];
-            while (j > 0 && found[j - 1].ActivationPrio > c.ActivationPrio) {
-                found[j] = found[j - 1];
-                --j;
-            }
-            found[j] = c;
-        }
+        // OrderBy is stable, so equal priorities keep their order in the hierarchy.
+        List<EntityComponent> found = GetComponentsInChildren<EntityComponent>(true).OrderBy(c => c.ActivationPrio).ToList();
         components.AddRange(found);
         for (int i = 0; i < found.Count; ++i) {
             found[i].Enable(this);
@@ -142,7 +134,6 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
         state.activated = true;
         state.deathSignal = false;
         state.currentAction = null;
-        state.currentPriority = 0;
         state.floorReleasers.Clear();
         state.moverStack.Clear();
         moving = false;
@@ -170,9 +161,6 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
         }
         StopCurrentAction(true);
         StopMoving();
-        if (_saver != null) {
-            _saver.OnGatherData -= SaveState;
-        }
         for (int i = components.Count - 1; i >= 0; --i) {
             components[i].Deactivate();
         }
@@ -434,10 +422,6 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
         if (action == null) {
             return false;
         }
-        if (data == null) {
-            data = new EntityAction.ActionData();
-            data.dir = ForwardVector;
-        }
         if (!action.CanDoAction(data)) {
             return false;
         }
@@ -447,7 +431,6 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
         }
         StopCurrentAction(true);
         state.currentAction = action;
-        state.currentPriority = action.CurrentPriority;
         action.Fire(data);
         return true;
     }
@@ -480,7 +463,6 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
         }
         // Cleared first, so a stop listener may start the next action.
         state.currentAction = null;
-        state.currentPriority = 0;
         action.Stop(cancel);
         if (state.currentAction == null && !InactiveOrDead) {
             PlayDefaultAnim();
@@ -496,9 +478,7 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
         if (action != state.currentAction) {
             return;
         }
-        if (running) {
-            state.currentPriority = action.CurrentPriority;
-        } else {
+        if (!running) {
             StopCurrentAction(false);
         }
     }
@@ -630,8 +610,6 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
             for (int i = 0; i < components.Count; ++i) {
                 components[i].ReadSaveData(local, level);
             }
-        } else if (state.stateVars == null) {
-            state.stateVars = new Dictionary<string, int>();
         }
     }
 
@@ -658,10 +636,6 @@ public class Entity : UpdateBehaviour, IUpdatable, IExprContext {
             return;
         }
         float dt = Time.deltaTime;
-
-        if (state.localTimers != null) {
-            state.localTimers.Update(dt);
-        }
 
         UpdateAction();
 

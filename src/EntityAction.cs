@@ -49,10 +49,6 @@ public abstract class EntityAction : EntityComponent {
         get { return GetPrio(); }
     }
 
-    public bool IsRunning {
-        get { return running; }
-    }
-
     /// <summary>
     /// Named values of the action: "time" is how long it has run, "prio" its current priority.
     /// </summary>

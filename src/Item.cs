@@ -40,10 +40,6 @@ public class Item : ItemBase, IBC_CollisionEventListener, IBC_TriggerEnterListen
         get { return _itemId; }
     }
 
-    public bool IsActive {
-        get { return active; }
-    }
-
     public void Activate() {
         gameObject.SetActive(true);
         active = true;

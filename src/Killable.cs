@@ -124,7 +124,6 @@ public class Killable : EntityHitListener, IUpdatable {
         dying = false;
         transformer = null;
         dieEvents.Clear();
-        enabled = true;
     }
 
     /// <summary>

@@ -6,17 +6,11 @@ using UnityEngine;
 /// </summary>
 public class LevelCamera : CameraBehaviour
 {
-	private LevelRoom room;
 	private bool cancelConstrain;
 
 	public void CancelConstrain(bool cancel)
 	{
 		cancelConstrain = cancel;
-	}
-
-	public override void SetRoom(LevelRoom room)
-	{
-		this.room = room;
 	}
 
 	/// <summary>

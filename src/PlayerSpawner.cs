@@ -32,7 +32,7 @@ public class PlayerSpawner : MonoBehaviour {
         SpawnPlayer();
     }
 
-    public Entity SpawnPlayer() {
+    private void SpawnPlayer() {
         player = EntityFactory.Instance.GetEntity(_playerPrefab, null, transform.position);
         player.TurnTo(transform.forward, 0);
 
@@ -52,6 +52,5 @@ public class PlayerSpawner : MonoBehaviour {
         for (int i = 0; i < listeners.Count; ++i) {
             listeners[i](player, cam, cont);
         }
-        return player;
     }
 }

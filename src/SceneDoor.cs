@@ -8,12 +8,7 @@ using UnityEngine;
 /// </summary>
 public class SceneDoor : MonoBehaviour
 {
-	public static void StartLoad(string scene, string doorName, FadeEffectData fade, SaverOwner saver)
-	{
-		StartLoad(scene, doorName, fade, saver, null);
-	}
-
-	public static void StartLoad(string scene, string doorName, FadeEffectData fade, SaverOwner saver, Vector3? pos)
+	public static void StartLoad(string scene, string doorName, FadeEffectData fade, SaverOwner saver, Vector3? pos = null)
 	{
 		if (saver != null)
 		{

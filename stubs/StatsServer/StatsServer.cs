@@ -1,7 +1,7 @@
 // A small replacement for the stats service that the game's stats uplink (Stats.CalderenUplink through
 // CalderenLink) posts to; the real service can't be had. It listens on loopback only, takes the JSON
 // batches posted to /api/stats ({"game": tag, "stats": [{"key", "int" or "str"}, ...]}), keeps every
-// stat in memory and lists them back on GET /api/stats.
+// stat in memory.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -135,7 +135,6 @@ namespace StatsService
                 if (error == null) Respond(stream, 200, "ok");
                 else Respond(stream, 400, error);
             }
-            else if (method == "GET") Respond(stream, 200, List());
             else Respond(stream, 405, "method not allowed");
             return !close;
         }
@@ -175,24 +174,11 @@ namespace StatsService
             return null;
         }
 
-        string List()
-        {
-            var sb = new StringBuilder("[");
-            foreach (Stat stat in Stats)
-            {
-                if (sb.Length > 1) sb.Append(',');
-                sb.Append("{\"game\":").Append(JsonSerializer.Serialize(stat.Game)).Append(",\"key\":").Append(JsonSerializer.Serialize(stat.Key));
-                sb.Append(stat.IsInt ? ",\"int\":" + stat.Value : ",\"str\":" + JsonSerializer.Serialize(stat.Value)).Append('}');
-            }
-            return sb.Append(']').ToString();
-        }
-
         static void Respond(Stream stream, int status, string text)
         {
             byte[] body = Encoding.UTF8.GetBytes(text);
             string reason = status == 200 ? "OK" : status == 400 ? "Bad Request" : status == 404 ? "Not Found" : "Method Not Allowed";
-            string head = "HTTP/1.1 " + status + " " + reason + "\r\nContent-Type: " + (text.StartsWith("[") ? "application/json" : "text/plain") +
-                "; charset=utf-8\r\nContent-Length: " + body.Length + "\r\n\r\n";
+            string head = "HTTP/1.1 " + status + " " + reason + "\r\nContent-Type: text/plain; charset=utf-8\r\nContent-Length: " + body.Length + "\r\n\r\n";
             byte[] headBytes = Encoding.ASCII.GetBytes(head);
             stream.Write(headBytes, 0, headBytes.Length);
             stream.Write(body, 0, body.Length);

@@ -21,7 +21,7 @@ namespace UnityEngine
         static string pendingLevel;
         internal static int suspendLifecycle;
 
-        class InvokeEntry { public MonoBehaviour owner; public string method; public float time; public float repeat; }
+        class InvokeEntry { public MonoBehaviour owner; public string method; public float time; }
 
         /// <summary>Builds the scene of the named level; the host sets it. Called at the end of the frame that asked for the load.</summary>
         public static Action<string> SceneLoader;
@@ -123,7 +123,7 @@ namespace UnityEngine
             {
                 if (!(c is MonoBehaviour mb) || mb.destroyed) continue;
                 if (nowActive) Activate(mb);
-                else { Deactivate(mb); StopCoroutines(mb, r => true); }
+                else { Deactivate(mb); StopCoroutines(mb); }
             }
         }
 
@@ -176,7 +176,7 @@ namespace UnityEngine
         static void Forget(Component c)
         {
             c.destroyed = true;
-            if (c is MonoBehaviour mb) { behaviours.Remove(mb); StopCoroutines(mb, r => true); CancelInvokes(mb, null); }
+            if (c is MonoBehaviour mb) { behaviours.Remove(mb); StopCoroutines(mb); CancelInvokes(mb); }
         }
 
         static void EndOfFrame()
@@ -207,7 +207,7 @@ namespace UnityEngine
                     if (mb.started || mb.destroyed || !mb.awoken || !mb.isActiveAndEnabled) continue;
                     mb.started = true;
                     any = true;
-                    if (Call(mb, "Start", null) is IEnumerator e) StartCoroutine(mb, e, "Start");
+                    if (Call(mb, "Start", null) is IEnumerator e) StartCoroutine(mb, e);
                 }
             }
         }
@@ -270,9 +270,9 @@ namespace UnityEngine
             return found;
         }
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            Coroutine c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+            Coroutine c = new Coroutine { owner = owner, routine = routine };
             coroutines.Add(c);
             Advance(c);
             return c;
@@ -285,7 +285,7 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e); more = false; }
             if (!more) { Finish(c); return; }
             object wait = c.routine.Current;
-            if (wait is IEnumerator nested) wait = StartCoroutine(c.owner, nested, null);
+            if (wait is IEnumerator nested) wait = StartCoroutine(c.owner, nested);
             c.waitingOn = wait;
             if (wait is WaitForSeconds ws) c.resumeTime = Time.time + ws.seconds;
         }
@@ -302,24 +302,19 @@ namespace UnityEngine
                 if (!c.done && ready(c)) Advance(c);
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, Predicate<Coroutine> which)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
-            foreach (Coroutine c in coroutines.ToArray()) if (c.owner == (object)owner && which(c)) Finish(c);
+            foreach (Coroutine c in coroutines.ToArray()) if (c.owner == (object)owner) Finish(c);
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time)
         {
-            invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + time, repeat = repeat });
+            invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + time });
         }
 
-        internal static void CancelInvokes(MonoBehaviour owner, string method)
+        internal static void CancelInvokes(MonoBehaviour owner)
         {
-            invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return invokes.Exists(i => i.owner == (object)owner && (method == null || i.method == method));
+            invokes.RemoveAll(i => i.owner == (object)owner);
         }
 
         static void RunInvokes()
@@ -327,8 +322,8 @@ namespace UnityEngine
             foreach (InvokeEntry i in invokes.ToArray())
             {
                 if (i.time > Time.time || !invokes.Contains(i)) continue;
-                if (i.repeat > 0f) i.time += i.repeat; else invokes.Remove(i);
-                if (i.owner.isActiveAndEnabled || i.repeat <= 0f) Call(i.owner, i.method, null);
+                invokes.Remove(i);
+                Call(i.owner, i.method, null);
             }
         }
     }

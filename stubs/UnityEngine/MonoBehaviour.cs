@@ -8,15 +8,15 @@ namespace UnityEngine
     {
         internal bool awoken, started, enableCalled;
 
-        public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
+        public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 
         public Coroutine StartCoroutine(string methodName, object value = null)
         {
             object result = Engine.Call(this, methodName, value);
-            return result is IEnumerator e ? Engine.StartCoroutine(this, e, methodName) : null;
+            return result is IEnumerator e ? Engine.StartCoroutine(this, e) : null;
         }
 
-        public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
+        public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time); }
 
     }
 
@@ -48,7 +48,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal string methodName;
         internal object waitingOn;
         internal float resumeTime;
         internal bool done;

@@ -4,8 +4,6 @@ namespace UnityEngine
 {
     public enum FilterMode { Point, Bilinear, Trilinear }
 
-    public enum TextureWrapMode { Repeat, Clamp }
-
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2 }
@@ -14,7 +12,6 @@ namespace UnityEngine
     {
         [SerializeField] protected int _width, _height;
         public FilterMode filterMode = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode;
 
         public int width { get { return _width; } }
 
@@ -39,7 +36,7 @@ namespace UnityEngine
 
         Object ICopyable.Copy()
         {
-            Texture2D t = new Texture2D(_width, _height, format, false) { filterMode = filterMode, wrapMode = wrapMode };
+            Texture2D t = new Texture2D(_width, _height, format, false) { filterMode = filterMode };
             t.pixels = (Color[])Pixels().Clone();
             return t;
         }
@@ -49,13 +46,6 @@ namespace UnityEngine
             int count = Mathf.Max(0, _width) * Mathf.Max(0, _height);
             if (pixels == null || pixels.Length != count) pixels = new Color[count];
             return pixels;
-        }
-
-        int Wrap(int v, int size)
-        {
-            if (wrapMode == TextureWrapMode.Clamp) return Mathf.Clamp(v, 0, size - 1);
-            v %= size;
-            return v < 0 ? v + size : v;
         }
 
         public void SetPixel(int x, int y, Color color)

@@ -96,14 +96,9 @@ public class BC_ColliderOBB : BC_Collider {
 
   public bool Overlaps(BC_Sphere sphere) {
     // The sphere is moved into a frame that removes only rotation and translation, so the AABB has
-    // to use the scaled center and extents.
-    var originalP = sphere.P;
-    sphere.P = Quaternion.Inverse(transform.rotation) * (sphere.P - transform.position);
-    try {
-      return BC_Intersections.Sphere_AABB(sphere, new BC_AABB(BC_Utils.Math.CompMul(_center, transform.lossyScale), BC_Utils.Math.CompMul(_extents, transform.lossyScale)));
-    } finally {
-      sphere.P = originalP;
-    }
+    // to use the scaled center and extents. A copy is moved, so the caller's sphere stays put.
+    var local = new BC_Sphere(Quaternion.Inverse(transform.rotation) * (sphere.P - transform.position), sphere.R);
+    return BC_Intersections.Sphere_AABB(local, new BC_AABB(BC_Utils.Math.CompMul(_center, transform.lossyScale), BC_Utils.Math.CompMul(_extents, transform.lossyScale)));
   }
 
   // draw miscellaneous

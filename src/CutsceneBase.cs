@@ -65,11 +65,6 @@ public class CutsceneBase : MonoBehaviour {
     }
 
     void ClickedSkip(InputButton btn) {
-        // The listener is stopped before ending, so a second press cannot end the cutscene twice.
-        if(skipListener != null) {
-            skipListener.Stop();
-        }
-        skipListener = null;
         endCutscene();
     }
 
@@ -155,6 +150,7 @@ public class CutsceneBase : MonoBehaviour {
     /// Disabling the component stops Update, so no further frames are played after the end event.
     /// </summary>
     protected void endCutscene() {
+        // The listener is stopped before ending, so a later press cannot end the cutscene twice.
         if(skipListener != null) {
             skipListener.Stop();
         }

@@ -171,19 +171,17 @@ public class LevelEventMotivator : UpdateBehaviour, IUpdatable
     /// </summary>
     private void ClearListener(OnDoneFunc func)
     {
-        for (int i = realEvents.Count - 1; i >= 0; --i)
-        {
-            if (realEvents[i].onDone == func)
-            {
-                realEvents[i].onDone = null;
-            }
-        }
+        ClearListener(realEvents, func);
+        ClearListener(localEvents, func);
+    }
 
-        for (int i = localEvents.Count - 1; i >= 0; --i)
+    private static void ClearListener(List<RealEventData> events, OnDoneFunc func)
+    {
+        for (int i = events.Count - 1; i >= 0; --i)
         {
-            if (localEvents[i].onDone == func)
+            if (events[i].onDone == func)
             {
-                localEvents[i].onDone = null;
+                events[i].onDone = null;
             }
         }
     }

@@ -15,7 +15,7 @@ public class ObjectTransformerScale : ObjectTransformerBase
 		Vector3 cur = target.localScale;
 		startScale = cur;
 		// An out play divides by the scale that an in play multiplies by.
-		endScale = dir ? MathUtility.CompMul(cur, _scale) : new Vector3(cur.x / _scale.x, cur.y / _scale.y, cur.z / _scale.z);
+		endScale = dir ? MathUtility.CompMul(cur, _scale) : BC_Utils.Math.CompDiv(cur, _scale);
 	}
 
 	public override void ApplyState(Transform target, bool endState)

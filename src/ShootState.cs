@@ -82,9 +82,9 @@ public class ShootState : AIState
             {
                 startup -= Time.deltaTime;
 
-                // Fires on the frame the startup timer crosses zero, and the mode check keeps it
-                // to a single attack.
-                if(startup <= 0 && mode != Mode.Shoot)
+                // Fires on the frame the startup timer crosses zero, and the outer mode check keeps
+                // it to a single attack.
+                if(startup <= 0)
                 {
                     mode = Mode.Shoot;
 

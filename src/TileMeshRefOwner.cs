@@ -54,6 +54,9 @@ public class TileMeshRefOwner : MonoBehaviour
 	{
 		private Thread thread;
 
+		/// <summary>How many slots a failed builder left empty; set when the worker ends.</summary>
+		public volatile int Failed;
+
 		/// <summary>
 		/// PrepareForThreading runs on the calling thread before the thread starts. Only the
 		/// returned builders run on the worker.
@@ -66,16 +69,16 @@ public class TileMeshRefOwner : MonoBehaviour
 			}
 
 			thread = new Thread(()=> {
-				ThreadFunc(clock, builders, outMeshes);
+				Failed = ThreadFunc(clock, builders, outMeshes);
 			});
 			thread.Start ();
 		}
 
 		/// <summary>
 		/// Result i goes to slot i, which ApplyMeshes polls. An exception is logged and leaves the
-		/// later slots empty.
+		/// later slots empty; their count is returned.
 		/// </summary>
-		private static void ThreadFunc(Stopwatch clock, List<TileMeshReference.PrepareMeshFunc> inRefs, TileBaking.OutMesh[] outMeshes)
+		private static int ThreadFunc(Stopwatch clock, List<TileMeshReference.PrepareMeshFunc> inRefs, TileBaking.OutMesh[] outMeshes)
 		{
 			clock.Start ();
 			int i = 0;
@@ -87,25 +90,14 @@ public class TileMeshRefOwner : MonoBehaviour
 			} catch(System.Exception ex)
 			{
 				Debug.LogError (ex.Message + "\n" + ex.StackTrace);
-				lock(failedSlots) failedSlots[outMeshes] = inRefs.Count - i;
 			}
 			clock.Stop ();
+			return inRefs.Count - i;
 		}
 
 		public void Stop()
 		{
 			thread.Abort ();
-		}
-	}
-
-	private static readonly Dictionary<TileBaking.OutMesh[], int> failedSlots = new Dictionary<TileBaking.OutMesh[], int>();
-
-	private static int FailedSlots(TileBaking.OutMesh[] meshes)
-	{
-		lock(failedSlots)
-		{
-			int n;
-			return failedSlots.TryGetValue(meshes, out n) ? n : 0;
 		}
 	}
 
@@ -121,10 +113,10 @@ public class TileMeshRefOwner : MonoBehaviour
 	/// Applies finished meshes on the main thread and clears each slot, so none is applied twice.
 	/// Yields whenever the clock passes frameTime ms, then restarts the clock for the new frame.
 	/// </summary>
-	private static IEnumerator ApplyMeshes(Stopwatch clock, List<TileMeshReference> refs, TileBaking.OutMesh[] meshes, int frameTime)
+	private static IEnumerator ApplyMeshes(Stopwatch clock, List<TileMeshReference> refs, TileBaking.OutMesh[] meshes, ThreadWorker worker, int frameTime)
 	{
 		int refCounter = refs.Count;
-		while(refCounter > FailedSlots(meshes))
+		while(refCounter > worker.Failed)
 		{
 			// Skips a frame when no result is ready, instead of spinning the loop.
 			if (!AnyDone (meshes)) {
@@ -149,7 +141,6 @@ public class TileMeshRefOwner : MonoBehaviour
 				}
 			}
 		}
-		lock(failedSlots) failedSlots.Remove(meshes);
 	}
 
 	public delegate void OnEventFunc();
@@ -180,8 +171,10 @@ public class TileMeshRefOwner : MonoBehaviour
 		TileBaking.OutMesh[] secMeshes = new TileBaking.OutMesh[secRefs.Count];
 		Stopwatch prioClock = new Stopwatch ();
 		Stopwatch secClock = new Stopwatch ();
-		currentThreads.Add (new ThreadWorker (prioClock, prioRefs, prioMeshes));
-		currentThreads.Add (new ThreadWorker (secClock, secRefs, secMeshes));
+		ThreadWorker prioWorker = new ThreadWorker (prioClock, prioRefs, prioMeshes);
+		ThreadWorker secWorker = new ThreadWorker (secClock, secRefs, secMeshes);
+		currentThreads.Add (prioWorker);
+		currentThreads.Add (secWorker);
 
 		bool speedLoad = ShouldSpeedLoad();
 		// The priority pass gets twice the budget, e.g. 60 ms for frameTime 30. With speed load
@@ -191,7 +184,7 @@ public class TileMeshRefOwner : MonoBehaviour
 		if (speedLoad)
 			normalFrameTime = prioFrameTime;
 
-		yield return StartCoroutine (ApplyMeshes (clock, prioRefs, prioMeshes, prioFrameTime));
+		yield return StartCoroutine (ApplyMeshes (clock, prioRefs, prioMeshes, prioWorker, prioFrameTime));
 		// Without speed load the priority callbacks fire once on-screen meshes are in. With speed
 		// load they wait until everything is applied.
 		if(!speedLoad)
@@ -199,7 +192,7 @@ public class TileMeshRefOwner : MonoBehaviour
 			if(onPrioDone != null) onPrioDone();
 			GameObjectUtility.BroadcastToAll("OnLevelPrioRebuild", null);
 		}
-		yield return StartCoroutine (ApplyMeshes (clock, secRefs, secMeshes, normalFrameTime));
+		yield return StartCoroutine (ApplyMeshes (clock, secRefs, secMeshes, secWorker, normalFrameTime));
 		if(speedLoad)
 		{
 			if(onPrioDone != null) onPrioDone();

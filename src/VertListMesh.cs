@@ -43,19 +43,14 @@ public class VertListMesh : MonoBehaviour, IMeshCreator
 		get {
 			if(savedMesh == null)
 			{
-				bool freshMesh = false; 
 				if(_reuseMesh)
 				{
-					if(Filter.sharedMesh == null) freshMesh = true;
 					savedMesh = Filter.sharedMesh; 
 				}
 				if(savedMesh == null)
 				{
 					savedMesh = new Mesh();
-					if(freshMesh || !_reuseMesh)
-					{
-						_ownsMesh = true;
-					}
+					_ownsMesh = true;
 				}
 				Filter.sharedMesh = savedMesh;
 			}

@@ -150,11 +150,7 @@ public static class Scenes
         GameObject path = new GameObject("EnemyPath");
         path.transform.SetParent(room, false);
         foreach (Vector3 p in new[] { new Vector3(3, 0, 4), new Vector3(7, 0, 4), new Vector3(5, 0, 7) })
-        {
-            GameObject point = new GameObject("Point");
-            point.transform.SetParent(path.transform, false);
-            point.transform.position = p;
-        }
+            Child(path.transform, "Point").position = p;
         Serialized.Set(path.AddComponent<PatrolPath>(), "_loop", true);
         GameObject spawner = new GameObject("EnemySpawner");
         spawner.SetActive(false);

@@ -11,6 +11,9 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> pressedSinceFrame = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        static readonly HashSet<string> axesHeldLastFrame = new HashSet<string>();
+        static readonly HashSet<string> buttonsDown = new HashSet<string>();
+        static readonly HashSet<string> buttonsUp = new HashSet<string>();
         static string typed = "", typedPending = "";
 
         public static Vector3 mousePosition { get; set; }
@@ -39,6 +42,13 @@ namespace UnityEngine
             foreach (KeyCode k in heldLastFrame) if (!held.Contains(k)) up.Add(k);
             heldLastFrame.Clear();
             heldLastFrame.UnionWith(held);
+            // An axis counts as a held button while it is not zero.
+            buttonsDown.Clear();
+            buttonsUp.Clear();
+            foreach (KeyValuePair<string, float> a in axes) if (a.Value != 0f && !axesHeldLastFrame.Contains(a.Key)) buttonsDown.Add(a.Key);
+            foreach (string a in axesHeldLastFrame) if (GetAxisRaw(a) == 0f) buttonsUp.Add(a);
+            axesHeldLastFrame.Clear();
+            foreach (KeyValuePair<string, float> a in axes) if (a.Value != 0f) axesHeldLastFrame.Add(a.Key);
             pressedSinceFrame.Clear();
             typed = typedPending;
             typedPending = "";
@@ -47,6 +57,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             held.Clear(); heldLastFrame.Clear(); down.Clear(); up.Clear(); pressedSinceFrame.Clear(); axes.Clear();
+            axesHeldLastFrame.Clear(); buttonsDown.Clear(); buttonsUp.Clear();
             typed = typedPending = "";
             mousePosition = Vector3.zero;
         }
@@ -69,8 +80,8 @@ namespace UnityEngine
 
         public static bool GetButton(string button) { return GetAxisRaw(button) != 0f; }
 
-        public static bool GetButtonDown(string button) { return false; }
+        public static bool GetButtonDown(string button) { return buttonsDown.Contains(button); }
 
-        public static bool GetButtonUp(string button) { return false; }
+        public static bool GetButtonUp(string button) { return buttonsUp.Contains(button); }
     }
 }

@@ -9,7 +9,7 @@ public class InputTests
 	class Pad
 	{
 		public MappedInput input;
-		public InputButton confirm, cancel, up, right, down, left;
+		public InputButton confirm, cancel, up, right, down, left, horz;
 	}
 
 	static InputButton Button(string name, params KeyCode[] keys)
@@ -35,7 +35,7 @@ public class InputTests
 			left = Button("Left", KeyCode.LeftArrow),
 		};
 		var vert = Axis("Vertical", "Vertical");
-		var horz = Axis("Horizontal", "Horizontal");
+		var horz = p.horz = Axis("Horizontal", "Horizontal");
 		p.input = TestScene.Asset<MappedInput>("Input",
 			"_allButtons", new[] { p.confirm, p.cancel, p.up, p.right, p.down, p.left, vert, horz },
 			"_upBtn", p.up, "_rightBtn", p.right, "_downBtn", p.down, "_leftBtn", p.left,
@@ -49,11 +49,12 @@ public class InputTests
 	{
 		TestScene.Fresh();
 		var p = MakePad();
-		int downs = 0, ups = 0;
+		int downs = 0, ups = 0, axisDowns = 0;
 		var moves = new List<KeyValuePair<Vector2, bool>>();
 		p.input.RegisterButtonDown(p.confirm, b => { Assert.Same(p.confirm, b); downs++; });
 		p.input.RegisterButtonUp(p.confirm, b => ups++);
 		p.input.RegisterMoveDir((dir, repeat) => moves.Add(new KeyValuePair<Vector2, bool>(dir, repeat)));
+		p.input.RegisterButtonDown(p.horz, b => axisDowns++);
 
 		Input.SetKey(KeyCode.Return, true);
 		Engine.Step();
@@ -85,6 +86,7 @@ public class InputTests
 		Engine.Step();
 		Assert.Equal(new KeyValuePair<Vector2, bool>(new Vector2(-0.8f, 0f), false), moves[moves.Count - 1]);
 		Assert.Equal(1, downs);
+		Assert.Equal(1, axisDowns); // an axis button goes down once, as its axis leaves zero
 	}
 
 	[Fact]

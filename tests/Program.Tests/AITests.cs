@@ -51,11 +51,7 @@ public class AITests
 
 	static HitResult HitBy(Entity ent, Entity attacker, DamageType type)
 	{
-		var dmg = new HitData.BaseDamage();
-		dmg.data = new[] { new HitData.BaseDamage.Data { type = type, damage = 0.5f } };
-		dmg.statusData = new HitData.BaseDamage.StatusData[0];
-		dmg.critData = new HitData.BaseDamage.CritData[0];
-		return ent.GetComponent<Hittable>().DoHit(new HitData(ent.WorldPosition, Vector3.forward, attacker, dmg));
+		return ent.GetComponent<Hittable>().DoHit(new HitData(ent.WorldPosition, Vector3.forward, attacker, Damage(0.5f, type)));
 	}
 
 	static DummyNavAgent NavPrefab()

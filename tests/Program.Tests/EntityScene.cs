@@ -6,10 +6,10 @@ public static class EntityScene
 {
 	public static readonly DamageType Melee = ScriptableObject.CreateInstance<DamageType>();
 
-	public static HitData.BaseDamage Damage(float amount)
+	public static HitData.BaseDamage Damage(float amount, DamageType type = null)
 	{
 		var dmg = new HitData.BaseDamage();
-		dmg.data = new[] { new HitData.BaseDamage.Data { type = Melee, damage = amount } };
+		dmg.data = new[] { new HitData.BaseDamage.Data { type = type ?? Melee, damage = amount } };
 		dmg.statusData = new HitData.BaseDamage.StatusData[0];
 		dmg.critData = new HitData.BaseDamage.CritData[0];
 		return dmg;
@@ -104,5 +104,15 @@ public static class EntityScene
 	{
 		foreach (AnimationState s in ent.GetComponentInChildren<Animation>()) if (s.enabled) return s.name;
 		return null;
+	}
+
+	/// <summary>A component on its own new object, its serialized fields set before it wakes.</summary>
+	public static T Part<T>(string name, params object[] fields) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		T c = Add<T>(go, fields);
+		go.SetActive(true);
+		return c;
 	}
 }

@@ -1,7 +1,7 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
+using static EntityScene;
 
 [Collection("engine")]
 public class ExpressionTests
@@ -9,23 +9,13 @@ public class ExpressionTests
 	static ExprVarHolder.Data Var(string name, int value) { return new ExprVarHolder.Data { name = name, value = value }; }
 
 	/// <summary>A variable holder as a scene holds it: its fields set before it is enabled.</summary>
-	static T Holder<T>(string name, params object[] fields) where T : Component
-	{
-		var go = new GameObject(name);
-		go.SetActive(false);
-		T holder = go.AddComponent<T>();
-		for (int i = 0; i + 1 < fields.Length; i += 2) TestScene.Set(holder, (string)fields[i], fields[i + 1]);
-		go.SetActive(true);
-		return holder;
-	}
-
 	static int Eval(string expr, IExprContext ctx) { return ExpressionEvaluator.Compile(expr).Evaluate(ctx); }
 
 	[Fact]
 	public void ExpressionsReadTheirVariablesFromAHolder()
 	{
 		TestScene.Fresh();
-		var vars = Holder<ExprVarHolder>("vars", "_startValues", new[] { Var("a", 1), Var("b", 3) });
+		var vars = Part<ExprVarHolder>("vars", "_startValues", new[] { Var("a", 1), Var("b", 3) });
 
 		Assert.Equal(7, Eval("a + b * 2", vars));
 		Assert.Equal(0, Eval("max(a,3) > 2 && !b", vars));
@@ -49,13 +39,13 @@ public class ExpressionTests
 		string dir = TestScene.Fresh();
 		var owner = TestScene.Saver(dir);
 
-		var vars = Holder<ExprVarHolder>("vars", "_startValues", new[] { Var("keys", 1) }, "_saver", owner, "_savePath", "/local/dungeon");
+		var vars = Part<ExprVarHolder>("vars", "_startValues", new[] { Var("keys", 1) }, "_saver", owner, "_savePath", "/local/dungeon");
 		Assert.Equal(1, Eval("keys", vars));
 
 		vars.SetValue("keys", 4);
 
 		Assert.Equal(4, owner.GetSaver("/local/dungeon").LoadInt("keys"));
-		var again = Holder<ExprVarHolder>("again", "_startValues", new[] { Var("keys", 1) }, "_saver", owner, "_savePath", "/local/dungeon");
+		var again = Part<ExprVarHolder>("again", "_startValues", new[] { Var("keys", 1) }, "_saver", owner, "_savePath", "/local/dungeon");
 		Assert.Equal(5, Eval("keys + 1", again));
 	}
 
@@ -63,14 +53,14 @@ public class ExpressionTests
 	public void SelectorAndDelegateHoldersPassReadsAndWritesOn()
 	{
 		TestScene.Fresh();
-		var first = Holder<ExprVarHolder>("first", "_startValues", new[] { Var("hp", 10) });
-		var second = Holder<ExprVarHolder>("second", "_startValues", new[] { Var("hp", 20) });
-		var fallback = Holder<ExprVarHolder>("fallback", "_startValues", new[] { Var("hp", 99) });
-		var mode = Holder<ExprVarHolder>("mode", "_startValues", new[] { Var("slot", 1) });
+		var first = Part<ExprVarHolder>("first", "_startValues", new[] { Var("hp", 10) });
+		var second = Part<ExprVarHolder>("second", "_startValues", new[] { Var("hp", 20) });
+		var fallback = Part<ExprVarHolder>("fallback", "_startValues", new[] { Var("hp", 99) });
+		var mode = Part<ExprVarHolder>("mode", "_startValues", new[] { Var("slot", 1) });
 		var pick = TestScene.Asset<ExpressionHolder>("pick", "_valueExpr", "slot");
-		var selector = Holder<ExprVarSelector>("selector", "_selectorExpr", pick, "_selectorContext", mode,
+		var selector = Part<ExprVarSelector>("selector", "_selectorExpr", pick, "_selectorContext", mode,
 			"_contexts", new ExprVarHolderBase[] { first, second }, "_fallback", fallback);
-		var byName = Holder<ExprVarDelegate>("delegate", "_realHolderName", "selector");
+		var byName = Part<ExprVarDelegate>("delegate", "_realHolderName", "selector");
 
 		Assert.Equal(20, Eval("hp", byName));
 		byName.SetValue("hp", 21);
@@ -86,7 +76,7 @@ public class ExpressionTests
 	public void OperatorsFollowPrecedenceAndAssociativity()
 	{
 		TestScene.Fresh();
-		var vars = Holder<ExprVarHolder>("vars", "_startValues", new[] { Var("x", 7) });
+		var vars = Part<ExprVarHolder>("vars", "_startValues", new[] { Var("x", 7) });
 
 		Assert.Equal(8, Eval("(1 + 3) * 2", vars));
 		Assert.Equal(3, Eval("10 - 4 - 3", vars));

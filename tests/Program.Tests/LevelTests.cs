@@ -10,15 +10,6 @@ using static TestScene;
 public class LevelTests
 {
 	/// <summary>A saver whose files lie in dir, as the game's save asset names them.</summary>
-	static T Part<T>(string name, params object[] fields) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.SetActive(false);
-		T c = Add<T>(go, fields);
-		go.SetActive(true);
-		return c;
-	}
-
 	/// <summary>A room object whose trigger fires its action, with the parts given on the action's object.</summary>
 	static DummyTrigger Wired(LevelRoom room, Vector3 pos, params System.Action<GameObject, RoomAction>[] parts)
 	{

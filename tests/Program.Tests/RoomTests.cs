@@ -187,11 +187,7 @@ public class RoomTests
 		Assert.True(whole.activeSelf);
 		Assert.False(broken.activeSelf);
 
-		var burn = new HitData.BaseDamage();
-		burn.data = new[] { new HitData.BaseDamage.Data { type = fire, damage = 1 } };
-		burn.statusData = new HitData.BaseDamage.StatusData[0];
-		burn.critData = new HitData.BaseDamage.CritData[0];
-		crystal.GetComponent<Hittable>().DoHit(new HitData(Vector3.zero, Vector3.forward, null, burn));
+		crystal.GetComponent<Hittable>().DoHit(new HitData(Vector3.zero, Vector3.forward, null, Damage(1, fire)));
 		Assert.True(whole.activeSelf);
 
 		crystal.GetComponent<Hittable>().DoHit(new HitData(Vector3.zero, Vector3.forward, null, Damage(1)));

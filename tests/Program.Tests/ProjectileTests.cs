@@ -8,7 +8,7 @@ using static TestScene;
 public class ProjectileTests
 {
 	/// <summary>A projectile prefab as the game holds it: the projectile, a tracer and the given parts.</summary>
-	static Projectile Prefab(string name, float speed, float lifetime, params System.Action<GameObject>[] parts)
+	internal static Projectile Prefab(string name, float speed, float lifetime, params System.Action<GameObject>[] parts)
 	{
 		GameObject go = new GameObject(name);
 		go.SetActive(false);
@@ -28,7 +28,7 @@ public class ProjectileTests
 		return ProjectileFactory.Instance.GetProjectile(prefab, null, pos, data);
 	}
 
-	static void Damaging(GameObject go)
+	internal static void Damaging(GameObject go)
 	{
 		Add<ProjHitDamaging>(go, "_hitResult", Projectile.HitResult.ForceStop);
 	}

@@ -73,12 +73,7 @@ public class PushTests
 		Room();
 		Entity crate = Crate(new Vector3(0, 0, 3), false, true);
 		Entity rigid = Crate(new Vector3(4, 0, 3), true, false);
-		GameObject go = new GameObject("Gust");
-		go.SetActive(false);
-		go.layer = BCScene.TriggerLayer;
-		Projectile gust = Add<Projectile>(go, "_speed", 10f, "_lifetime", 1f);
-		Add<ProjectileTracer>(go, "_traceRadius", 0.1f);
-		Add<ProjHitPushing>(go, "_hitResult", Projectile.HitResult.ForceStop, "_baseDist", 2f);
+		Projectile gust = ProjectileTests.Prefab("Gust", 10, 1, go => Add<ProjHitPushing>(go, "_hitResult", Projectile.HitResult.ForceStop, "_baseDist", 2f));
 		Steps(1);
 
 		var data = new Projectile.ProjectileData(default(HitData), 1 << BCScene.WallLayer, Vector3.forward, null);

@@ -102,13 +102,7 @@ public class TeleportTests
 		Target("Exit", new Vector3(-4, 0.5f, 6), "_offset", Vector3.zero, "_rotate", true).transform.forward = Vector3.right;
 		Area("Portal", new Vector3(0, 0.5f, 3), "Exit", "_forward", Vector3.forward);
 		Entity foe = Make("Foe", new Vector3(-1, 0, 6), 3);
-		GameObject go = new GameObject("Arrow");
-		go.SetActive(false);
-		go.layer = BCScene.TriggerLayer;
-		Projectile arrow = Add<Projectile>(go, "_speed", 10f, "_lifetime", 2f);
-		Add<ProjectileTracer>(go, "_traceRadius", 0.1f);
-		Add<ProjHitDamaging>(go, "_hitResult", Projectile.HitResult.ForceStop);
-		go.AddComponent<ProjHitTeleportable>();
+		Projectile arrow = ProjectileTests.Prefab("Arrow", 10, 2, ProjectileTests.Damaging, go => go.AddComponent<ProjHitTeleportable>());
 		Steps(1);
 
 		var data = new Projectile.ProjectileData(new HitData(Vector3.zero, Vector3.forward, null, Damage(1)),

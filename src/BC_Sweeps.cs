@@ -442,7 +442,13 @@ public static partial class BC_Sweeps {
     Vector3 cross = Vector3.Cross(eA, eB);
     Vector3 planeN = Vector3.Cross(cross, eB);
     float pD = Vector3.Dot(planeN, B0);
-    float t = (pD - Vector3.Dot(A0, planeN)) / Vector3.Dot(eA, planeN);
+    float denom = Vector3.Dot(eA, planeN);
+    // Parallel edges have no crossing: their four ends are averaged, as GetPolygonContacts does.
+    if (denom == 0f) {
+      P = (A0 + A1 + B0 + B1) * 0.25f;
+      return;
+    }
+    float t = (pD - Vector3.Dot(A0, planeN)) / denom;
     t = Mathf.Clamp01(t);
     P = A0 + t * eA;
   }
@@ -476,7 +482,7 @@ public static partial class BC_Sweeps {
     // The edge is passed in as a two-point polygon.
     GetPolygonContacts(Edge,2,Poly,iPolySize,ref P);
     Vector3 E = Edge[1] - Edge[0];
-    P = Vector3.Project(P, E);
+    P = Edge[0] + Vector3.Project(P - Edge[0], E);
   }
 
   /// <summary>

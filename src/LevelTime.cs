@@ -237,7 +237,8 @@ public class LevelTime : MonoBehaviour {
             }
         }
 
-        if (globalTimer) {
+        // Without world time data the loop above never sees the global timers, so look for them anyway.
+        if (globalTimer || saver == null) {
             saver = _saver.GetSaver("/global/time", true);
 
             if (saver != null) {

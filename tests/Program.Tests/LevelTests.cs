@@ -27,7 +27,8 @@ public class LevelTests
 		string dir = TestScene.Fresh();
 		SaverOwner saver = Saver(dir);
 		var day = new LevelTime.TimerData { name = "day", currTime = 22f, wrapTime = 24f };
-		LevelTime time = Part<LevelTime>("Time", "_timers", new[] { day }, "_saver", saver);
+		var year = new LevelTime.TimerData { name = "year", currTime = 3f, global = true };
+		LevelTime time = Part<LevelTime>("Time", "_timers", new[] { day, year }, "_saver", saver);
 		Part<LevelTimeUpdater>("Clock", "_time", time, "_timer", "day", "_hoursPerMinute", 60f);
 		Light light = new GameObject("Sun").AddComponent<Light>();
 		var gradient = new Gradient { colorKeys = new[] { new GradientColorKey(Color.black, 0), new GradientColorKey(Color.white, 1) } };
@@ -55,6 +56,15 @@ public class LevelTests
 		day = new LevelTime.TimerData { name = "day", wrapTime = 24f };
 		LevelTime loaded = Part<LevelTime>("Time", "_timers", new[] { day }, "_saver", again);
 		Assert.Equal(12f, loaded.GetTime("day"), 1);
+
+		// A new world has no world time yet, but the global timers still load.
+		File.Delete(Path.Combine(dir, "slot.id2"));
+		TestScene.Fresh();
+		again = Saver(dir);
+		again.LoadAll(true);
+		year = new LevelTime.TimerData { name = "year", global = true };
+		loaded = Part<LevelTime>("Time", "_timers", new[] { year }, "_saver", again);
+		Assert.Equal(3f, loaded.GetTime("year"));
 	}
 
 	static void Run(float seconds)

@@ -62,6 +62,9 @@ public class AIController : ControllerBase, IUpdatable {
             // Dead, destroyed or inactive entries are dropped. Iterating backwards keeps indices
             // valid while removing.
             if (state.entity == null || state.dead || state.entity.InactiveOrDead) {
+                if (state.topState != null && state.topState.canceller != null) {
+                    state.topState.canceller.Stop();
+                }
                 entityStates.RemoveAt(i);
                 continue;
             }
@@ -170,6 +173,9 @@ public class AIController : ControllerBase, IUpdatable {
         if (data != null) {
             if (data.topState != null) {
                 data.topState.Stop(null, true);
+                if (data.topState.canceller != null) {
+                    data.topState.canceller.Stop();
+                }
             }
             if (_onHit != null) {
                 entity.LocalEvents.DamageListener -= EntityGotHit;
@@ -236,6 +242,11 @@ public class AIController : ControllerBase, IUpdatable {
 
         // stateData is passed by ref so the starting state may replace it.
         nextSt = next.StartState(oldState.entity, last, oldState.topState, ref oldState.stateData);
+
+        // The old canceller ends with its state unless the new state kept it.
+        if (lastState != null && lastState.canceller != null && (nextSt == null || nextSt.canceller != lastState.canceller)) {
+            lastState.canceller.Stop();
+        }
 
         if (nextSt == null) {
             oldState.Died(oldState.entity);

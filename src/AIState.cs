@@ -256,6 +256,7 @@ public abstract class AIState : AIComponent {
 					didCancel = true;
 					cancelComp = canceller.GetResult();
 					cancelData = canceller.GetResultData();
+					canceller.Stop();
 					canceller = null;
 					return false;
 				}

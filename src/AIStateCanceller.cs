@@ -51,6 +51,14 @@ public abstract class AIStateCanceller : MonoBehaviour {
 			return null;
 		}
 
+		/// <summary>
+		/// Called when the state drops this instance, after a cancel or when the state ends without
+		/// one. Releases what the instance listens to; the default has nothing to release.
+		/// </summary>
+		public virtual void Stop() {
+
+		}
+
 		private AIStateCanceller baseCanceller;
 		private AIComponent defaultResult;
 	}

@@ -36,6 +36,13 @@ public class CompoundCanceller : AIStateCanceller {
 			}
 		}
 
+		public override void Stop ()
+		{
+			for( int i = 0; i < count; i++ ) {
+				instances[i].Stop();
+			}
+		}
+
 		public override bool Update ()
 		{
 			// Children are checked in list order and the first to fire wins. Later children are

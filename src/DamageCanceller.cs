@@ -4,8 +4,8 @@ using UnityEngine;
 public class DamageCanceller : AIStateCanceller {
 	private class Canceller : CancellerInstance {
 		/// <summary>
-		/// Settings are copied at enable. The damage listener is removed only when a hit cancels
-		/// the state.
+		/// Settings are copied at enable. The damage listener is removed when a hit cancels the state
+		/// or the state drops this instance.
 		/// </summary>
 		public Canceller(DamageCanceller state, Entity entity, AIState.StateData data) : base(state, entity) {
 			wasCancelled = false;
@@ -73,6 +73,10 @@ public class DamageCanceller : AIStateCanceller {
 
 		public override bool Update() {
 			return wasCancelled;
+		}
+
+		public override void Stop() {
+			entity.LocalEvents.DamageListener -= GotDamage;
 		}
 		
 		private DamageType[] damageTypes;

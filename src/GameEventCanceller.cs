@@ -8,7 +8,8 @@ using UnityEngine;
 public class GameEventCanceller : AIStateCanceller {
 	private class Canceller : CancellerInstance {
 		/// <summary>
-		/// The listener is registered at enable and stopped after the first event.
+		/// The listener is registered at enable and stopped after the first event or when the state
+		/// drops this instance.
 		/// </summary>
 		public Canceller(GameEventCanceller state, Entity entity, AIState.StateData data) : base(state, entity) {
 			eventName = state._event;
@@ -28,6 +29,13 @@ public class GameEventCanceller : AIStateCanceller {
 
 		public override bool Update() {
 			return wasCancelled;
+		}
+
+		public override void Stop() {
+			if( tag != null ) {
+				tag.Stop();
+			}
+			tag = null;
 		}
 		
 		private string eventName;

@@ -302,6 +302,12 @@ public class AITests
 		GenericGameEvents.Instance.SendEvent("alarm");
 		Steps(1);
 		Assert.Equal("alert", Playing(npc));
+
+		// Alert has no canceller, and those that went with the earlier states listen no more.
+		const BindingFlags hidden = BindingFlags.Instance | BindingFlags.NonPublic;
+		Assert.Null(typeof(EntityEventsOwner).GetField("DamageListener", hidden).GetValue(npc.LocalEvents));
+		var events = (Dictionary<string, List<GenericGameEvents.EventFunc>>)typeof(GenericGameEvents).GetField("listeners", hidden).GetValue(GenericGameEvents.Instance);
+		Assert.Empty(events["alarm"]);
 	}
 
 	[Fact]

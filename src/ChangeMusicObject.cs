@@ -12,8 +12,8 @@ public class ChangeMusicObject : EntityComponent, IBaseUpdateable, IUpdatable {
             MusicSelector sel = MusicSelector.Instance;
             if(sel.CurrentSong(_baseLayer) != song) {
                 sel.PlaySong(_baseLayer, song, fadeTime);
-                song = null;
             }
+            song = null;
         }
         Priority = 0;
 

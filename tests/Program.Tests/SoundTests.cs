@@ -216,6 +216,17 @@ public class MusicTests
 		Assert.False(part.enabled);
 		hero.Activate();
 		Assert.True(part.enabled);
+
+		// Without base music, the area's song that already played is not put back once the hero has left.
+		baseObj.SetActive(false);
+		MusicSelector.Instance.PlaySong(layer, cave);
+		hero.transform.position = new Vector3(5, 0, 0);
+		Engine.Run(0.1f);
+		hero.transform.position = Vector3.zero;
+		Engine.Run(0.1f);
+		MusicSelector.Instance.PlaySong(layer, town);
+		Engine.Run(0.1f);
+		Assert.Same(town, MusicSelector.Instance.CurrentSong(layer));
 	}
 
 	[Fact]

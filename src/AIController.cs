@@ -62,7 +62,7 @@ public class AIController : ControllerBase, IUpdatable {
             // Dead, destroyed or inactive entries are dropped. Iterating backwards keeps indices
             // valid while removing.
             if (state.entity == null || state.dead || state.entity.InactiveOrDead) {
-                if (state.topState != null && state.topState.canceller != null) {
+                if (state.topState.canceller != null) {
                     state.topState.canceller.Stop();
                 }
                 entityStates.RemoveAt(i);

@@ -21,10 +21,7 @@ public class GameEventCanceller : AIStateCanceller {
 		/// </summary>
 		private void GotEvent( object data ) {
 			wasCancelled = true;
-			if( tag != null ) {
-				tag.Stop();
-			}
-			tag = null;
+			Stop();
 		}
 
 		public override bool Update() {
